@@ -1,0 +1,12 @@
+using DevExpress.Xpf.Core;
+
+namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
+{
+	public partial class SaveCurveWindow : DXWindow
+	{
+		public SaveCurveWindow()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using DevExpress.Xpf.Grid;
+using Brimerel.MIP.UI.Client;
+
+namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
+{
+    /// <summary>
+    /// Interaction logic for DilutionCorrectionStepView.xaml
+    /// </summary>
+    public partial class DilutionCorrectionStepView : UserControl
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DilutionCorrectionStepView"/> class.
+        /// </summary>
+        public DilutionCorrectionStepView()
+        {
+            // Only the XAML is loaded, and the view's layout and bindings are defined there.
+            InitializeComponent();
+        }
+        #endregion
+    }
+}

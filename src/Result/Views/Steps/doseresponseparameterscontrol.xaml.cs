@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using Brimerel.MIP.UI.Client;
+
+namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
+{
+    /// <summary>
+    /// Interaction logic for DoseResponseParametersControl.xaml
+    /// </summary>
+    public partial class DoseResponseParametersControl : UserControl
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DoseResponseParametersControl"/> class.
+        /// </summary>
+        public DoseResponseParametersControl()
+        {
+            // Only the XAML is loaded, and the displayed parameters and bindings are defined
+            // there.
+            InitializeComponent();
+        }
+        #endregion        
+    }
+}

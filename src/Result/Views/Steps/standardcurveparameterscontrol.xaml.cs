@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+
+namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
+{
+    /// <summary>
+    /// Interaction logic for StandardCurveParametersControl.xaml
+    /// </summary>
+    public partial class StandardCurveParametersControl : UserControl
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="StandardCurveParametersControl"/> class.
+        /// </summary>
+        public StandardCurveParametersControl()
+        {
+            // Only the XAML is loaded, and the displayed parameters and bindings are defined
+            // there.
+            InitializeComponent();
+        }
+        #endregion        
+    }
+}

@@ -1,0 +1,56 @@
+using System.Windows;
+using System.Windows.Controls;
+using Brimerel.MIP.Platform.Common;
+using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Classification;
+
+namespace Brimerel.MIP.UI.SessionModule.Selectors
+{
+    /// <summary>
+    /// Picks Top, Bottom or Middle templates for a CutoffLimitViewModel. IsTop takes priority over
+    /// IsBottom, and Middle is the fallback.
+    /// </summary>
+    public class CutoffLimitTemplateSelector : DataTemplateSelector
+    {
+        public DataTemplate TopTemplate { get; set; }
+
+        public DataTemplate MiddleTemplate { get; set; }
+        
+        public DataTemplate BottomTemplate { get; set; }
+        /// <summary>
+        /// Each call adds another PropertyChanged handler that is never removed, and the handler
+        /// keeps the container alive. Items other than CutoffLimitViewModel fall through to the
+        /// base selector.
+        /// </summary>
+        public override DataTemplate SelectTemplate(object item, DependencyObject container)
+        {
+            var cutoffLimit = item as CutoffLimitViewModel;
+            if (cutoffLimit == null)
+            {
+                return base.SelectTemplate(item, container);
+            }
+
+            // The cast assumes container is a ContentPresenter, so using this selector in any
+            // other host throws when IsTop or IsBottom changes.
+            cutoffLimit.PropertyChanged += (s, e) =>
+                                              {
+                                                  if (e.PropertyName == PropertyHelper.GetPropertyName(() => cutoffLimit.IsTop) ||
+                                                      e.PropertyName == PropertyHelper.GetPropertyName(() => cutoffLimit.IsBottom))
+                                                  {
+                                                      // It must reset the ContentTemplateSelector firstly to trigger refresh
+                                                      ((ContentPresenter)container).ContentTemplateSelector = null;
+                                                      ((ContentPresenter)container).ContentTemplateSelector = this;
+                                                  }
+                                              };
+            
+            if (cutoffLimit.IsTop)
+            {
+                return TopTemplate;
+            }
+            if (cutoffLimit.IsBottom)
+            {
+                return BottomTemplate;
+            }
+            return MiddleTemplate;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Brimerel.MIP.UI.Common.Events;
+using Brimerel.MIP.UI.Reader.Module.Common.Events;
+using Brimerel.MIP.UI.Reader.Module.Common.Events.Calibration;
+using Brimerel.MIP.UI.SessionModule.Common;
+using Brimerel.MIP.UI.SessionModule.Common.Collections;
+using Brimerel.MIP.UI.SessionModule.Common.Converter;
+using Brimerel.MIP.UI.SessionModule.Common.Events;
+using Brimerel.MIP.UI.SessionModule.UserControls;
+using Brimerel.MIP.UI.SessionModule.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Brimerel.MIP.UI.SessionModule.Views
+{
+    /// <summary>
+    /// Interaction logic for PhotometricMeasurementView.xaml
+    /// </summary>
+    public partial class PhotometricMeasurementView : UserControl
+    {
+        /// <summary>
+        /// The constructor builds the control and nothing else; this code-behind keeps no fields or
+        /// event handlers.
+        /// </summary>
+        public PhotometricMeasurementView()
+        {
+            // InitializeComponent loads the XAML tree, and named elements stay null until it has
+            // run, so it must come first.
+            InitializeComponent() ;
+         
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Brimerel.MIP.UI.Common.Events;
+using Brimerel.MIP.UI.Reader.Module.Common.Events;
+using Brimerel.MIP.UI.Reader.Module.Common.Events.Calibration;
+using Brimerel.MIP.UI.SessionModule.Common;
+using Brimerel.MIP.UI.SessionModule.Common.Collections;
+using Brimerel.MIP.UI.SessionModule.Common.Converter;
+using Brimerel.MIP.UI.SessionModule.Common.Events;
+using Brimerel.MIP.UI.SessionModule.UserControls;
+using Brimerel.MIP.UI.SessionModule.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Brimerel.MIP.UI.SessionModule.Views
+{
+    /// <summary>
+    /// Interaction logic for PhotometricSpectrumView.xaml
+    /// </summary>
+    public partial class PhotometricSpectrumView : UserControl
+    {
+        /// <summary>
+        /// The constructor does nothing but build the control, so nothing in this code-behind
+        /// depends on construction order.
+        /// </summary>
+        public PhotometricSpectrumView()
+        {
+            // InitializeComponent loads the XAML tree; any code touching named elements must come
+            // after this call.
+            InitializeComponent();
+          
+        }
+    }
+}

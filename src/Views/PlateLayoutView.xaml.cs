@@ -1,0 +1,27 @@
+using Brimerel.MIP.UI.Common.Controls;
+using Brimerel.MIP.UI.Reader.Module.Common.Events.PipetContent;
+using Brimerel.MIP.UI.SessionModule.Common;
+using Brimerel.MIP.UI.SessionModule.Common.Converter;
+using Brimerel.MIP.UI.SessionModule.Common.Events;
+using Brimerel.MIP.UI.SessionModule.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Brimerel.MIP.UI.SessionModule.Views
+{
+    /// <summary>
+    /// Interaction logic for PlateLayoutView.xaml
+    /// </summary>
+    public partial class PlateLayoutView : UserControl
+    {
+        /// <summary>
+        /// The constructor only builds the control; the layout screen has no code-behind logic.
+        /// </summary>
+        public PlateLayoutView()
+        {
+            // InitializeComponent loads the XAML tree; named elements are null before this call.
+            InitializeComponent() ;
+   
+        }
+    }
+}
