@@ -26,10 +26,10 @@ namespace Brimerel.MIP.UI.SessionModule
     using Reader.Domain;
     using System.IO;
 
-    using SessionModule.Commands;
-    using SessionModule.Layout;
-    using SessionModule.ViewModels;
-    using SessionModule.Views;
+    using Brimerel.MIP.UI.SessionModule.Commands;
+    using Brimerel.MIP.UI.SessionModule.Layout;
+    using Brimerel.MIP.UI.SessionModule.ViewModels;
+    using Brimerel.MIP.UI.SessionModule.Views;
 
     #endregion Using
 
