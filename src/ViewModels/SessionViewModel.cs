@@ -20,6 +20,7 @@ using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Domain.Security;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common.Login;
@@ -509,7 +510,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 }
             }
 
-            DragDrop.DefaultDragHandler.StartDrag(dragInfo);
+            GongSolutions.Wpf.DragDrop.DragDrop.DefaultDragHandler.StartDrag(dragInfo);
         }
 
         #endregion Drag and Drop

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 
-using Microsoft.Practices.Prism.Commands;
 
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;

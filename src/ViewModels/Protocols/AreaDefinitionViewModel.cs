@@ -6,6 +6,7 @@ using DevExpress.Mvvm.Native;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;

@@ -4,7 +4,6 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
-    using Microsoft.Practices.Prism.Logging;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Platform.Domain.Utilities;
     using Brimerel.MIP.Reader.Domain;

@@ -1,7 +1,6 @@
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
 {
     using System;
-    using Microsoft.Practices.Prism.Logging;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Practices.Prism.Mvvm;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;

@@ -14,6 +14,7 @@ using System.Windows;
 using Microsoft.Win32;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 using Brimerel.MIP.Reader.Domain.Resources;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;

@@ -1,5 +1,4 @@
 using System;
-using DevExpress.Mvvm.POCO;
 using Brimerel.MIP.Platform.Common;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout

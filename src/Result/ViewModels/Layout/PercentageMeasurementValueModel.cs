@@ -1,4 +1,3 @@
-using DevExpress.Mvvm.POCO;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 {

@@ -9,7 +9,6 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 
     using DevExpress.Mvvm.Native;
 
-    using Microsoft.Practices.Prism.Mvvm;
 
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;

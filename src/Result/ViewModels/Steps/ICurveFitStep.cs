@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {

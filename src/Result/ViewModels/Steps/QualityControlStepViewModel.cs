@@ -18,7 +18,6 @@ using Brimerel.MIP.UI.SessionModule.General;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
-using UIWavelengthPair = Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Result.ViewModels.Aux.WavelengthPair;
 using Resources = Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps

@@ -13,10 +13,10 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using DevExpress.Xpf.Charts.Native;
 using M = System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Microsoft.Practices.Prism.Regions;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
+using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
