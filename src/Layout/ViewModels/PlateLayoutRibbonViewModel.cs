@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -14,6 +15,8 @@ using Brimerel.MIP.UI.SessionModule.Factories;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 {
+    using SessionModuleResources = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
     /// <summary>
     /// Keeps the plate layout ribbon's command Enabled flags and the plate/cuvette group visibility
     /// in step with the layout's selection, clipboard, undo, lock and grid state.
@@ -41,6 +44,53 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         private readonly CommandModel _printLayoutCommand;
 
         private readonly IEventAggregator _eventAggregator;
+
+        #region Constructors
+
+        /// <summary>
+        /// Builds the plate layout category: one sample definition page with the edit, plate, cuvette and print groups,
+        /// whose commands call the plate layout view model, and follows the layout's state to enable them.
+        /// </summary>
+        public PlateLayoutRibbonViewModel(IEventAggregator eventAggregator, PlateLayoutViewModel plateLayout, Guid viewId,
+            Action<ExportCommand, string, bool, Guid, bool, string> printLayout)
+            : base(viewId)
+        {
+            _eventAggregator = eventAggregator;
+            _plateLayout = plateLayout;
+
+            _plateLayoutCategory = new CategoryModel { Name = SessionModuleResources.PlateLayoutHeader, Style = "RibbonPageCategoryPlateLayoutToolsStyle" };
+            _sampleDefinitionPage = new PageModel { Name = SessionModuleResources.RibbonPageSampleDefinitionCaption };
+            _editGroup = new PageGroupModel { Name = SessionModuleResources.RibbonPageGroupEditCaption };
+            _plateGroup = new PageGroupModel { Name = SessionModuleResources.RibbonPageGroupPlateCaption };
+            _cuvetteGroup = new PageGroupModel { Name = SessionModuleResources.RibbonPageGroupCuvetteCaption };
+            _printGroup = new PageGroupModel { Name = SessionModuleResources.RibbonPageGroupPrintCaption };
+
+            _clearAllCommand = new CommandModel(() => _plateLayout.ClearContent(), x => IsClearAllCommandEnabled()) { Style = "BarButtonItemClearAllStyle", Caption = SessionModuleResources.ClearAll };
+            _clearCommand = new CommandModel(() => _plateLayout.ClearSelection(), x => IsClearCommandEnabled()) { Style = "BarButtonItemClearStyle", Caption = SessionModuleResources.BarButtonItemClearContent };
+            _copyCommand = new CommandModel(() => _plateLayout.CopySelection(), x => IsCopyCommandEnabled()) { Style = "BarButtonItemCopyStyle", Caption = SessionModuleResources.Copy };
+            _cutCommand = new CommandModel(() => _plateLayout.CutSelection(), x => IsCutCommandEnabled()) { Style = "BarButtonItemCutStyle", Caption = SessionModuleResources.BarButtonItemCutContent };
+            _editSamplesCommand = new CommandModel(() => _plateLayout.EditSelection(), x => IsEditCommandEnabled()) { Style = "BarButtonItemEditSamplesStyle", Caption = SessionModuleResources.EditSamples };
+            _undoCommand = new CommandModel(() => _plateLayout.Undo(), x => IsUndoCommandEnabled()) { Style = "BarButtonItemUndoStyle", Caption = SessionModuleResources.BarButtonItemUndoContent };
+            _redoCommand = new CommandModel(() => _plateLayout.Redo(), x => IsRedoCommandEnabled()) { Style = "BarButtonItemRedoStyle", Caption = SessionModuleResources.BarButtonItemRedoContent };
+            _addPlateCommand = new CommandModel(() => _plateLayout.AddPlateCommand.Execute(null), x => IsAddPlateCommandEnabled()) { Style = "BarButtonItemAddPlateStyle", Caption = SessionModuleResources.AddPlate };
+            _addCuvetteCommand = new CommandModel(() => _plateLayout.AddPlateCommand.Execute(null), x => IsAddCuvetteCommandEnabled()) { Style = "BarButtonItemAddCuvetteStyle", Caption = SessionModuleResources.BarButtonItemAddCuvetteContent };
+            _printLayoutCommand = new CommandModel(() => printLayout(ExportCommand.AreaDefinition, string.Empty, false, Guid.Empty, false, null), x => IsPrintLayoutCommandEnabled()) { Style = "BarButtonItemPrintStyle", Caption = SessionModuleResources.BarButtonItemPrintLayoutContent, Hint = SessionModuleResources.BarButtonItemPrintHint };
+
+            _editGroup.Commands.AddRange(new[] { _clearAllCommand, _clearCommand, _copyCommand, _cutCommand, _editSamplesCommand, _undoCommand, _redoCommand });
+            _plateGroup.Commands.Add(_addPlateCommand);
+            _cuvetteGroup.Commands.Add(_addCuvetteCommand);
+            _printGroup.Commands.Add(_printLayoutCommand);
+            _sampleDefinitionPage.Groups.AddRange(new[] { _editGroup, _plateGroup, _cuvetteGroup, _printGroup });
+            _plateLayoutCategory.Pages.Add(_sampleDefinitionPage);
+
+            _plateLayout.PropertyChanged += PlateLayout_PropertyChanged;
+            _plateLayout.UndoManager.PropertyChanged += UndoManager_PropertyChanged;
+            _plateLayout.Clipboard.PropertyChanged += Clipboard_PropertyChanged;
+            _plateLayout.Plates.CollectionChanged += Plates_CollectionChanged;
+            UpdatePlateAndCuvetteGroupVisibility();
+        }
+
+        #endregion
 
         #region Properties
 

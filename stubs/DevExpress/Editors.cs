@@ -1,0 +1,91 @@
+// Stand-in for DevExpress.Xpf.Editors (BaseEdit, TextEditBase, TextEdit, ComboBoxEdit, CheckEdit, ListBoxEdit) on the WPF TextBox, ComboBox, CheckBox and ListBox.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DevExpress.Xpf.Editors
+{
+    /// <summary>
+    /// Holds the editors' EditValue property.
+    /// </summary>
+    public static class BaseEdit
+    {
+        /// <summary>
+        /// The edited value; two-way by default and kept equal to the editor's text.
+        /// </summary>
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
+            "EditValue",
+            typeof(object),
+            typeof(TextEditBase),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextEditBase)d).OnEditValueChanged(e.NewValue)));
+    }
+
+    /// <summary>
+    /// A text editor with an EditValue.
+    /// </summary>
+    public class TextEditBase : TextBox
+    {
+        /// <summary>
+        /// The edited value (<see cref="BaseEdit.EditValueProperty"/>).
+        /// </summary>
+        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty;
+
+        /// <summary>
+        /// The edited value; the text shows it, and typing sets it to the text.
+        /// </summary>
+        public object EditValue
+        {
+            get { return this.GetValue(EditValueProperty); }
+            set { this.SetValue(EditValueProperty, value); }
+        }
+
+        /// <summary>
+        /// Copies typed text into EditValue.
+        /// </summary>
+        protected override void OnTextChanged(TextChangedEventArgs e)
+        {
+            base.OnTextChanged(e);
+            if (this.Text != Convert.ToString(this.EditValue))
+            {
+                this.EditValue = this.Text;
+            }
+        }
+
+        internal void OnEditValueChanged(object value)
+        {
+            var text = Convert.ToString(value);
+            if (this.Text != text)
+            {
+                this.Text = text;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A single-line text editor.
+    /// </summary>
+    public class TextEdit : TextEditBase
+    {
+    }
+
+    /// <summary>
+    /// A drop-down list editor.
+    /// </summary>
+    public class ComboBoxEdit : ComboBox
+    {
+    }
+
+    /// <summary>
+    /// A check box editor.
+    /// </summary>
+    public class CheckEdit : CheckBox
+    {
+    }
+
+    /// <summary>
+    /// A list editor.
+    /// </summary>
+    public class ListBoxEdit : ListBox
+    {
+    }
+}
