@@ -10,7 +10,6 @@ namespace Brimerel.MIP.UI.SessionModule.Result
 
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Platform.Domain.Filters;
-    using Brimerel.MIP.Platform.Domain.Property;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common;
     using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;

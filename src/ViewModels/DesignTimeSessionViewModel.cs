@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Brimerel.MIP.Platform.Common.Undo;
 using Brimerel.MIP.UI.App.WpfUI.Common.Validation;
 using Brimerel.MIP.UI.App.WpfUI.Common.Validation.Conditions;
 

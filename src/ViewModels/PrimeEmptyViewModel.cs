@@ -15,7 +15,6 @@ using Brimerel.MIP.Reader.VarioskanFlash.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
-using Brimerel.MIP.UI.Reader.Module.Common.Models;
 using SessionModuleResources = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
 using InstrumentCapability = Brimerel.MIP.Reader.Luminoskan.Domain.InstrumentCapability;
 

@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Xpf.Core (DXMessageBox, DXWindow, WaitIndicator) on the plain WPF MessageBox, Window and ProgressBar.
+// Stand-in for DevExpress.Xpf.Core (DXMessageBox, DXWindow, WaitIndicator, DXTabControl) on the plain WPF MessageBox, Window, ProgressBar and TabControl.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -69,6 +69,29 @@ namespace DevExpress.Xpf.Core
         {
             this.IsIndeterminate = true;
             this.MinHeight = 8;
+        }
+    }
+
+    /// <summary>
+    /// A tab control whose tabs are generated from its items.
+    /// </summary>
+    public class DXTabControl : TabControl
+    {
+        /// <summary>
+        /// Gets or sets the tab item that is selected.
+        /// </summary>
+        public TabItem SelectedContainer
+        {
+            get { return (TabItem)this.ItemContainerGenerator.ContainerFromItem(this.SelectedItem); }
+            set { this.SelectedItem = value == null ? null : this.ItemContainerGenerator.ItemFromContainer(value); }
+        }
+
+        /// <summary>
+        /// Gets the tab item at the index, or null when there is none.
+        /// </summary>
+        public TabItem GetTabItem(int index)
+        {
+            return (TabItem)this.ItemContainerGenerator.ContainerFromIndex(index);
         }
     }
 }

@@ -37,6 +37,10 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ColumnGeneratorTemplateProperty = DependencyProperty.Register(
             "ColumnGeneratorTemplate", typeof(DataTemplate), typeof(GridControl), new PropertyMetadata(null, (d, e) => ((GridControl)d).GenerateColumns()));
 
+        /// <summary>A list kept equal to the selected rows, for a binding to a view model's collection.</summary>
+        public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(
+            "SelectedItems", typeof(IList), typeof(GridControl), new PropertyMetadata(null));
+
         /// <summary>The detail grid shown under an expanded row.</summary>
         public static readonly DependencyProperty DetailDescriptorProperty = DependencyProperty.Register("DetailDescriptor", typeof(DataControlDetailDescriptor), typeof(GridControl));
 
@@ -60,6 +64,18 @@ namespace DevExpress.Xpf.Grid
         /// <summary>
         /// Creates an empty grid with a <see cref="TableView"/>.
         /// </summary>
+        /// <summary>
+        /// The selected rows: the bound list where one is set, else the list's own selection.
+        /// </summary>
+        public new IList SelectedItems
+        {
+            get { return (IList)this.GetValue(SelectedItemsProperty) ?? base.SelectedItems; }
+            set { this.SetValue(SelectedItemsProperty, value); }
+        }
+
+        /// <summary>
+        /// Creates the grid with a table view.
+        /// </summary>
         public GridControl()
         {
             this.Columns = new ObservableCollection<GridColumn>();
@@ -68,6 +84,22 @@ namespace DevExpress.Xpf.Grid
             this.GroupSummarySortInfo = new ObservableCollection<GridGroupSummarySortInfo>();
             this.GroupSummarySortInfo.CollectionChanged += (s, e) => this.ApplySort();
             this.SelectionMode = SelectionMode.Extended;
+            this.SelectionChanged += (s, e) =>
+            {
+                var bound = (IList)this.GetValue(SelectedItemsProperty);
+                if (bound != null)
+                {
+                    foreach (var row in e.RemovedItems)
+                    {
+                        bound.Remove(row);
+                    }
+
+                    foreach (var row in e.AddedItems)
+                    {
+                        bound.Add(row);
+                    }
+                }
+            };
             this.View = new TableView();
             var header = new FrameworkElementFactory(typeof(TextBlock));
             header.SetBinding(TextBlock.TextProperty, new Binding { Converter = new FuncConverter(g => this.GroupHeader((CollectionViewGroup)g)) });

@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
-using Brimerel.MIP.Platform.Common.Serializer;
 using System.Xml.Serialization;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.Model

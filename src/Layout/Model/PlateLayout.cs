@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brimerel.MIP.Platform.Common;
-using Brimerel.MIP.Platform.Common.Serializer;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
 using System.Xml.Serialization;

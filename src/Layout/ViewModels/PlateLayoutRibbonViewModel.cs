@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using Microsoft.Practices.Prism.Events;
 using Brimerel.MIP.Platform.Common;
-using Brimerel.MIP.Platform.Common.Factories;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;

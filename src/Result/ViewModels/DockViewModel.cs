@@ -1,6 +1,5 @@
 using System;
 using Brimerel.MIP.Platform.Common;
-using Brimerel.MIP.Platform.Common.Interfaces;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 

@@ -5,7 +5,6 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using Brimerel.MIP.Platform.Domain;
-    using Brimerel.MIP.Platform.Domain.Utilities;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols.DynamicParameters;

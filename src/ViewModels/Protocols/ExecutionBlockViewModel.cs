@@ -2,7 +2,6 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
 {
     using System;
     using Brimerel.MIP.Platform.Domain;
-    using Brimerel.MIP.Platform.Domain.Utilities;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols;
 

@@ -18,8 +18,6 @@ using GongSolutions.Wpf.DragDrop;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using Brimerel.MIP.UI.SessionModule.Protocol.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using Brimerel.MIP.Platform.Domain.ResultData.IO;
-using Brimerel.MIP.Platform.Domain.ResultData.Validation;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
 {

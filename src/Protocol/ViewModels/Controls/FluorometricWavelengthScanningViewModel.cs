@@ -1,5 +1,4 @@
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Platform.Presentation;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.Domain.Resources;
 using Brimerel.MIP.UI.SessionModule.Protocol.Helpers;

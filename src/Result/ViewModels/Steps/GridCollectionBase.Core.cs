@@ -6,7 +6,6 @@ using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using Brimerel.MIP.Platform.Domain.RawStorage;
 using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps

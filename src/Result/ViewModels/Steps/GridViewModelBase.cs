@@ -8,7 +8,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common.Interfaces;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
-using Brimerel.MIP.Platform.Common.Helpers;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Brimerel.MIP.Platform.Common;
-using Brimerel.MIP.Platform.Domain.Interfaces;
-using Brimerel.MIP.Reader.ResultDataStructures.Step;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
-using Brimerel.MIP.Reader.ResultDataStructures.Step;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using WarningItem = Brimerel.MIP.Reader.ResultDataStructures.Warning;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.PLC
 {

@@ -1,7 +1,6 @@
 using System;
 using Brimerel.MIP.Reader.Domain;
 using ColorUtilities=Brimerel.MIP.UI.SessionModule.Result.Utilities.ColorUtilities;
-using BlackWhiteColorValuePair=Brimerel.MIP.Reader.Domain.ColorValuePair;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Brimerel.MIP.Reader.Domain;
 using static Brimerel.MIP.UI.SessionModule.Result.Utilities.ColorUtilities;
-using BlackWhiteColorValuePair=Brimerel.MIP.Reader.Domain.ColorValuePair;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl

@@ -4,7 +4,6 @@ using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using ColorUtilities=Brimerel.MIP.UI.SessionModule.Result.Utilities.ColorUtilities;
-using BlackWhiteColorValuePair=Brimerel.MIP.Reader.Domain.ColorValuePair;
 using SampleSelectionUtilities=Brimerel.MIP.UI.SessionModule.Result.Utilities.SampleSelectionUtilities;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl

@@ -1,7 +1,6 @@
 using System;
 using Brimerel.MIP.Reader.Domain;
 using ColorUtilities=Brimerel.MIP.UI.SessionModule.Result.Utilities.ColorUtilities;
-using BlackWhiteColorValuePair=Brimerel.MIP.Reader.Domain.ColorValuePair;
 using SampleSelectionUtilities=Brimerel.MIP.UI.SessionModule.Result.Utilities.SampleSelectionUtilities;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 

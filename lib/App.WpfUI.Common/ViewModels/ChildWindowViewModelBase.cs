@@ -1,0 +1,155 @@
+namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
+{
+    using System;
+    using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
+
+    /// <summary>
+    /// A dialog shown over a view: accept and cancel commands that close it and call back with a parameter.
+    /// </summary>
+    /// <typeparam name="T">The type of the parameter handed to the callbacks.</typeparam>
+    public abstract class ChildWindowViewModelBase<T> : ViewModelBase
+    {
+        private readonly Action<T> acceptCallback;
+        private readonly Action<T> cancelCallback;
+
+        /// <summary>
+        /// Creates the dialog with an accept callback.
+        /// </summary>
+        protected ChildWindowViewModelBase(Action<T> acceptCallback, Guid viewId)
+            : this(acceptCallback, null, viewId)
+        {
+        }
+
+        /// <summary>
+        /// Creates the dialog with accept and cancel callbacks.
+        /// </summary>
+        protected ChildWindowViewModelBase(Action<T> acceptCallback, Action<T> cancelCallback, Guid viewId)
+            : base(viewId)
+        {
+            this.acceptCallback = acceptCallback;
+            this.cancelCallback = cancelCallback;
+            this.AcceptCommand = new RelayCommand(this.Accept, o => this.CanExecuteAcceptCommand());
+            this.CancelCommand = new RelayCommand(this.Cancel, this.CanExecuteCancelCommand);
+        }
+
+        /// <summary>Gets or sets whether the dialog is shown.</summary>
+        public bool IsOpen
+        {
+            get { return this.Get<bool>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the dialog's description.</summary>
+        public string Description
+        {
+            get { return this.Get<string>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the parameter handed to the callbacks.</summary>
+        public T AcceptCallBackParameter
+        {
+            get { return this.Get<T>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the accept command.</summary>
+        public RelayCommand AcceptCommand { get; set; }
+
+        /// <summary>Gets or sets the cancel command.</summary>
+        public RelayCommand CancelCommand { get; set; }
+
+        /// <summary>Whether the dialog can be accepted.</summary>
+        public virtual bool CanExecuteAcceptCommand()
+        {
+            return true;
+        }
+
+        /// <summary>Whether the dialog can be cancelled.</summary>
+        public virtual bool CanExecuteCancelCommand(object param)
+        {
+            return true;
+        }
+
+        /// <summary>Closes the dialog.</summary>
+        public override void Close()
+        {
+            this.IsOpen = false;
+            base.Close();
+        }
+
+        /// <summary>Closes the dialog and calls the accept callback.</summary>
+        protected virtual void Accept(object parameter)
+        {
+            this.IsOpen = false;
+            if (this.acceptCallback != null)
+            {
+                this.acceptCallback(this.AcceptCallBackParameter);
+            }
+        }
+
+        /// <summary>Closes the dialog and calls the cancel callback.</summary>
+        protected virtual void Cancel(object parameter)
+        {
+            this.IsOpen = false;
+            if (this.cancelCallback != null)
+            {
+                this.cancelCallback(this.AcceptCallBackParameter);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A message dialog with yes/no (or OK) buttons.
+    /// </summary>
+    public class SimpleChildWindowViewModel : ChildWindowViewModelBase<object>
+    {
+        /// <summary>Creates the dialog with an accept callback.</summary>
+        public SimpleChildWindowViewModel(Action<object> acceptCallback, Guid viewId)
+            : base(acceptCallback, viewId)
+        {
+        }
+
+        /// <summary>Creates the dialog with accept and cancel callbacks.</summary>
+        public SimpleChildWindowViewModel(Action<object> acceptCallback, Action<object> cancelCallback, Guid viewId)
+            : base(acceptCallback, cancelCallback, viewId)
+        {
+            this.NoButtonVisible = true;
+        }
+
+        /// <summary>Gets or sets the title.</summary>
+        public string Title
+        {
+            get { return this.Get<string>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the message.</summary>
+        public string MessageText
+        {
+            get { return this.Get<string>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the accept button's text.</summary>
+        public string OkButtonText
+        {
+            get { return this.Get<string>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets the cancel button's text.</summary>
+        public string CancelButtonText
+        {
+            get { return this.Get<string>(); }
+            set { this.Set(value); }
+        }
+
+        /// <summary>Gets or sets whether the cancel button is shown.</summary>
+        public bool NoButtonVisible
+        {
+            get { return this.Get<bool>(); }
+            set { this.Set(value); }
+        }
+    }
+}
