@@ -6,6 +6,7 @@ namespace Brimerel.MIP.UI.SessionModule
     public enum PointColors
     {
         LightGrey = 0,
+        None = LightGrey,
         Red = 1,
         Green = 2,
         Blue = 3,

@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using Brimerel.MIP.UI.App.WpfUI.Common.Validation;
-using Brimerel.MIP.UI.App.WpfUI.Common.Validation.Conditions;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels
 {

@@ -7,7 +7,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Validations;
 using Brimerel.MIP.UI.SessionModule.Protocol.Helpers;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
-using Brimerel.MIP.Utility;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels
 {

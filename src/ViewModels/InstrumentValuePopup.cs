@@ -5,7 +5,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common.Events;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Controls;
-using Brimerel.MIP.UI.App.WpfUI.Common.Services;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels
 {

@@ -8,6 +8,7 @@ using Brimerel.MIP.UI.App.WpfUI.Common.Interfaces;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
 using Brimerel.MIP.UI.SessionModule.Layout;
 using Brimerel.MIP.UI.SessionModule.Layout.Model;
+using Plate = Brimerel.MIP.UI.SessionModule.Layout.Model.Plate;
 using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels

@@ -36,12 +36,12 @@ using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Resources;
 using Brimerel.MIP.UI.SessionModule.Result;
+using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
+using Brimerel.MIP.UI.SessionModule.Summary;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Summary;
-using Brimerel.MIP.UI.SessionModule.ViewModels.Traceability;
-using Brimerel.MIP.UI.SessionModule.ViewModels.Viewmodels;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels
 {

@@ -1,10 +1,3 @@
-using Brimerel.MIP.UI.Common.Events;
-using Brimerel.MIP.UI.Reader.Module.Common.Events;
-using Brimerel.MIP.UI.Reader.Module.Common.Events.Calibration;
-using Brimerel.MIP.UI.SessionModule.Common;
-using Brimerel.MIP.UI.SessionModule.Common.Collections;
-using Brimerel.MIP.UI.SessionModule.Common.Converter;
-using Brimerel.MIP.UI.SessionModule.Common.Events;
 using Brimerel.MIP.UI.SessionModule.UserControls;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using System.Windows;

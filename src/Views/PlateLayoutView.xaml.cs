@@ -1,8 +1,3 @@
-using Brimerel.MIP.UI.Common.Controls;
-using Brimerel.MIP.UI.Reader.Module.Common.Events.PipetContent;
-using Brimerel.MIP.UI.SessionModule.Common;
-using Brimerel.MIP.UI.SessionModule.Common.Converter;
-using Brimerel.MIP.UI.SessionModule.Common.Events;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

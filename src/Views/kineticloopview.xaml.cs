@@ -1,7 +1,5 @@
 namespace Brimerel.MIP.UI.SessionModule.Views
 {
-	using Brimerel.MIP.UI.App.WpfUI.Common.Helpers;
-	using Brimerel.MIP.UI.SessionModule.Models.Protocol.Kinetics;
 
 	using System.Windows;
 	using System.Windows.Controls;

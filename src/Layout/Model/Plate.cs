@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Media.Animation;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
 using System.Xml.Serialization;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.Model

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
 using System.Xml.Serialization;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.Model

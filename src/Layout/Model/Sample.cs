@@ -6,10 +6,11 @@ using System.Xml.Serialization;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.Model
 {
+    using Domain = Brimerel.MIP.Platform.Domain;
+
     /// <summary>
     /// Represents a sample in the session layout
     /// </summary>

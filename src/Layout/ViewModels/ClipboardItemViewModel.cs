@@ -4,6 +4,7 @@ using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
 using Brimerel.MIP.UI.SessionModule.Layout.Model;
+using Replicate = Brimerel.MIP.UI.SessionModule.Layout.Model.Replicate;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels

@@ -5,8 +5,6 @@ using System.Linq;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using Brimerel.MIP.UI.App.WpfUI.Common.Mapping;
-using Brimerel.MIP.UI.App.WpfUI.Common.PubSubEvents;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
 using Brimerel.MIP.UI.SessionModule.Layout.Model;
 using Brimerel.MIP.UI.SessionModule.ViewModels;

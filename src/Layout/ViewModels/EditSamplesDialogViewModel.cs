@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
-using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.LayoutViewModels;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 {

@@ -29,7 +29,10 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
     public enum SelectionMode
     {
         Pipetting,
-        Selecting
+        Selecting,
+        Plate,
+        Normal = Pipetting,
+        None = Pipetting
     }
 
     public enum ValueType

@@ -21,6 +21,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
     using Brimerel.MIP.UI.App.WpfUI.Common.Validations;
     using Brimerel.MIP.UI.SessionModule.Layout.Utilities;
     using Brimerel.MIP.UI.SessionModule.ViewModels;
+    using WellSelectionMode = Brimerel.MIP.UI.SessionModule.Layout.ViewModels.SelectionMode;
 
     public class PipetContentViewModel : PlateLayoutViewModelBase, INotifyDataErrorInfo
     {

@@ -10,7 +10,6 @@ using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
-using Brimerel.MIP.UI.SessionModule.Factories;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 {

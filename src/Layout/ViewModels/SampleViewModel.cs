@@ -13,6 +13,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
     using Brimerel.MIP.UI.App.WpfUI.Common;
     using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
     using Brimerel.MIP.UI.SessionModule.Layout.Model;
+    using Sample = Brimerel.MIP.UI.SessionModule.Layout.Model.Sample;
     using Brimerel.MIP.UI.SessionModule.Layout.Utilities;
     using Brimerel.MIP.UI.SessionModule.Resources;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.UI.App.WpfUI.Common.Infrastructure;
 
 namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 {

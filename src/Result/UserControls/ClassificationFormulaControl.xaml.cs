@@ -7,7 +7,6 @@ namespace Brimerel.MIP.UI.SessionModule.Result.UserControls
 {
     using MIP.UI.App.WpfUI.Common;
 
-    using ViewModels.Classification.Calculation;
 
     /// <summary>
     /// Interaction logic for ClassificationFormulaControl.xaml

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Controls;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection.Arguments;
-using Brimerel.MIP.UI.SessionModule.Result.UserControls.Adorners;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 

@@ -9,6 +9,7 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
+using WavelengthPair = Brimerel.MIP.UI.SessionModule.ViewModels.Results.WavelengthPair;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
 {

@@ -11,6 +11,8 @@ using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels
 {
+    using SessionModule = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
     /// <summary>
     /// Tree node for the summary; it stays hidden until calculation results arrive and rebuilds its
     /// tabs on every summary response.

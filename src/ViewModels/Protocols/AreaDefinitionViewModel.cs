@@ -6,7 +6,7 @@ using DevExpress.Mvvm.Native;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
-using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
+using ISessionFacade = Brimerel.MIP.Platform.Domain.ISessionFacade;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
@@ -15,6 +15,8 @@ using Brimerel.MIP.UI.SessionModule.Layout.Model;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls.AreaDefinition;
 using Plate = Brimerel.MIP.Platform.Domain.Plate;
 using LayoutPlate = Brimerel.MIP.UI.SessionModule.Layout.Model.Plate;
+using Well = Brimerel.MIP.UI.SessionModule.Layout.Model.Well;
+using PlateLayout = Brimerel.MIP.Platform.Domain.PlateLayout;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
 {

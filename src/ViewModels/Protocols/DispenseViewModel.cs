@@ -7,7 +7,6 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols;
-    using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols.DynamicParameters;
 
     /// <summary>
     /// Dispense view model. Responsible for handling and displaying dispense settings.

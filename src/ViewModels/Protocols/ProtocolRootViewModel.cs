@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Platform.Domain.Abstractions;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.UI.SessionModule.Protocol.Commands;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;

@@ -16,7 +16,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.UserControls;
 using Brimerel.MIP.Platform.Common;
 using GongSolutions.Wpf.DragDrop;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
-using Brimerel.MIP.UI.SessionModule.Protocol.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols

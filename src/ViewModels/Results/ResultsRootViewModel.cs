@@ -7,6 +7,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Results
     using Platform.Domain;
     using Reader.Domain;
     using Summary;
+    using Brimerel.MIP.UI.SessionModule.Summary;
     using Brimerel.MIP.UI.SessionModule.Result.ViewModels;
     using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;

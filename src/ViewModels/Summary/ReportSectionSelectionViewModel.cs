@@ -7,6 +7,8 @@ using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Summary
 {
+    using SessionModule = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
     /// <summary>
     /// This class is ViewModel of the ReportSectionSelectionView and holds data such as the selected report type of the summary tree table
     /// </summary>

@@ -8,6 +8,8 @@ using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule._Summary.Ribbon
 {
+	using SessionModule = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
 	public static class SummaryRibbonCategory
 	{
 		#region Methods

@@ -185,37 +185,4 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>The summary.</summary>
         Summary,
     }
-
-    /// <summary>
-    /// How a result section is laid out in a report.
-    /// </summary>
-    public enum ReportSummaryType
-    {
-        /// <summary>Table of samples.</summary>
-        SampleTable,
-        /// <summary>Table of measurements.</summary>
-        MeasurementTable,
-        /// <summary>Table laid out as plates.</summary>
-        PlateTable,
-        /// <summary>Plate map.</summary>
-        PlateMap,
-        /// <summary>Plate layout.</summary>
-        PlateLayout,
-        /// <summary>Single wavelength data.</summary>
-        Singlewavelength,
-        /// <summary>Multi-wavelength data.</summary>
-        Multiwavelength,
-        /// <summary>Spectral data.</summary>
-        Spectral,
-        /// <summary>Kinetic data.</summary>
-        Kinetic,
-        /// <summary>Multipoint data.</summary>
-        Multipoint,
-        /// <summary>Histogram.</summary>
-        Histogram,
-        /// <summary>Event flags.</summary>
-        EventFlag,
-        /// <summary>Transfer data of fluorescence.</summary>
-        TransferFluorescence,
-    }
 }

@@ -7,7 +7,6 @@ using Brimerel.MIP.UI.SessionModule.Protocol.Helpers;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Resources;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
-using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols.Lists;
 
 namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
 {

@@ -6,7 +6,6 @@ using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Validations;
-using Brimerel.MIP.UI.App.WpfUI.Common.ValidationRules;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Resources;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;

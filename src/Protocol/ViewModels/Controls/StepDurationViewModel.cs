@@ -3,6 +3,7 @@ using System.Linq.Expressions;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols;
+using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
 
 namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
 {

@@ -4,7 +4,6 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
 
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
-    using Brimerel.MIP.UI.SessionModule.Layout.StepProcessing.Builders;
     using Brimerel.MIP.UI.SessionModule.Protocol.Helpers;
     using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
     using Brimerel.MIP.UI.SessionModule.Resources;

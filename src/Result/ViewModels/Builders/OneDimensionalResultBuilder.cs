@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
+using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 

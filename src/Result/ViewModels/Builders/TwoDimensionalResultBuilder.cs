@@ -4,6 +4,7 @@ using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
+using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;

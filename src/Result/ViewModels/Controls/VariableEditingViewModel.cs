@@ -10,7 +10,6 @@ using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
-using Brimerel.MIP.UI.SessionModule.ViewModels.Models;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Controls
 {

@@ -23,7 +23,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
             ResultLayoutViewModel resultLayout,            
             WellResultType resultType,
             Brimerel.MIP.UI.SessionModule.Layout.Model.Plate model,
-            Well[,] wells,
+            Platform.Domain.Well[,] wells,
             bool isMicroDrop,
             WavelengthType wavelengthType,
             Guid viewId,

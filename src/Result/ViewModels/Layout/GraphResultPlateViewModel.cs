@@ -7,12 +7,11 @@ using Microsoft.Practices.Prism.Events;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
-using Brimerel.MIP.UI.App.WpfUI.Common.Models.Types;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
 using Brimerel.MIP.UI.SessionModule.Layout.Model;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Well;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Models;
+using Brimerel.MIP.UI.SessionModule.ViewModels;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 using ResultModels = Brimerel.MIP.UI.SessionModule.Result.Models;
 
@@ -32,7 +31,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 
         protected GraphResultPlateViewModel(
             ResultLayoutViewModel resultLayout,
-            Plate model,
+            SessionModule.Layout.Model.Plate model,
             Brimerel.MIP.Platform.Domain.Well[,] wells,
             bool isMicroDrop,
             ResultModels.WavelengthType wavelengthType,

@@ -5,7 +5,6 @@ using DevExpress.Mvvm.Native;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
-using Brimerel.MIP.UI.SessionModule.Layout.Services;
 using Brimerel.MIP.UI.SessionModule.Layout.ViewModels;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders;

@@ -21,7 +21,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 	{
 		private readonly object _measurementValueLock = new object();
 
-		public ResultCuvetteViewModel(ISelectable container, Plate plate, Well well, int index, Guid viewId) : base(container, plate, well, index, viewId)
+		public ResultCuvetteViewModel(ISelectable container, SessionModule.Layout.Model.Plate plate, SessionModule.Layout.Model.Well well, int index, Guid viewId) : base(container, plate, well, index, viewId)
 		{
 			MeasurementValues = new ObservableCollection<MeasurementValueModel>();
 

@@ -8,15 +8,11 @@ using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common;
-using Brimerel.MIP.UI.App.WpfUI.Common.Comparers;
-using Brimerel.MIP.UI.App.WpfUI.Common.Utils;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
-using Brimerel.MIP.UI.App.WpfUI.Common.Views.Dialogs;
-using Brimerel.MIP.UI.Common;
 using Brimerel.MIP.UI.SessionModule.Layout.ViewModels;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
+using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Graph;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 

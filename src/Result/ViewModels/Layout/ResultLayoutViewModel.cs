@@ -22,6 +22,7 @@ using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using Wavelength = Brimerel.MIP.UI.SessionModule.Result.Models.Wavelength;
 using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
+using PlateLayout = Brimerel.MIP.Platform.Domain.PlateLayout;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 {

@@ -5,14 +5,15 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
     using System.ComponentModel;
     using System.Linq;
     using App.WpfUI.Common.Extensions;
-    using Layout.Model;
     using Microsoft.Practices.Prism.Events;
     using Models;
     using Platform.Domain;
     using Reader.Domain;
-    using ReaderModule.Layout.ViewModels.Layout;
     using Reader.ResultDataStructures;
-    using ViewModels;
+    using SessionModule.ViewModels;
+    using SessionModule.ViewModels.Interfaces;
+    using App.WpfUI.Common.ViewModels.Selection;
+    using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
     using Interfaces;
     using General;
     using Builders;
@@ -39,7 +40,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
         /// </summary>
         private bool _updatingAll;
 
-        public ResultPlateViewModel(ResultLayoutViewModel resultLayout, WellResultType resultType, Layout.Model.Plate model, Well[,] wells, bool isMicroDrop, WavelengthType wavelengthType, Guid viewId, IEventAggregator eventAggregator, bool useHeaders = true, bool createWellWrappers = true) : base(model, viewId, eventAggregator, useHeaders)
+        public ResultPlateViewModel(ResultLayoutViewModel resultLayout, WellResultType resultType, SessionModule.Layout.Model.Plate model, Platform.Domain.Well[,] wells, bool isMicroDrop, WavelengthType wavelengthType, Guid viewId, IEventAggregator eventAggregator, bool useHeaders = true, bool createWellWrappers = true) : base(model, viewId, eventAggregator, useHeaders)
         {
             if (wells == null)
             {
@@ -297,7 +298,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
             OnPropertyChanged(() => MaxValue);
         }
 
-        protected override WellViewModel CreateWellViewModel(int index, Layout.Model.Well well)
+        protected override WellViewModel CreateWellViewModel(int index, SessionModule.Layout.Model.Well well)
         {
             var viewModel = new ResultWellViewModel(ResultType, this, well, index, ViewId);
             // Each well gets a builder over only itself, separate from the plate builder, so its

@@ -11,10 +11,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
     using Builders;
     using General;
     using Interfaces;
-    using Layout.Model;
     using Models;
     using Reader.Domain;
-    using ViewModels;
+    using SessionModule.ViewModels;
 
     /// <summary>
     /// Per-well view model: holds this well's formatted measurement values and exposes its
@@ -28,7 +27,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 
         #endregion
 
-        public ResultWellViewModel(WellResultType resultType, App.WpfUI.Common.ViewModels.Selection.ISelectable container, Well well, int index, Guid viewId) : base(container, well, index, viewId)
+        public ResultWellViewModel(WellResultType resultType, App.WpfUI.Common.ViewModels.Selection.ISelectable container, SessionModule.Layout.Model.Well well, int index, Guid viewId) : base(container, well, index, viewId)
         {
             ResultType = resultType;
             MeasurementValues = new ObservableCollection<MeasurementValueModel>();

@@ -4,7 +4,7 @@ using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
 
-namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.ProtocolStepResult
+namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {
     /// <summary>
     ///     Base view model for all Dispense results

@@ -6,8 +6,6 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
 
-    using UI.Result.ViewModels;
-    using UI.Result.ViewModels.Steps;
 
     /// <summary>
     /// Average SD CV step view model 

@@ -4,11 +4,6 @@ using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
-using Brimerel.MIP.UI.App.WpfUI.Common.Messages;
-using Brimerel.MIP.UI.Common.Domain;
-using Brimerel.MIP.UI.Common.Services;
-using Brimerel.MIP.UI.Common.Settings;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Messages;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps

@@ -12,8 +12,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
 using Brimerel.MIP.UI.App.WpfUI.Common.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Internals;
-using Brimerel.MIP.UI.SessionModule.Result.Views.ReportLayouts;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {

@@ -8,8 +8,6 @@ using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
-using Brimerel.MIP.UI.App.WpfUI.Common.WaveLengthExcitationEmission;
-using Brimerel.MIP.UI.Common.Properties;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {

@@ -7,6 +7,8 @@ using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {
+    using SessionModule = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
     public abstract class CurveFitParametersModel : ViewModelBase
     {
         protected const int RecalculationDelay = 2500;

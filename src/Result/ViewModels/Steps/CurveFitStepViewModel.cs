@@ -11,8 +11,6 @@ using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
 using Brimerel.MIP.UI.App.WpfUI.Common.Resources;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.CalculationSteps;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.ParameterModels;
 using Brimerel.MIP.UI.SessionModule.Resources;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps

@@ -406,6 +406,14 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         }
 
         /// <summary>
+        /// The base updates only standard curve group models; a dose response step holds none, so
+        /// there is nothing to update here.
+        /// </summary>
+        protected override void UpdateGroupModel(StandardCurveGroupModel model, SampleGroup sampleGroup, Session session, CurveFitGraphSetting graphSettings, List<ValidationError> errors)
+        {
+        }
+
+        /// <summary>
         /// Creates the curve fit group model.
         /// </summary>
         /// <param name="sampleGroup">the sample group</param>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.UI.App.WpfUI.Common.Collections;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps

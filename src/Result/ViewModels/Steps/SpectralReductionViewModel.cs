@@ -14,6 +14,8 @@ using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {
+    using SessionModule = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
+
     /// <summary>
     ///     ViewModel class for results calculation step data
     /// </summary>

@@ -14,12 +14,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 
     using App.WpfUI.Common;
 
-    using Domain;
 
     using Resources;
 
-    using UI.Result.ViewModels;
-    using UI.Result.ViewModels.Steps;
 
     /// <summary>
     /// Standard curve step view model

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
-using Brimerel.MIP.UI.Client;
 using DevExpress.Xpf.Grid;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps

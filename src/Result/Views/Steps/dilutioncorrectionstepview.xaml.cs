@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using DevExpress.Xpf.Grid;
-using Brimerel.MIP.UI.Client;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 {

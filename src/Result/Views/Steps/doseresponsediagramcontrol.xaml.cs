@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Converters;
 using DevExpress.Xpf.Editors;
-using Brimerel.MIP.UI.Client;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 {

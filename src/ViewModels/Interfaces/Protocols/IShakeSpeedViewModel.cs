@@ -1,5 +1,4 @@
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.UI.App.WpfUI.Common.Dialogs;
 using System.Collections.ObjectModel;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols

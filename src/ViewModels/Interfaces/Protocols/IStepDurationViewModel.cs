@@ -1,4 +1,3 @@
-using Brimerel.MIP.UI.App.WpfUI.Common.Dialogs;
 using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
 using System;
 

@@ -1,6 +1,5 @@
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.UI.App.WpfUI.Common.Controls;
-using Brimerel.MIP.UI.App.WpfUI.Common.Dialogs;
 
 namespace Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols
 {

@@ -10,6 +10,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls.AreaDefinit
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
     using Brimerel.MIP.UI.SessionModule.Layout.Model;
+    using Well = Brimerel.MIP.UI.SessionModule.Layout.Model.Well;
     using Brimerel.MIP.UI.SessionModule.ViewModels;
 
     #endregion

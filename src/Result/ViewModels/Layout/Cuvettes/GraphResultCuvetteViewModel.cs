@@ -10,13 +10,14 @@ using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Controls;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Interfaces;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Plate;
-using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Results;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Cuvettes
 {
+    using Plate = Brimerel.MIP.UI.SessionModule.Layout.Model.Plate;
+    using Well = Brimerel.MIP.UI.SessionModule.Layout.Model.Well;
     /// <summary>
     ///   <para>Provide a view model for the graph representation of an individual
     ///   cuvette in a plate result view model.</para>

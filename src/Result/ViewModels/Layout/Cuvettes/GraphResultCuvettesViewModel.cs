@@ -15,6 +15,8 @@ using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Cuvettes
 {
+    using Plate = Brimerel.MIP.UI.SessionModule.Layout.Model.Plate;
+    using Well = Brimerel.MIP.UI.SessionModule.Layout.Model.Well;
     public abstract class GraphResultCuvettesViewModel : ResultCuvettesViewModel, IValueRangeContainer
     {
         protected WavelengthType _wavelengthType;

@@ -7,8 +7,6 @@ using Microsoft.Practices.Prism.Events;
 using Brimerel.MIP.UI.App.WpfUI.Common;
 using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
-using Brimerel.MIP.UI.SessionModule.Common.Classes;
-using Brimerel.MIP.UI.SessionModule.Common.Methods;
 using Brimerel.MIP.UI.SessionModule.Layout.Model;
 using Brimerel.MIP.UI.SessionModule.Result.Models;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders;

@@ -13,6 +13,8 @@ using Result=Brimerel.MIP.UI.SessionModule.Result.Models.Result;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces
 {
+    using WavelengthType = Brimerel.MIP.UI.SessionModule.Result.Models.WavelengthType;
+    using Result = Brimerel.MIP.UI.SessionModule.Result.Models.Result;
     using System.Collections.Generic;
 
     using Brimerel.MIP.UI.App.WpfUI.Common;

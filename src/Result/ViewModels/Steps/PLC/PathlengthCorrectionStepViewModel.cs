@@ -10,8 +10,9 @@ using Brimerel.MIP.UI.App.WpfUI.Common.Converters;
 using Brimerel.MIP.UI.SessionModule.Result.Helpers;
 using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.Interfaces;
 using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
+using Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.PLC;
 
-namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.PLC
+namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 {
     /// <summary>
     /// Step view for pathlength correction: wavelength choice, k-factor or pathlength, and the
