@@ -17,7 +17,6 @@ namespace Brimerel.MIP.UI.SessionModule
     using App.WpfUI.Common;
     using App.WpfUI.Common.Events;
     using App.WpfUI.Common.ViewModels;
-    using App.WpfUI.Common.FileBrowser;
 
     using AutoMapper;
 

@@ -56,6 +56,13 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
     }
 
     /// <summary>
+    /// Asks the result grids to restore their saved layout (the payload is not used).
+    /// </summary>
+    public class RestoreResultGridLayout : CompositePresentationEvent<object>
+    {
+    }
+
+    /// <summary>
     /// What <see cref="OpenSessionView"/> opens.
     /// </summary>
     public class OpenSessionViewPayload

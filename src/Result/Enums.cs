@@ -54,7 +54,17 @@ namespace Brimerel.MIP.UI.SessionModule.Result
 
         Graph,
 
-        Other
+        Other,
+
+        /// <summary>
+        /// Second name of <see cref="Stack"/> on plates: the plain stacked single results.
+        /// </summary>
+        Single = Stack,
+
+        /// <summary>
+        /// Second name of <see cref="Stack"/> on cuvettes: the plain stacked results.
+        /// </summary>
+        K = Stack
     }
 
     public enum ResultType
@@ -83,6 +93,16 @@ namespace Brimerel.MIP.UI.SessionModule.Result
         Sample,
         Kinetic,
         Replicate,
-        WaveLength
+        WaveLength,
+
+        /// <summary>
+        /// Second name of <see cref="Row"/> in the results grid: the selected rows.
+        /// </summary>
+        Well = Row,
+
+        /// <summary>
+        /// Second name of <see cref="Row"/> in the layout: the results of the selected wells.
+        /// </summary>
+        ResultData = Row
     }
 }

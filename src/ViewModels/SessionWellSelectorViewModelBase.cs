@@ -146,7 +146,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
         /// <summary>
         ///     Gets the selected wells.
         /// </summary>
-        public IList<WellViewModel> SelectedWells
+        public ObservableCollection<WellViewModel> SelectedWells
         {
             get
             {

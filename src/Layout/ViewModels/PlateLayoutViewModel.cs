@@ -412,7 +412,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         /// <summary>
         ///     Gets the plates.
         /// </summary>
-        public IList<PlateViewModel> Plates
+        public ObservableCollection<PlateViewModel> Plates
         {
             get { return _plateList; }
         }

@@ -14,6 +14,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
     using Brimerel.MIP.UI.App.WpfUI.Common.Extensions;
     using Brimerel.MIP.UI.SessionModule.Layout.Model;
     using Sample = Brimerel.MIP.UI.SessionModule.Layout.Model.Sample;
+    using DomainSample = Brimerel.MIP.Platform.Domain.Sample;
     using Brimerel.MIP.UI.SessionModule.Layout.Utilities;
     using Brimerel.MIP.UI.SessionModule.Resources;
 
@@ -50,7 +51,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         /// <summary>
         /// The other names dix.
         /// </summary>
-        private IDictionary<string, IList<Sample>> _otherNamesDix;
+        private IDictionary<string, IList<DomainSample>> _otherNamesDix;
 
         private bool _isSetToAll;
 
@@ -100,7 +101,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             }
 
             this._otherEditNamesLookup = new Dictionary<string, IList<SampleViewModel>>();
-            this._otherNamesDix = new Dictionary<string, IList<Sample>>();
+            this._otherNamesDix = new Dictionary<string, IList<DomainSample>>();
 
             // Forwards model changes made elsewhere to the view; the handler is detached in
             // Dispose to avoid keeping this view model alive through the sample.
@@ -268,7 +269,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         {
             get
             {
-                return this._sample.SampleGroups.ToList();
+                return this._sample.SampleGroups.ToList<object>();
             }
 
             set
@@ -395,7 +396,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         /// <param name="allNamesDix">
         /// The all names dix.
         /// </param>
-        internal void UpdateDomainNameDictionary(IDictionary<string, IList<Sample>> allNamesDix)
+        internal void UpdateDomainNameDictionary(IDictionary<string, IList<DomainSample>> allNamesDix)
         {
             if (allNamesDix == null)
             {
@@ -404,13 +405,13 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 
             // As with the editable lookup, lists are copied so this sample's own entry can be
             // removed without touching the source.
-            this._otherNamesDix = allNamesDix.ToDictionary(p => p.Key, p => (IList<Sample>)p.Value.ToList());
+            this._otherNamesDix = allNamesDix.ToDictionary(p => p.Key, p => (IList<DomainSample>)p.Value.ToList());
 
             var name = this.Sample.Name ?? string.Empty;
             if (this._otherNamesDix.ContainsKey(name))
             {
-                IList<Sample> samples = this._otherNamesDix[name];
-                Sample sample = samples.SingleOrDefault(s => s.Id == this.Sample.Id);
+                IList<DomainSample> samples = this._otherNamesDix[name];
+                DomainSample sample = samples.SingleOrDefault(s => s.Id == this.Sample.Id);
                 if (sample != null)
                 {
                     samples.Remove(sample);

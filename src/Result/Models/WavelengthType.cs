@@ -14,6 +14,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Models
         None,
         Excitation,
         Emission,
-        Pair
+        Pair,
+
+        /// <summary>
+        /// Second name of <see cref="None"/>: no wavelength type is known yet.
+        /// </summary>
+        Unknown = None
     }
 }

@@ -118,7 +118,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
         /// <summary>
         /// Parses the ResultMetaData to create a new result instance.
         /// </summary>
-        public static Models.Result CreateResult(ResultRow resRow, PlateLayout plateLayout, IList<Sample> allSamples, Step step, IResultRules resultRules, ILayoutManager layoutManager, bool isKinetic, bool isPseudoKinetic)
+        public static Models.Result CreateResult(this ResultRow resRow, PlateLayout plateLayout, IList<Sample> allSamples, Step step, IResultRules resultRules, ILayoutManager layoutManager, bool isKinetic, bool isPseudoKinetic)
         {
             // If there is no layout there is no result. Callers must expect null here.
             if (plateLayout == null)

@@ -30,7 +30,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
 			return stringExcitation + slash + stringEmission;
 		}
 
-		public bool IsEqual(int? excitationWavelength, int? emissionWavelength)
+		public bool IsEqual(int? excitationWavelength, int? emissionWavelength = null)
 		{
 			// A null argument is treated as 0, matching how a missing wavelength is stored, so
 			// IsEqual(null, 520) matches Ex 0 with Em 520.

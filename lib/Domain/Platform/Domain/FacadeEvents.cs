@@ -108,8 +108,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Gets or sets the well loop step.</summary>
         public Guid WellLoopStepId { get; set; }
 
-        /// <summary>Gets or sets the well loop iteration (1-based).</summary>
-        public int WellLoopIteration { get; set; }
+        /// <summary>Gets or sets the zero-based well loop iteration, if known.</summary>
+        public int? WellLoopIteration { get; set; }
 
         /// <summary>Gets or sets the number of well loop iterations, if known.</summary>
         public int? WellLoopCount { get; set; }

@@ -15,7 +15,7 @@ namespace Brimerel.MIP.Platform.Domain
         public Guid Id { get; set; }
 
         /// <summary>Gets or sets the product number.</summary>
-        public int ProductId { get; set; }
+        public short ProductId { get; set; }
 
         /// <summary>Gets or sets the model identifier, e.g. the family name.</summary>
         public string Identifier { get; set; }
@@ -239,8 +239,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Gets or sets the wavelength (nm).</summary>
         public int Wavelength { get; set; }
 
-        /// <summary>Gets or sets the bandwidth (nm).</summary>
-        public int Bandwidth { get; set; }
+        /// <summary>Gets or sets the bandwidth (nm); null where the filter has none.</summary>
+        public int? Bandwidth { get; set; }
     }
 
     /// <summary>

@@ -309,4 +309,22 @@ namespace Brimerel.MIP.Platform.Domain
             return this.WellCount;
         }
     }
+
+    /// <summary>
+    /// Extension methods of wells.
+    /// </summary>
+    public static class WellExtensions
+    {
+        /// <summary>Returns the wells in an array indexed [column, row] of the given size; places without a well stay null.</summary>
+        public static Well[,] ToArray(this IEnumerable<Well> wells, int columns, int rows)
+        {
+            var array = new Well[columns, rows];
+            foreach (var well in wells)
+            {
+                array[well.WellLocationX, well.WellLocationY] = well;
+            }
+
+            return array;
+        }
+    }
 }

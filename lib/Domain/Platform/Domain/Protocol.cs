@@ -38,8 +38,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Gets or sets the measurement order.</summary>
         public int? MeasurementOrder { get; set; }
 
-        /// <summary>Gets or sets the monitoring temperature.</summary>
-        public int MonitoringTemperature { get; set; }
+        /// <summary>Gets or sets the monitoring temperature (centi-degrees Celsius); null when not monitored.</summary>
+        public int? MonitoringTemperature { get; set; }
 
         /// <summary>Gets or sets whether a settle delay is used.</summary>
         public bool UseSettleDelay { get; set; }

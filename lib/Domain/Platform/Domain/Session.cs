@@ -123,8 +123,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Gets or sets the user who ran the session.</summary>
         public User ExecutedBy { get; set; }
 
-        /// <summary>Gets or sets when the run started (UTC), or the default value.</summary>
-        public DateTime ExecutionStart { get; set; }
+        /// <summary>Gets or sets when the run started (UTC), or null before the run.</summary>
+        public DateTime? ExecutionStart { get; set; }
 
         /// <summary>Gets or sets when the run ended (UTC), or the default value.</summary>
         public DateTime ExecutionEnd { get; set; }
@@ -166,7 +166,7 @@ namespace Brimerel.MIP.Platform.Domain
         [XmlIgnore]
         public bool IsExecuting
         {
-            get { return this.ExecutionStart != default(DateTime) && this.ExecutionEnd == default(DateTime); }
+            get { return this.ExecutionStart.HasValue && this.ExecutionEnd == default(DateTime); }
         }
 
         /// <summary>Gets whether the run ended.</summary>

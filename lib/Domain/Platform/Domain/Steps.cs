@@ -130,11 +130,13 @@ namespace Brimerel.MIP.Platform.Domain
     [Serializable]
     public class ProtocolStep : Step
     {
-        /// <summary>Returns whether the step produces measured data, so that results can hang under it.</summary>
-        public virtual bool CanHaveResults()
-        {
-            return this.IsMeasurementStep() || this.Type == StepType.DispenseMeasurement;
-        }
+        /// <summary>Gets or sets the time the step lasts at least, or null when it takes only as long as it needs.</summary>
+        [XmlIgnore]
+        public TimeSpan? Duration { get; set; }
+
+        /// <summary>Gets or sets <see cref="Duration"/> as written in the file.</summary>
+        [XmlElement("Duration")]
+        public string DurationText { get { return XmlTime.Write(this.Duration); } set { this.Duration = XmlTime.Read(value); } }
 
         /// <summary>Returns whether this is a measurement step.</summary>
         public bool IsMeasurementStep()
@@ -161,6 +163,18 @@ namespace Brimerel.MIP.Platform.Domain
             }
 
             return null;
+        }
+    }
+
+    /// <summary>
+    /// Extension methods of protocol steps.
+    /// </summary>
+    public static class ProtocolStepExtensionMethods
+    {
+        /// <summary>Returns whether the step produces measured data, so that results can hang under it.</summary>
+        public static bool CanHaveResults(this ProtocolStep step)
+        {
+            return step.IsMeasurementStep() || step.Type == StepType.DispenseMeasurement;
         }
     }
 

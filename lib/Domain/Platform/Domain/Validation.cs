@@ -64,6 +64,9 @@ namespace Brimerel.MIP.Platform.Domain
 
         /// <summary>Gets or sets the index of the collection item in error.</summary>
         public int CollectionIndex { get; set; }
+
+        /// <summary>Gets or sets the id of the sample group that a calculation error belongs to.</summary>
+        public Guid SampleGroup { get; set; }
     }
 
     /// <summary>

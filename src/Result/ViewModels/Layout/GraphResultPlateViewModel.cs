@@ -624,7 +624,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
                 newDialog.GraphResultBuilder = graphResultBuilder;
                 // The builder is attached to the dialog before results are added, so later range
                 // and "update all" handling in AddResultsToGraphs works on this same instance.
-                newDialog.GraphResultBuilder.AddResults(results, true, updateFilteredResults: false);
+                newDialog.GraphResultBuilder.AddResults(results, true, calculateOnlyMinMax: false);
 
                 // Example: a 96-well selection still refreshes on each update, a 384-well
                 // selection does not.

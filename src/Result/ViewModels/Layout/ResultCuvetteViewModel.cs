@@ -17,7 +17,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 	/// Cuvette item that shows the measurement values from its ResultBuilder, formatted by the
 	/// result data type and the application settings.
 	/// </summary>
-	public class ResultCuvetteViewModel : CuvetteViewModelBase, IOneDimensionalResultItemViewModel
+	public class ResultCuvetteViewModel : CuvetteViewModelBase, IOneDimensionalResultItemViewModel, Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.IKeyedNumberFormatSelectableItem
 	{
 		private readonly object _measurementValueLock = new object();
 

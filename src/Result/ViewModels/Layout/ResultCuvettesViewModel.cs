@@ -160,7 +160,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
             }
         }
 
-        public virtual void AddResults(IEnumerable<UI.SessionModule.Result.Models.Result> results, bool updateWells)
+        public virtual void AddResults(IEnumerable<UI.SessionModule.Result.Models.Result> results, bool updateWells = true)
         {
             if (results == null)
             {

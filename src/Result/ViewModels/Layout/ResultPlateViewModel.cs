@@ -209,7 +209,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
             }
         }
 
-        public virtual void AddResults(IEnumerable<Models.Result> results, bool updateWells)
+        public virtual void AddResults(IEnumerable<Models.Result> results, bool updateWells = true)
         {
             if (results == null)
             {

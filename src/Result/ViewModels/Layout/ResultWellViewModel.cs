@@ -19,7 +19,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
     /// Per-well view model: holds this well's formatted measurement values and exposes its
     /// disabled, saturated and tooltip state.
     /// </summary>
-    public class ResultWellViewModel : WellViewModel, IOneDimensionalResultItemViewModel
+    public class ResultWellViewModel : WellViewModel, IOneDimensionalResultItemViewModel, Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.IKeyedNumberFormatSelectableItem
     {
         #region fields
 

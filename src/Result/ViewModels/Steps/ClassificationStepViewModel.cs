@@ -252,11 +252,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 {
                     // Only the field that matches MultiWavelengthType is shown. Any other type
                     // gives null.
-                    if (_parentItem.WavelengthInfo.MultiWavelengthType == WavelengthType.Emission)
+                    if (_parentItem.WavelengthInfo.MultiWavelengthType == Brimerel.MIP.Reader.Domain.WavelengthType.Emission)
                     {
                         return this.Model.EmissionWavelength;
                     }
-                    else if (_parentItem.WavelengthInfo.MultiWavelengthType == WavelengthType.Excitation)
+                    else if (_parentItem.WavelengthInfo.MultiWavelengthType == Brimerel.MIP.Reader.Domain.WavelengthType.Excitation)
                     {
                         return this.Model.ExcitationWavelength;
                     }
@@ -275,7 +275,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 {
                     if (_parentItem != null 
                         && _parentItem.WavelengthInfo != null 
-                        && _parentItem.WavelengthInfo.MultiWavelengthType == WavelengthType.Emission)
+                        && _parentItem.WavelengthInfo.MultiWavelengthType == Brimerel.MIP.Reader.Domain.WavelengthType.Emission)
                     {
                         requestRecalculation = this.Model.EmissionWavelength != value;
 
@@ -284,7 +284,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                     }
                     else if (_parentItem != null 
                              && _parentItem.WavelengthInfo != null 
-                             && _parentItem.WavelengthInfo.MultiWavelengthType == WavelengthType.Excitation)
+                             && _parentItem.WavelengthInfo.MultiWavelengthType == Brimerel.MIP.Reader.Domain.WavelengthType.Excitation)
                     {
                         requestRecalculation = this.Model.ExcitationWavelength != value;
 
@@ -921,10 +921,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         {
             // The check passes for any wavelength type that does not apply. For the type that does
             // apply, it passes only if the stored value is among the measured wavelengths.
-            return (_parentItem.WavelengthInfo.MultiWavelengthType != WavelengthType.Emission 
+            return (_parentItem.WavelengthInfo.MultiWavelengthType != Brimerel.MIP.Reader.Domain.WavelengthType.Emission 
                     || (Model.EmissionWavelength != null 
                         && Wavelengths.Contains(Model.EmissionWavelength.Value)))
-                && (_parentItem.WavelengthInfo.MultiWavelengthType != WavelengthType.Excitation 
+                && (_parentItem.WavelengthInfo.MultiWavelengthType != Brimerel.MIP.Reader.Domain.WavelengthType.Excitation 
                     || (Model.ExcitationWavelength != null 
                         && Wavelengths.Contains(Model.ExcitationWavelength.Value)));
         }

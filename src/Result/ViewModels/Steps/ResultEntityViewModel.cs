@@ -36,7 +36,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
     ///</summary>
     ///<typeparam name="T"></typeparam>
     public class ResultEntityViewModel<T> : EntityViewModel<T>, IResultEntityViewModel
-        where T : Entity
+        where T : Step
     {
         private readonly ObservableRangeCollection<Models.Result> _results;
         private readonly Timer _recalculationTimer = new Timer();

@@ -21,7 +21,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.WellGrid
 		private readonly ResultWellViewModel _well;
 
 		public ResultWellGridViewModel(MultipointResultPlateViewModel plate, ResultWellViewModel well, Guid viewId, int wellDiameterPointCount)
-			: base(viewId: viewId, isTextReadingSelectable: false, wellDiameterPointCount: wellDiameterPointCount)
+			: base(viewId: viewId, createPoints: false, wellDiameterPointCount: wellDiameterPointCount)
 		{
 			if (plate == null)
 			{

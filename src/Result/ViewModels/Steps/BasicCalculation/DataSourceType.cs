@@ -9,6 +9,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.BasicCalculation
         /// Names one of two data sources for a basic calculation.
         /// </summary>
         A, 
-        B
+        B,
+
+        /// <summary>
+        /// Second name of <see cref="A"/>.
+        /// </summary>
+        DataSourceA = A
     }
 }
