@@ -25,9 +25,10 @@ namespace Brimerel.MIP.UI.SessionModule.Commands
         {
             _sessionViewModel = sessionViewModel;
 
-            // Copy, Cut and Paste are not registered here, so those methods have no caller through
-            // this dictionary.
             AppCommands = new Dictionary<ApplicationCommandType, ICommand>();
+            AppCommands[ApplicationCommandType.Copy] = new RelayCommand(o => Copy(), o => CanCopy());
+            AppCommands[ApplicationCommandType.Cut] = new RelayCommand(o => Cut(), o => CanCut());
+            AppCommands[ApplicationCommandType.Paste] = new RelayCommand(o => Paste(), o => CanPaste());
             AppCommands[ApplicationCommandType.Stop] = new RelayCommand(o => Stop(), o => CanStop());
             AppCommands[ApplicationCommandType.Delete] = new RelayCommand(o => Delete(), o => CanDelete());
             AppCommands[ApplicationCommandType.SelectAll] = new RelayCommand(o => SelectAll(), o => CanSelectAll());

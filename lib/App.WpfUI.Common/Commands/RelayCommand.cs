@@ -106,6 +106,9 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Commands
         /// <summary>Cut.</summary>
         Cut,
 
+        /// <summary>Paste.</summary>
+        Paste,
+
         /// <summary>Delete.</summary>
         Delete,
 

@@ -117,7 +117,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             // Number is excluded from the axis transformation choices; each remaining ScaleType is
             // paired with its localized display text.
             var localizedTransformationOptions = Enum.GetValues(typeof(ScaleType))
-                .Cast<ScaleType>().Where(s => s != ScaleType.Number).ToList().Select(LocalizedScaleType).ToList();
+                .Cast<ScaleType>().Distinct().Where(s => s != ScaleType.Number).ToList().Select(LocalizedScaleType).ToList();
 
             AvailableTransformations =
                 new ObservableCollection<Tuple<ScaleType, string>>(localizedTransformationOptions);
@@ -140,7 +140,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         public ObservableCollection<Tuple<ScaleType, string>> AvailableSignalTransformations =>
             new ObservableCollection<Tuple<ScaleType, string>>(
                 Enum.GetValues(typeof(ScaleType))
-                .Cast<ScaleType>()
+                .Cast<ScaleType>().Distinct()
                 .Where(s => s != ScaleType.Number)
                 .ToList()
                 .Select(LocalizedScaleType).ToList());
