@@ -58,10 +58,9 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
         /// <summary>Gets what the shell needs to show the module's views.</summary>
         public ModuleInfo ModuleInfo { get; private set; }
 
-        /// <summary>Called by the shell after composition; marks the module initialized.</summary>
+        /// <summary>Called by the shell after composition; the module subscribes to the shell's events here.</summary>
         public virtual void Initialize()
         {
-            this.ModuleInfo.IsInitialized = true;
         }
 
         /// <summary>Whether the module's views may be closed now.</summary>
@@ -91,9 +90,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
 
         /// <summary>Gets or sets the pack URI of the module's icon.</summary>
         public string ImageSource { get; set; }
-
-        /// <summary>Gets whether the module has been initialized.</summary>
-        public bool IsInitialized { get; internal set; }
 
         /// <summary>Gets the callback that builds a view from ModuleActionParameters.Parameters (session, view id, execute).</summary>
         public Func<Session, Guid, bool, UserControl> ViewAction { get; private set; }

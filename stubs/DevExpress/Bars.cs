@@ -23,39 +23,26 @@ namespace DevExpress.Xpf.Bars
     }
 
     /// <summary>
-    /// A clickable bar item showing a glyph and its content.
+    /// A clickable bar item showing its content.
     /// </summary>
     public abstract class BarItem : ButtonBase
     {
-        /// <summary>
-        /// The item's image.
-        /// </summary>
-        public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register("Glyph", typeof(ImageSource), typeof(BarItem));
-
         private static readonly ControlTemplate ItemTemplate;
 
         static BarItem()
         {
-            var image = new FrameworkElementFactory(typeof(Image));
-            image.SetValue(Image.SourceProperty, new TemplateBindingExtension(GlyphProperty));
-            image.SetValue(MaxWidthProperty, 16.0);
-            image.SetValue(MarginProperty, new Thickness(0, 0, 4, 0));
-            var panel = new FrameworkElementFactory(typeof(StackPanel));
-            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
-            panel.AppendChild(image);
-            panel.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
             var border = new FrameworkElementFactory(typeof(Border));
             border.SetValue(Border.BackgroundProperty, Brushes.Transparent);
             border.SetValue(Border.PaddingProperty, new Thickness(4, 2, 4, 2));
             border.SetValue(Border.BorderBrushProperty, SystemColors.HighlightBrush);
             border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
-            border.AppendChild(panel);
+            border.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(BarItem), new FrameworkPropertyMetadata(typeof(BarItem)));
             ItemTemplate = new ControlTemplate(typeof(BarItem)) { VisualTree = border };
         }
 
         /// <summary>
-        /// Creates the item with the glyph-and-content template.
+        /// Creates the item with the bordered content template.
         /// </summary>
         protected BarItem()
         {
@@ -66,15 +53,6 @@ namespace DevExpress.Xpf.Bars
         /// Raised when the item is clicked.
         /// </summary>
         public event EventHandler<ItemClickEventArgs> ItemClick;
-
-        /// <summary>
-        /// The item's image.
-        /// </summary>
-        public ImageSource Glyph
-        {
-            get { return (ImageSource)this.GetValue(GlyphProperty); }
-            set { this.SetValue(GlyphProperty, value); }
-        }
 
         /// <summary>
         /// Shows or hides the item (also in menus).

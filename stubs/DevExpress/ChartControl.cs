@@ -210,9 +210,8 @@ namespace DevExpress.Xpf.Charts
 
             var ticks = scale.Ticks();
             var minor = ticks.Zip(ticks.Skip(1), (a, b) => Enumerable.Range(1, Math.Max(0, axis.MinorCount - 1)).Select(k => a + ((b - a) * k / axis.MinorCount))).SelectMany(m => m).ToList();
-            var far = axis.Alignment == AxisAlignment.Far;
-            var edge = horizontal ? (far ? this.plot.Top : this.plot.Bottom) : (far ? this.plot.Right : this.plot.Left);
-            var outward = (horizontal ? 1 : -1) * (far ? -1 : 1);
+            var edge = horizontal ? this.plot.Bottom : this.plot.Left;
+            var outward = horizontal ? 1 : -1;
             Func<double, double, Point> at = (along, across) => horizontal ? new Point(along, across) : new Point(across, along);
             Action<Pen, double, double, double> line = (pen, t, from, to) => drawingContext.DrawLine(pen, at(scale.ToPixelT(t), from), at(scale.ToPixelT(t), to));
             double start = horizontal ? this.plot.Top : this.plot.Left, end = horizontal ? this.plot.Bottom : this.plot.Right;
@@ -250,7 +249,7 @@ namespace DevExpress.Xpf.Charts
 
                 var text = this.Text(Format(axis.Label == null ? null : axis.Label.TextPattern, new SeriesPoint { Value = scale.Value(t) }, null), size, this.Foreground);
                 var anchor = at(scale.ToPixelT(t), edge + (outward * (axis.TickmarksLength + 2)));
-                var offset = horizontal ? new Vector(-text.Width / 2, far ? -text.Height : 0) : new Vector(far ? 0 : -text.Width, -text.Height / 2);
+                var offset = horizontal ? new Vector(-text.Width / 2, 0) : new Vector(-text.Width, -text.Height / 2);
                 drawingContext.PushTransform(new RotateTransform(labelStyle == null ? 0 : labelStyle.TextOrientation, anchor.X, anchor.Y));
                 drawingContext.DrawText(text, anchor + offset);
                 drawingContext.Pop();
@@ -260,7 +259,7 @@ namespace DevExpress.Xpf.Charts
             var title = this.Text(Convert.ToString(axis.Title is ContentControl ? ((ContentControl)axis.Title).Content : axis.Title, CultureInfo.CurrentCulture), 12, this.Foreground);
             var middle = at(scale.Start + (scale.Length / 2), edge + (outward * (axis.TickmarksLength + extent + 4)));
             drawingContext.PushTransform(new RotateTransform(horizontal ? 0 : -90, middle.X, middle.Y));
-            drawingContext.DrawText(title, middle + new Vector(-title.Width / 2, horizontal ? (far ? -title.Height : 0) : (far ? 0 : -title.Height)));
+            drawingContext.DrawText(title, middle + new Vector(-title.Width / 2, horizontal ? 0 : -title.Height));
             drawingContext.Pop();
         }
 

@@ -27,10 +27,7 @@ namespace DevExpress.Xpf.Charts
     public enum ConjunctionTypes
     {
         /// <summary>All must match.</summary>
-        And,
-
-        /// <summary>Any may match.</summary>
-        Or
+        And
     }
 
     /// <summary>How arguments or values are read.</summary>
@@ -47,10 +44,7 @@ namespace DevExpress.Xpf.Charts
     public enum AxisAlignment
     {
         /// <summary>Bottom or left.</summary>
-        Near,
-
-        /// <summary>Top or right.</summary>
-        Far
+        Near
     }
 
     /// <summary>Where the crosshair label is drawn.</summary>
@@ -324,7 +318,7 @@ namespace DevExpress.Xpf.Charts
         /// <summary>The logarithm base.</summary>
         public double LogarithmicBase { get; set; }
 
-        /// <summary>The side the axis is drawn on.</summary>
+        /// <summary>The side the axis is drawn on (bottom or left).</summary>
         public AxisAlignment Alignment { get; set; }
 
         /// <summary>Whether values run backwards.</summary>
@@ -530,7 +524,14 @@ namespace DevExpress.Xpf.Charts
             {
                 var argument = Members.Get(item, this.ArgumentDataMember);
                 double x, y;
-                if ((ToDouble(argument, out x) || (this.ArgumentScaleType == ScaleType.Auto && (x = index) >= 0)) && ToDouble(Members.Get(item, this.ValueDataMember), out y))
+                var hasX = ToDouble(argument, out x);
+                if (!hasX && this.ArgumentScaleType == ScaleType.Auto)
+                {
+                    x = index;
+                    hasX = true;
+                }
+
+                if (hasX && ToDouble(Members.Get(item, this.ValueDataMember), out y))
                 {
                     points.Add(new SeriesPoint { Argument = Convert.ToString(argument, CultureInfo.CurrentCulture), Value = y, X = x, Tag = item, Hint = Members.Get(item, this.ToolTipHintDataMember) ?? this.ToolTipHint });
                 }

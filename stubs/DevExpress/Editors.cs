@@ -26,17 +26,12 @@ namespace DevExpress.Xpf.Editors
     public class TextEditBase : TextBox
     {
         /// <summary>
-        /// The edited value (<see cref="BaseEdit.EditValueProperty"/>).
-        /// </summary>
-        public static readonly DependencyProperty EditValueProperty = BaseEdit.EditValueProperty;
-
-        /// <summary>
         /// The edited value; the text shows it, and typing sets it to the text.
         /// </summary>
         public object EditValue
         {
-            get { return this.GetValue(EditValueProperty); }
-            set { this.SetValue(EditValueProperty, value); }
+            get { return this.GetValue(BaseEdit.EditValueProperty); }
+            set { this.SetValue(BaseEdit.EditValueProperty, value); }
         }
 
         /// <summary>

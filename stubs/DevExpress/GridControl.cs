@@ -62,9 +62,6 @@ namespace DevExpress.Xpf.Grid
         #endregion
 
         /// <summary>
-        /// Creates an empty grid with a <see cref="TableView"/>.
-        /// </summary>
-        /// <summary>
         /// The selected rows: the bound list where one is set, else the list's own selection.
         /// </summary>
         public new IList SelectedItems
@@ -494,7 +491,7 @@ namespace DevExpress.Xpf.Grid
                 }
 
                 item.DataContext = args.MenuInfo;
-                var menuItem = new MenuItem { Header = item.Content, Visibility = item.Visibility, Icon = item.Glyph == null ? null : new Image { Source = item.Glyph, Width = 16 } };
+                var menuItem = new MenuItem { Header = item.Content, Visibility = item.Visibility };
                 var check = item as BarCheckItem;
                 menuItem.IsCheckable = check != null;
                 menuItem.IsChecked = check != null && check.IsChecked == true;
@@ -597,9 +594,18 @@ namespace DevExpress.Xpf.Grid
             this.Columns.Clear();
             foreach (var item in this.ColumnsSource ?? new object[0])
             {
-                var column = (this.ColumnGeneratorTemplate == null ? null : this.ColumnGeneratorTemplate.LoadContent() as GridColumn) ?? new GridColumn();
-                if (this.ColumnGeneratorTemplate == null)
+                // The template's root is the column, or a ContentControl holding it.
+                var content = this.ColumnGeneratorTemplate == null ? null : this.ColumnGeneratorTemplate.LoadContent();
+                var holder = content as ContentControl;
+                var column = (holder == null ? content : holder.Content) as GridColumn;
+                if (holder != null)
                 {
+                    holder.Content = null;
+                }
+
+                if (column == null)
+                {
+                    column = new GridColumn();
                     column.SetBinding(BaseColumn.FieldNameProperty, "FieldName");
                     column.SetBinding(BaseColumn.HeaderProperty, "Header");
                 }
@@ -623,7 +629,7 @@ namespace DevExpress.Xpf.Grid
             try
             {
                 var visible = this.Columns.Where(c => c.Visible)
-                    .OrderBy(c => c.Fixed == FixedStyle.Left ? 0 : c.Fixed == FixedStyle.Right ? 2 : 1)
+                    .OrderBy(c => c.Fixed == FixedStyle.Left ? 0 : 1)
                     .ThenBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex)
                     .ThenBy(c => this.Columns.IndexOf(c)).ToList();
                 foreach (var column in this.Columns)

@@ -28,10 +28,7 @@ namespace DevExpress.Xpf.Grid
         None,
 
         /// <summary>Shown before the other columns.</summary>
-        Left,
-
-        /// <summary>Shown after the other columns.</summary>
-        Right
+        Left
     }
 
     /// <summary>
@@ -431,12 +428,6 @@ namespace DevExpress.Xpf.Grid
         public object Row
         {
             get { return this.RowData.Row; }
-        }
-
-        /// <summary>The cell's value.</summary>
-        public object Value
-        {
-            get { return Members.Get(this.Row, this.Column.FieldName); }
         }
     }
 

@@ -42,7 +42,7 @@ namespace DevExpress.Xpf.Printing
         public DataTemplate DetailTemplate { get; set; }
 
         /// <summary>
-        /// Builds the document (always at once; the argument is accepted for compatibility).
+        /// Builds the document's pages, always at once, whatever the argument says.
         /// </summary>
         public void CreateDocument(bool buildPagesInBackground)
         {

@@ -330,12 +330,12 @@ namespace GongSolutions.Wpf.DragDrop
     /// <summary>
     /// The default drag handler: drags the source items (one item alone) as copy or move.
     /// </summary>
-    public class DefaultDragHandler : IDragSource
+    internal sealed class DefaultDragHandler : IDragSource
     {
         /// <summary>
         /// Puts the source items in the data and allows copy and move.
         /// </summary>
-        public virtual void StartDrag(IDragInfo dragInfo)
+        public void StartDrag(IDragInfo dragInfo)
         {
             var items = dragInfo.SourceItems.Cast<object>().ToList();
             dragInfo.Data = items.Count == 1 ? items[0] : items.Count > 1 ? items : null;
@@ -345,14 +345,14 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>
         /// Does nothing after a drop: the drop target has moved or copied the data.
         /// </summary>
-        public virtual void Dropped(IDropInfo dropInfo)
+        public void Dropped(IDropInfo dropInfo)
         {
         }
 
         /// <summary>
         /// Does nothing when a drag is cancelled.
         /// </summary>
-        public virtual void DragCancelled()
+        public void DragCancelled()
         {
         }
     }

@@ -49,37 +49,27 @@ namespace Microsoft.Practices.Prism.Events
     }
 
     /// <summary>
-    /// Identifies one subscription.
-    /// </summary>
-    public sealed class SubscriptionToken
-    {
-    }
-
-    /// <summary>
     /// An event with a payload, delivered on the publisher's thread to every subscriber.
     /// </summary>
     /// <typeparam name="TPayload">The payload type.</typeparam>
     public class CompositePresentationEvent<TPayload> : EventBase
     {
-        private readonly List<KeyValuePair<SubscriptionToken, Action<TPayload>>> subscribers = new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>();
+        private readonly List<Action<TPayload>> subscribers = new List<Action<TPayload>>();
 
         /// <summary>
         /// Adds a subscriber.
         /// </summary>
-        public SubscriptionToken Subscribe(Action<TPayload> action)
+        public void Subscribe(Action<TPayload> action)
         {
             if (action == null)
             {
                 throw new ArgumentNullException("action");
             }
 
-            var token = new SubscriptionToken();
             lock (this.subscribers)
             {
-                this.subscribers.Add(new KeyValuePair<SubscriptionToken, Action<TPayload>>(token, action));
+                this.subscribers.Add(action);
             }
-
-            return token;
         }
 
         /// <summary>
@@ -89,7 +79,7 @@ namespace Microsoft.Practices.Prism.Events
         {
             lock (this.subscribers)
             {
-                int index = this.subscribers.FindIndex(s => s.Value.Equals(action));
+                int index = this.subscribers.FindIndex(s => s.Equals(action));
                 if (index >= 0)
                 {
                     this.subscribers.RemoveAt(index);
@@ -102,7 +92,7 @@ namespace Microsoft.Practices.Prism.Events
         /// </summary>
         public void Publish(TPayload payload)
         {
-            KeyValuePair<SubscriptionToken, Action<TPayload>>[] current;
+            Action<TPayload>[] current;
             lock (this.subscribers)
             {
                 current = this.subscribers.ToArray();
@@ -110,7 +100,7 @@ namespace Microsoft.Practices.Prism.Events
 
             foreach (var subscriber in current)
             {
-                subscriber.Value(payload);
+                subscriber(payload);
             }
         }
     }

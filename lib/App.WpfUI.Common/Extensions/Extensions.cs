@@ -1,5 +1,6 @@
 namespace Brimerel.MIP.UI.App.WpfUI.Common.Extensions
 {
+    using System;
     using System.Globalization;
     using System.Linq;
 
@@ -11,33 +12,34 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Extensions
         /// <summary>Digits before the decimal point (at least 1).</summary>
         public static int GetNumberOfIntegralDigits(this decimal value)
         {
-            return GetNumberOfIntegralDigits(value.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            return Math.Max(1, decimal.Truncate(Math.Abs(value)).ToString(CultureInfo.InvariantCulture).TrimStart('0').Length);
         }
 
         /// <summary>Significant digits after the decimal point.</summary>
         public static int GetNumberOfFractionalDigits(this decimal value)
         {
-            return GetNumberOfFractionalDigits(value.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            var text = value.ToString(CultureInfo.InvariantCulture);
+            var point = text.IndexOf('.');
+            return point < 0 ? 0 : text.Substring(point + 1).TrimEnd('0').Length;
         }
 
-        /// <summary>Digits before the decimal separator of a number written in the culture.</summary>
+        /// <summary>Digits before the decimal separator of a number written in the culture (at least 1).</summary>
         public static int GetNumberOfIntegralDigits(this string value, CultureInfo culture)
         {
-            var integral = Split(value, culture)[0].TrimStart('0');
-            return integral.Count(char.IsDigit) == 0 ? 1 : integral.Count(char.IsDigit);
+            return Math.Max(1, Split(value, culture)[0].TrimStart('-', '+', '0').Count(char.IsDigit));
         }
 
-        /// <summary>Significant digits after the decimal separator of a number written in the culture.</summary>
+        /// <summary>Digits after the decimal separator of a number written in the culture, trailing zeros included.</summary>
         public static int GetNumberOfFractionalDigits(this string value, CultureInfo culture)
         {
             var parts = Split(value, culture);
-            return parts.Length < 2 ? 0 : parts[1].TrimEnd('0').Count(char.IsDigit);
+            return parts.Length < 2 ? 0 : parts[1].Count(char.IsDigit);
         }
 
         private static string[] Split(string value, CultureInfo culture)
         {
             var text = (value ?? string.Empty).Trim().Replace(culture.NumberFormat.NumberGroupSeparator, string.Empty);
-            return text.Split(new[] { culture.NumberFormat.NumberDecimalSeparator }, System.StringSplitOptions.None);
+            return text.Split(new[] { culture.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None);
         }
     }
 }

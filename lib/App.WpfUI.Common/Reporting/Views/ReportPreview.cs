@@ -51,10 +51,8 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Reporting.Views
 
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xps");
             File.WriteAllBytes(path, document);
-            using (var xps = new XpsDocument(path, FileAccess.Read))
-            {
-                return xps.GetFixedDocumentSequence();
-            }
+            // The package stays open: the viewer reads the pages from it as they are shown.
+            return new XpsDocument(path, FileAccess.Read).GetFixedDocumentSequence();
         }
     }
 }

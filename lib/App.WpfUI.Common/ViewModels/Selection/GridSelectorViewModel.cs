@@ -24,7 +24,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
         protected bool _isSelectingFromHeader;
 
         private readonly RangeHandlingObservableCollection<ISelectableItem> selectedItems = new RangeHandlingObservableCollection<ISelectableItem>();
-        private ISelectableItem startItem;
         private int selecting;
         private int horizontalSelectionSize;
         private int verticalSelectionSize;
@@ -39,10 +38,9 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
         {
             this.Identifier = Guid.NewGuid();
             this.UseHeaders = useHeaders;
-            this.RowHeaderSelector = new HeaderSelectorViewModel(HeaderType.Row, this);
-            this.ColumnHeaderSelector = new HeaderSelectorViewModel(HeaderType.Column, this);
+            this.RowHeaderSelector = new HeaderSelectorViewModel(this);
+            this.ColumnHeaderSelector = new HeaderSelectorViewModel(this);
             this.SetMouseButtonCommand = new RelayCommand(this.SetMouseButton);
-            this.SetStartItemCommand = new RelayCommand(o => this.SetStartItem(o as ISelectableItem));
             this.SetEndItemCommand = new RelayCommand(o => this.SetEndItem(o as ISelectableItem));
         }
 
@@ -116,13 +114,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             set { this.SetAndNotifyPropertyValue(ref this.verticalSelectionSize, value, () => this.VerticalSelectionSize); }
         }
 
-        /// <summary>Gets the number of separate selection blocks.</summary>
-        public int SelectionBlockCount
-        {
-            get { return this.Get<int>(); }
-            private set { this.Set(value); }
-        }
-
         /// <summary>Gets or sets whether every item is selected; setting selects all or clears.</summary>
         public bool IsAllSelected
         {
@@ -193,10 +184,7 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
         /// <summary>Gets the command taking <see cref="MouseArguments"/>.</summary>
         public ICommand SetMouseButtonCommand { get; private set; }
 
-        /// <summary>Gets the command taking the item a drag starts on.</summary>
-        public ICommand SetStartItemCommand { get; private set; }
-
-        /// <summary>Gets the command taking the item a drag or click ends on.</summary>
+        /// <summary>Gets the command taking the clicked item: selects it (with Ctrl, adds it).</summary>
         public ICommand SetEndItemCommand { get; private set; }
 
         #endregion
@@ -441,11 +429,10 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             }
         }
 
-        /// <summary>Counts the separate selection blocks.</summary>
+        /// <summary>Finds whether the selection blocks lie apart (<see cref="NonAdjacentSelection"/>).</summary>
         protected void UpdateSelectionBlockCount()
         {
             var blocks = this.SelectedItems.Select(i => i.SelectionBlock).Distinct().ToList();
-            this.SelectionBlockCount = blocks.Count;
             this.NonAdjacentSelection = blocks.Count > 1 && blocks.Any(b => !blocks.Any(o => o != b && Rectangle.Inflate(o, 1, 1).IntersectsWith(b)));
         }
 
@@ -538,12 +525,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             }
         }
 
-        private void SetStartItem(ISelectableItem item)
-        {
-            this.startItem = item;
-            this.LeftMouseButtonSelecting = item != null;
-        }
-
         private void SetEndItem(ISelectableItem endItem)
         {
             if (endItem == null)
@@ -551,30 +532,22 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
                 return;
             }
 
-            var start = this.startItem ?? endItem;
-            this.startItem = null;
             this.LeftMouseButtonSelecting = false;
-            var block = Rectangle.FromLTRB(
-                Math.Min(start.Column, endItem.Column),
-                Math.Min(start.Row, endItem.Row),
-                Math.Max(start.Column, endItem.Column) + 1,
-                Math.Max(start.Row, endItem.Row) + 1);
+            var block = new Rectangle(endItem.Column, endItem.Row, 1, 1);
             if (!this.CanSelectBlock(block))
             {
                 return;
             }
 
             var ctrl = this.IsCtrlPressed;
-            this.OnSelectionStarting(start, ctrl);
+            this.OnSelectionStarting(endItem, ctrl);
             try
             {
                 this.StartSelecting();
-                var direction = (endItem.Row < start.Row ? (endItem.Column < start.Column ? SelectionDirection.TopLeft : SelectionDirection.TopRight)
-                                                          : (endItem.Column < start.Column ? SelectionDirection.BottomLeft : SelectionDirection.BottomRight));
-                this.SelectionDirection = direction;
+                this.SelectionDirection = SelectionDirection.BottomRight;
                 if (!ctrl || this.SelectedItems.Count == 0)
                 {
-                    this.StartingSelectionDirection = direction;
+                    this.StartingSelectionDirection = SelectionDirection.BottomRight;
                     this.selectedItems.Clear();
                 }
 

@@ -3,25 +3,18 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Windows.Input;
-    using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
 
     /// <summary>
-    /// The row or column headers of a grid; clicking one selects its items.
+    /// The row or column headers of a grid.
     /// </summary>
     public class HeaderSelectorViewModel : NotifyBase
     {
         /// <summary>Creates the selector of a grid's row or column headers.</summary>
-        public HeaderSelectorViewModel(HeaderType type, GridSelectorViewModel grid)
+        public HeaderSelectorViewModel(GridSelectorViewModel grid)
         {
-            this.Type = type;
             this.Grid = grid;
             this.Headers = new ObservableCollection<IHeaderViewModel>();
-            this.SelectHeaderCommand = new RelayCommand(this.SelectHeader, o => o is IHeaderViewModel);
         }
-
-        /// <summary>Gets whether these are row or column headers.</summary>
-        public HeaderType Type { get; private set; }
 
         /// <summary>Gets the grid.</summary>
         public GridSelectorViewModel Grid { get; private set; }
@@ -34,9 +27,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
         {
             get { return this.Headers.Where(h => h.IsSelected).ToList(); }
         }
-
-        /// <summary>Gets the command that selects the items of the header given as parameter.</summary>
-        public ICommand SelectHeaderCommand { get; private set; }
 
         /// <summary>Gets or sets whether the left button is down on a header.</summary>
         public bool LeftMouseButtonDown
@@ -57,13 +47,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
         {
             get { return this.Get<bool>(); }
             set { this.Set(value); }
-        }
-
-        private void SelectHeader(object parameter)
-        {
-            var header = (IHeaderViewModel)parameter;
-            this.Grid.OnHeaderSelectionStarting(header, this.Grid.IsCtrlPressed);
-            this.Grid.OnHeaderSelectionEnding(new List<IHeaderViewModel> { header }, this.Type);
         }
     }
 

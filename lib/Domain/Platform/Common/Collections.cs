@@ -54,7 +54,7 @@ namespace Brimerel.MIP.Platform.Common
         {
             foreach (var item in items.ToList())
             {
-                this.Items.Add(item);
+                this.Items.Insert(this.GetInsertIndex(item), item);
             }
 
             this.NotifyReset();
@@ -74,7 +74,7 @@ namespace Brimerel.MIP.Platform.Common
         /// <summary>Adds an item without notification.</summary>
         public void AddWithoutNotify(T item)
         {
-            this.Items.Add(item);
+            this.Items.Insert(this.GetInsertIndex(item), item);
         }
 
         /// <summary>Removes all items without notification.</summary>
@@ -89,6 +89,12 @@ namespace Brimerel.MIP.Platform.Common
             this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>Returns where an added item goes: at the end.</summary>
+        protected virtual int GetInsertIndex(T item)
+        {
+            return this.Count;
         }
 
         void IRangeHandlingObservableCollection.AddRange(IEnumerable items)
@@ -122,8 +128,14 @@ namespace Brimerel.MIP.Platform.Common
             this.keySelector = keySelector;
         }
 
-        /// <summary>Inserts the item at its sorted position (after equal keys).</summary>
+        /// <summary>Inserts the item at its sorted position, whatever index is asked.</summary>
         protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(this.GetInsertIndex(item), item);
+        }
+
+        /// <summary>Returns the sorted position of the item (after equal keys).</summary>
+        protected override int GetInsertIndex(T item)
         {
             var key = this.keySelector(item);
             var comparer = Comparer<TKey>.Default;
@@ -133,7 +145,7 @@ namespace Brimerel.MIP.Platform.Common
                 position++;
             }
 
-            base.InsertItem(position, item);
+            return position;
         }
     }
 

@@ -17,7 +17,7 @@ namespace Brimerel.MIP.Platform.Common
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Raises <see cref="PropertyChanged"/> for the named property.</summary>
-        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             var handler = this.PropertyChanged;
             if (handler != null)

@@ -53,6 +53,8 @@ namespace Brimerel.MIP.Platform.Domain
     /// </summary>
     public interface ILoginFacade : IFacade
     {
+        /// <summary>Checks the credentials; returns the user they belong to, or null when they are not accepted.</summary>
+        User Authenticate(string userName, string password);
     }
 
     /// <summary>
@@ -117,12 +119,8 @@ namespace Brimerel.MIP.Platform.Domain
     {
         /// <summary>Debugging detail.</summary>
         Debug,
-        /// <summary>Information.</summary>
-        Info,
         /// <summary>A warning.</summary>
         Warning,
-        /// <summary>An error.</summary>
-        Error,
     }
 
     /// <summary>

@@ -81,11 +81,7 @@ namespace Brimerel.MIP.Platform.Domain
                     return true;
                 }
             }
-            catch (SmtpException)
-            {
-                return false;
-            }
-            catch (FormatException)
+            catch (Exception e) when (e is SmtpException || e is FormatException || e is ArgumentException || e is InvalidOperationException)
             {
                 return false;
             }

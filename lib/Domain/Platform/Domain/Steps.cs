@@ -51,11 +51,24 @@ namespace Brimerel.MIP.Platform.Domain
             }
         }
 
-        /// <summary>Gets the result fields that this step produces.</summary>
+        /// <summary>Gets the result fields that this step produces: its value, and the statistics or concentration of the steps that compute them.</summary>
         [XmlIgnore]
-        public virtual List<ResultField> ResultFields
+        public List<ResultField> ResultFields
         {
-            get { return new List<ResultField>(); }
+            get
+            {
+                var fields = new List<ResultField> { ResultField.NoField };
+                if (this.Type == StepType.ResultStatistics)
+                {
+                    fields.AddRange(new[] { ResultField.Average, ResultField.SD, ResultField.CV });
+                }
+                else if (this.Type == StepType.ResultStandardCurve || this.Type == StepType.ResultDoseResponse)
+                {
+                    fields.Add(ResultField.Concentration);
+                }
+
+                return fields;
+            }
         }
 
         /// <summary>Returns whether this is a protocol step.</summary>
@@ -111,7 +124,7 @@ namespace Brimerel.MIP.Platform.Domain
         }
 
         /// <summary>Returns the measurement technology of this step or of its measurement ancestor.</summary>
-        public virtual MeasurementSuperTechnologyType GetTechnologyType()
+        public MeasurementSuperTechnologyType GetTechnologyType()
         {
             var step = this.GetMeasurementStepTypeAncestor();
             return step != null ? step.Type.GetTechnologyType() : MeasurementSuperTechnologyType.None;

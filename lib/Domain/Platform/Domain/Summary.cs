@@ -182,7 +182,5 @@ namespace Brimerel.MIP.Platform.Domain
     {
         /// <summary>Not a summary node.</summary>
         None,
-        /// <summary>The summary.</summary>
-        Summary,
     }
 }

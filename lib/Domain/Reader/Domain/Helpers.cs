@@ -118,13 +118,13 @@ namespace Brimerel.MIP.Reader.Domain
         /// <summary>Returns the product key of an instrument model, used to choose its facades.</summary>
         public static string GetProduct(InstrumentType instrumentType)
         {
-            return instrumentType == null ? string.Empty : (instrumentType.Identifier ?? string.Empty).Replace("&", string.Empty);
+            return instrumentType == null ? string.Empty : instrumentType.Identifier ?? string.Empty;
         }
 
         /// <summary>Returns whether the model belongs to the Ascent family.</summary>
         public static bool IsAscentFamily(InstrumentType instrumentType)
         {
-            return instrumentType != null && GetProduct(instrumentType).StartsWith("Ascent", StringComparison.OrdinalIgnoreCase);
+            return GetProduct(instrumentType).StartsWith("Ascent", StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -10,11 +10,13 @@ namespace Brimerel.MIP.Reader.Domain
     /// <summary>Writes optional time spans as XML text, which the XML serializer cannot do itself.</summary>
     internal static class XmlTime
     {
+        /// <summary>Returns the time as XML duration text, or null.</summary>
         public static string Write(TimeSpan? value)
         {
             return value.HasValue ? XmlConvert.ToString(value.Value) : null;
         }
 
+        /// <summary>Reads XML duration text; null or empty gives null.</summary>
         public static TimeSpan? Read(string text)
         {
             return string.IsNullOrEmpty(text) ? (TimeSpan?)null : XmlConvert.ToTimeSpan(text);

@@ -111,10 +111,10 @@ namespace Brimerel.MIP.Reader.Domain
             set { this.dataSourceStep = value; this.DataSourceStepId = value != null ? value.Id : (Guid?)null; }
         }
 
-        /// <summary>Returns the pattern valid variable names of a step type match: a letter, then letters, digits or underscores.</summary>
+        /// <summary>Returns the pattern valid variable names match: a letter, then letters, digits or underscores.</summary>
         public Regex GetNameRegex(StepType stepType)
         {
-            return new Regex(stepType == StepType.CustomFormula ? "[A-Za-z][A-Za-z0-9_]*" : "[A-Za-z][A-Za-z0-9]*");
+            return new Regex("[A-Za-z][A-Za-z0-9_]*");
         }
 
         /// <summary>Joins the data source again after the session was read.</summary>
