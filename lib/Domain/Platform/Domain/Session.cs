@@ -96,6 +96,7 @@ namespace Brimerel.MIP.Platform.Domain
             this.ExecutionLogs = new List<ExecutionLog>();
             this.AuditTrails = new List<AuditTrailSession>();
             this.Signatures = new List<SessionSignature>();
+            this.MeasurementValues = new List<Reader.ResultDataStructures.MeasurementData>();
         }
 
         /// <summary>Gets or sets the name (the file name).</summary>
@@ -146,6 +147,9 @@ namespace Brimerel.MIP.Platform.Domain
 
         /// <summary>Gets or sets the signatures.</summary>
         public List<SessionSignature> Signatures { get; set; }
+
+        /// <summary>Gets or sets the raw values measured by the run.</summary>
+        public List<Reader.ResultDataStructures.MeasurementData> MeasurementValues { get; set; }
 
         /// <summary>Gets or sets the view settings kept with the session (see <c>GetXmlData</c>).</summary>
         public string XmlData { get; set; }

@@ -142,6 +142,50 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         bool Saturation { get; }
     }
 
+    /// <summary>One measured value of a run, kept with the session (<see cref="Session.MeasurementValues"/>).</summary>
+    [Serializable]
+    public class MeasurementData : IMeasurementData
+    {
+        /// <summary>Gets or sets the result identifier.</summary>
+        public Guid ResultId { get; set; }
+
+        /// <summary>Gets or sets the measurement step.</summary>
+        public Guid StepID { get; set; }
+
+        /// <summary>Gets or sets the plate.</summary>
+        public Guid PlateId { get; set; }
+
+        /// <summary>Gets or sets the well column.</summary>
+        public int WellX { get; set; }
+
+        /// <summary>Gets or sets the well row.</summary>
+        public int WellY { get; set; }
+
+        /// <summary>Gets or sets the point column inside the well.</summary>
+        public int WellPointX { get; set; }
+
+        /// <summary>Gets or sets the point row inside the well.</summary>
+        public int WellPointY { get; set; }
+
+        /// <summary>Gets or sets the zero based kinetic iteration.</summary>
+        public int Iteration { get; set; }
+
+        /// <summary>Gets or sets the excitation wavelength.</summary>
+        public int ExcitationWavelength { get; set; }
+
+        /// <summary>Gets or sets the emission wavelength.</summary>
+        public int EmissionWavelength { get; set; }
+
+        /// <summary>Gets or sets the measured value.</summary>
+        public double MeasurementValue { get; set; }
+
+        /// <summary>Gets or sets the time from the start of the run in milliseconds.</summary>
+        public double RelativeMeasurementTime { get; set; }
+
+        /// <summary>Gets or sets whether the detector saturated.</summary>
+        public bool Saturation { get; set; }
+    }
+
     /// <summary>One node of the result tree: a step and its calculation.</summary>
     public class ResultTreeNode
     {
