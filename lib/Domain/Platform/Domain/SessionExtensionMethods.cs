@@ -71,10 +71,10 @@ namespace Brimerel.MIP.Platform.Domain
             return session;
         }
 
-        /// <summary>Returns the path the session was read from or last saved to.</summary>
+        /// <summary>Returns the path the session was read from or last saved to; null for no session (one that could not be read).</summary>
         public static string GetLoadedPath(this Session session)
         {
-            return session.LoadedPath;
+            return session != null ? session.LoadedPath : null;
         }
 
         /// <summary>Sets the path the session is saved to.</summary>
