@@ -184,6 +184,9 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
 
         /// <summary>Gets or sets whether the detector saturated.</summary>
         public bool Saturation { get; set; }
+
+        /// <summary>Gets or sets whether the user left the value out of the results (kept with the session).</summary>
+        public bool Disabled { get; set; }
     }
 
     /// <summary>One node of the result tree: a step and its calculation.</summary>
