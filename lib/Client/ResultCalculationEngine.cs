@@ -37,7 +37,7 @@ namespace Brimerel.MIP.UI.Client
         #region Results
 
         /// <summary>
-        /// Calculates the results of the session: one tree per measurement step with data, a node per
+        /// Calculates the results of the session: one tree per protocol step with measured values, a node per
         /// result step under it. Every step is calculated from the current data; with
         /// <paramref name="bypassCalculation"/> the last tree of the session is returned when there is one.
         /// </summary>
@@ -54,7 +54,7 @@ namespace Brimerel.MIP.UI.Client
                 var context = new ResultCalculationContext(session, this.DisabledIdsOf(session));
                 tree = new ResultTree();
                 var measured = new HashSet<Guid>((session.MeasurementValues ?? new List<MeasurementData>()).Select(v => v.StepID));
-                foreach (var step in session.Protocol.ProtocolSteps.Where(s => s.IsMeasurementStep() && measured.Contains(s.Id)))
+                foreach (var step in session.Protocol.ProtocolSteps.Where(s => measured.Contains(s.Id)))
                 {
                     tree.Roots.Add(this.BuildNode(session, context, step));
                 }

@@ -130,13 +130,18 @@ namespace Brimerel.MIP.UI.Client
                 var points = saved
                     ? standardCurve.SavedCurve.CurvePoints.Select(p => Tuple.Create((double)p.XValue, (double)p.YValue)).ToList()
                     : standards.Where(ResultRows.IsUsable).Select(r => Tuple.Create((double)r.Sample.Concentration, ResultRows.ValueOf(r))).ToList();
-                var curve = new FittedCurve(step.XAxisTransformation == ScaleType.Logarithmic, step.YAxisTransformation == ScaleType.Logarithmic);
+                // The axis transformations are fitted in for a line (a log-log line); the logistic and
+                // other models carry their own shape and only draw on the chosen axes.
+                var logX = step.XAxisTransformation == ScaleType.Logarithmic;
+                var logY = step.YAxisTransformation == ScaleType.Logarithmic;
+                var linear = fitType.Value == CurveFitTypes.Linear;
+                var curve = new FittedCurve(linear && logX, linear && logY, logX);
                 var graph = new GraphData
                 {
-                    LogXWarning = curve.LogX && points.Any(p => p.Item1 <= 0),
-                    LogYWarning = curve.LogY && points.Any(p => p.Item2 <= 0)
+                    LogXWarning = logX && points.Any(p => p.Item1 <= 0),
+                    LogYWarning = logY && points.Any(p => p.Item2 <= 0)
                 };
-                points = points.Where(p => (!curve.LogX || p.Item1 > 0) && (!curve.LogY || p.Item2 > 0)).ToList();
+                points = points.Where(p => (!logX || p.Item1 > 0) && (!logY || p.Item2 > 0)).ToList();
                 double? lower = null;
                 double? upper = null;
                 if (step.HasFixedLowerLimit == true && points.Count > 0)
@@ -169,7 +174,7 @@ namespace Brimerel.MIP.UI.Client
                 curve.MinY = averages.Min(p => p.Item2);
                 curve.MaxY = averages.Max(p => p.Item2);
                 graph.InterpolationCurve = curve.Points(curve.MinX, curve.MaxX);
-                graph.ExtrapolationCurve = curve.LogX
+                graph.ExtrapolationCurve = curve.LogSpacing
                     ? curve.Points(curve.MinX / 2, curve.MaxX * 2)
                     : curve.Points(curve.MinX >= 0 ? Math.Max(0, curve.MinX - ((curve.MaxX - curve.MinX) * 0.2)) : curve.MinX - ((curve.MaxX - curve.MinX) * 0.2), curve.MaxX + ((curve.MaxX - curve.MinX) * 0.2));
                 calculation.CurveFits[group.Id] = curve.Fit;
@@ -233,11 +238,14 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>A fit in (possibly logarithmic) axis space, read back in measured units.</summary>
         private class FittedCurve
         {
-            public FittedCurve(bool logX, bool logY)
+            public FittedCurve(bool logX, bool logY, bool logSpacing)
             {
                 this.LogX = logX;
                 this.LogY = logY;
+                this.LogSpacing = logSpacing;
             }
+
+            public bool LogSpacing { get; private set; }
 
             public bool LogX { get; private set; }
 
@@ -279,7 +287,7 @@ namespace Brimerel.MIP.UI.Client
                 var points = new double[2, Count];
                 for (var i = 0; i < Count; i++)
                 {
-                    var x = this.LogX ? from * Math.Pow(to / from, i / (Count - 1.0)) : from + ((to - from) * i / (Count - 1.0));
+                    var x = this.LogSpacing && from > 0 ? from * Math.Pow(to / from, i / (Count - 1.0)) : from + ((to - from) * i / (Count - 1.0));
                     points[0, i] = x;
                     points[1, i] = this.Response(x);
                 }

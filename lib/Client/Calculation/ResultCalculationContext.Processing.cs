@@ -277,7 +277,7 @@ namespace Brimerel.MIP.UI.Client
                 return;
             }
 
-            var variables = (step.Variables ?? new List<FormulaVariable>()).ToDictionary(v => v.Name ?? string.Empty, StringComparer.OrdinalIgnoreCase);
+            var variables = (step.Variables ?? new List<FormulaVariable>()).GroupBy(v => v.Name ?? string.Empty, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
             foreach (var row in ResultRows.InGroups(rows, step.SampleGroups))
             {
                 double value;
