@@ -43,7 +43,7 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>Calculates mean, SD and CV of each sample's enabled replicates.</summary>
         private void Statistics(Calculation calculation, List<ResultRow> rows)
         {
-            calculation.Item.ResultDataType = ResultDataType.Calculated | ResultDataType.Aggregated;
+            calculation.Item.ResultDataType = ResultDataType.Aggregated | ResultDataType.Plate;
             foreach (var group in BySample(rows))
             {
                 var first = group.First();

@@ -93,7 +93,7 @@ namespace Brimerel.MIP.UI.Client
         private ICalculation CalculateResultStep(Step step, ICalculation parent)
         {
             var calculation = CreateCalculation(step, parent != null ? parent.Item : null);
-            calculation.Item.ResultDataType = ResultDataType.Calculated;
+            calculation.Item.ResultDataType = ResultDataType.Result;
             if (parent == null)
             {
                 calculation.AddError("Parent", "The step has no data to calculate from.");
