@@ -21,7 +21,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     /// </summary>
     public class RibbonHandlerTests
     {
-        /// <summary>The domain step that the step managers behind the facade make for each kind the ribbons offer.</summary>
+        /// <summary>The domain step that the step managers make for each kind the ribbons offer.</summary>
         private static readonly Dictionary<StepType, Func<Step>> Steps = new Dictionary<StepType, Func<Step>>
         {
             { StepType.AbsorbanceEndpointMeasurement, () => new PhotometricFilterMeasurementStep() },
@@ -61,40 +61,25 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             { StepType.ResultGraph, () => new GraphStep() },
         };
 
-        /// <summary>Result steps whose view models hold WPF types that Mono can't load: the result manager here does not offer them.</summary>
+        /// <summary>Result steps whose view models hold WPF types that Mono can't load: their buttons are not pressed here.</summary>
         private static readonly StepType[] CurveFits = { StepType.ResultStandardCurve, StepType.ResultDoseResponse };
 
-        private readonly Session session = new Session { Instrument = new Instrument() };
+        /// <summary>Result steps that need kinetic, spectral or multipoint data: the result manager does not offer them under an absorbance endpoint.</summary>
+        private static readonly StepType[] ReductionsOfOtherData = { StepType.ResultKinetics, StepType.ResultSpectral, StepType.ResultMultipoint };
+
+        private readonly Session session = new Session { Instrument = ProtocolRulesTests.AlphaReader() };
         private readonly Mock<ISessionFacade> facade = new Mock<ISessionFacade> { DefaultValue = DefaultValue.Mock };
-        private readonly Mock<IProtocolRules> rules = new Mock<IProtocolRules> { DefaultValue = DefaultValue.Mock };
-        private readonly Mock<IStepManager> steps = new Mock<IStepManager>();
         private readonly Mock<ISessionExecutor> executor = new Mock<ISessionExecutor>();
         private readonly ProtocolTreeManager protocolTree;
 
         /// <summary>
-        /// Sets up a session whose rules offer every kind and whose step managers add every step asked for:
-        /// a kinetic loop takes any step but a loop, other steps take none, the protocol takes all.
+        /// Sets up a session on a multimode reader with a dispenser whose facade hands out the real rules and step managers
+        /// (the facade itself is a stand-in).
         /// </summary>
         public RibbonHandlerTests()
         {
-            var protocol = this.session.Protocol;
             this.session.PlateLayout.DefaultPlateTemplate = new PlateTemplate { Name = "96", WellCountX = 12, WellCountY = 8 };
-            this.rules.Setup(r => r.GetAvailableStepTypes()).Returns(Steps.Keys);
-            this.rules.Setup(r => r.CurrentSession).Returns(this.session);
-            this.steps.Setup(m => m.CanHaveAsChild(It.IsAny<StepType>(), It.IsAny<Guid>())).Returns((StepType t, Guid p) =>
-            {
-                var parent = protocol.ProtocolSteps.FirstOrDefault(s => s.Id == p);
-                return parent == null || (parent is KineticLoopStep && t != StepType.KineticLoop);
-            });
-            this.steps.Setup(m => m.AddStep(It.IsAny<StepType>(), It.IsAny<string>(), It.IsAny<Guid>(), Guid.Empty))
-                .Returns((StepType t, string n, Guid p, Guid s) => Add(protocol.ProtocolSteps, t, n, p));
-            var results = new Mock<IResultManager>();
-            results.Setup(m => m.CanHaveAsChild(It.IsAny<StepType>(), It.IsAny<Guid>())).Returns(true);
-            results.Setup(m => m.GetAllowedResultSteps(null)).Returns(Steps.Keys.Except(CurveFits));
-            results.Setup(m => m.AddStep(It.IsAny<StepType>(), It.IsAny<string>(), It.IsAny<Guid>())).Returns((StepType t, string n, Guid p) => Add(protocol.ResultSteps, t, n, p));
-            this.facade.Setup(f => f.GetProtocolRules(this.session)).Returns(this.rules.Object);
-            this.facade.Setup(f => f.GetProtocolManager(protocol, this.rules.Object)).Returns(this.steps.Object);
-            this.facade.Setup(f => f.GetResultManager(protocol, It.IsAny<IResultRules>())).Returns(results.Object);
+            ProtocolRulesTests.HandOutRealRulesAndManagers(this.facade, this.session);
             this.executor.Setup(e => e.CanAddProtocolSteps()).Returns(true);
             this.protocolTree = new ProtocolTreeManager(this.session, this.facade.Object, new EventAggregator(), this.executor.Object, Guid.NewGuid());
             this.protocolTree.CreateTree();
@@ -107,6 +92,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Execute(this.protocolTree.RootNode.Ribbon.Pages.Single().Groups.SelectMany(g => g.Commands));
 
             Assert.Equal(Steps.Keys.Where(t => Steps[t]() is ProtocolStep).OrderBy(t => t), this.session.Protocol.ProtocolSteps.Select(s => s.Type).OrderBy(t => t));
+            Assert.All(this.session.Protocol.ProtocolSteps, s => Assert.IsType(Steps[s.Type]().GetType(), s));
             Assert.Equal(this.session.Protocol.ProtocolSteps.Select(s => s.Id), this.protocolTree.RootNode.Children.Select(n => n.Id));
         }
 
@@ -120,25 +106,26 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             root.Children[0].Children[0].IsSelected = true;
             this.Click("Pause");
             this.Click("KineticLoop");
+            this.Click("RunPlateOut");
 
-            Assert.Equal(new[] { typeof(KineticLoopViewModel), typeof(KineticLoopViewModel) }, root.Children.Select(n => n.GetType()));
+            Assert.Equal(new[] { typeof(KineticLoopViewModel), typeof(KineticLoopViewModel), typeof(PlateOutViewModel) }, root.Children.Select(n => n.GetType()));
             Assert.Equal(new[] { typeof(ShakeViewModel), typeof(PauseViewModel) }, root.Children[0].Children.Select(n => n.GetType()));
-            this.steps.Setup(m => m.CanHaveAsChild(It.IsAny<StepType>(), It.IsAny<Guid>())).Returns(false);
-            Assert.Throws<InvalidOperationException>(() => this.Click("Pause"));
+            Assert.Equal(new[] { 0, 1 }, root.Children[0].Children.Select(n => this.session.Protocol.GetProtocolStep(n.Id).OrderNumber));
         }
 
         [Fact]
-        public void TheRulesPickTheAbsorbanceKindAndHideWhatTheyLackAndABusySessionTakesNoSteps()
+        public void TheRulesOfAnAbsorbanceReaderHideWhatItLacksAndABusySessionTakesNoSteps()
         {
-            this.rules.Setup(r => r.GetAvailableStepTypes()).Returns(new[] { StepType.AbsorbanceSpectrumCuvetteMeasurement });
+            this.session.Instrument = new Instrument { InstrumentType = new InstrumentType { ProductId = 357 } };
             this.protocolTree.Update(this.session);
             var groups = this.protocolTree.RootNode.Ribbon.Pages.Single().Groups;
 
             Assert.Equal(new[] { "Absorbance", "Control", "Actions" }, groups.Where(g => g.IsVisible).Select(g => g.GroupType.ToString()));
-            var shown = groups.SelectMany(g => g.Commands).Where(c => c.IsVisible).Select(c => c.Style);
-            Assert.Equal(new[] { "BarButtonItemAbsorbanceMeasurementStyle", "BarButtonItemAbsorbanceSpectrumStyle" }, shown);
+            var shown = groups.SelectMany(g => g.Commands).Where(c => c.IsVisible).Select(c => c.Style).ToList();
+            Assert.Contains("BarButtonItemAbsorbanceSpectrumStyle", shown);
+            Assert.DoesNotContain("BarButtonItemDispenseStyle", shown);
             this.Click("AbsorbanceMeasurement");
-            Assert.IsType<PhotometricSpectrumViewModel>(this.protocolTree.RootNode.Children.Single());
+            Assert.IsType<PhotometricMeasurementViewModel>(this.protocolTree.RootNode.Children.Single());
             this.executor.Setup(e => e.CanAddProtocolSteps()).Returns(false);
             Execute(groups.SelectMany(g => g.Commands));
             Assert.Single(this.session.Protocol.ProtocolSteps);
@@ -147,11 +134,14 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         [Fact]
         public void EveryResultRibbonButtonTheManagerAllowsAddsAStepAndItsNodeButNotWhileTheSessionIsLocked()
         {
+            this.Click("AbsorbanceMeasurement");
             var execution = new Mock<IExecutionFacade> { DefaultValue = DefaultValue.Mock };
             var resultTree = new ResultTreeManager(this.session, this.facade.Object, execution.Object, new EventAggregator(), this.protocolTree, null, this.executor.Object, Guid.NewGuid(), null, null);
             resultTree.CreateTree();
             resultTree.Update(this.session);
-            var buttons = resultTree.RootNode.Ribbon.Pages.SelectMany(p => p.Groups).SelectMany(g => g.Commands).ToList();
+            resultTree.RootNode.Children.Single().IsSelected = true;
+            var curveFitStyles = new[] { "BarButtonItemStandardCurveStyle", "BarButtonItemEffectiveDoseStyle" };
+            var buttons = resultTree.RootNode.Ribbon.Pages.SelectMany(p => p.Groups).SelectMany(g => g.Commands).Where(c => !curveFitStyles.Contains(c.Style)).ToList();
             this.session.State = SessionState.Locked;
             Execute(buttons);
             Assert.Empty(this.session.Protocol.ResultSteps);
@@ -159,8 +149,9 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             this.session.State = SessionState.New;
             Execute(buttons);
 
-            Assert.Equal(Steps.Keys.Where(t => Steps[t]() is ResultStep).Except(CurveFits).OrderBy(t => t), this.session.Protocol.ResultSteps.Select(s => s.Type).OrderBy(t => t));
-            Assert.Equal(this.session.Protocol.ResultSteps.Select(s => s.Id), resultTree.RootNode.Children.Select(n => n.Id));
+            Assert.Equal(Steps.Keys.Where(t => Steps[t]() is ResultStep).Except(CurveFits).Except(ReductionsOfOtherData).OrderBy(t => t), this.session.Protocol.ResultSteps.Select(s => s.Type).OrderBy(t => t));
+            Assert.All(this.session.Protocol.ResultSteps, s => Assert.IsType(Steps[s.Type]().GetType(), s));
+            Assert.Equal(this.session.Protocol.ResultSteps.OrderBy(s => s.OrderNumber).Select(s => s.Id), resultTree.RootNode.Children.Single().Children.Select(n => n.Id));
         }
 
         private static void Execute(IEnumerable<CommandModel> buttons)
@@ -169,19 +160,6 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             {
                 button.Execute(null);
             }
-        }
-
-        /// <summary>Adds a step as the step managers behind the facade do: the domain step of its kind, last under its parent.</summary>
-        private static Guid Add<T>(IList<T> steps, StepType type, string name, Guid parentId) where T : Step
-        {
-            var step = (T)Steps[type]();
-            step.Id = Guid.NewGuid();
-            step.Type = type;
-            step.Name = name;
-            step.Parent = steps.FirstOrDefault(s => s.Id == parentId);
-            step.OrderNumber = steps.Count(s => s.Parent == step.Parent);
-            steps.Add(step);
-            return step.Id;
         }
 
         private void Click(string button)
