@@ -39,7 +39,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         /// <summary>Returns a multimode reader with Alpha technology and one dispenser.</summary>
-        public static Instrument AlphaReader()
+        internal static Instrument AlphaReader()
         {
             return new Instrument
             {
@@ -50,7 +50,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         /// <summary>Makes a stand-in session facade hand out the real protocol rules, step manager, result rules and result manager.</summary>
-        public static void HandOutRealRulesAndManagers(Mock<ISessionFacade> facade, Session session)
+        internal static void HandOutRealRulesAndManagers(Mock<ISessionFacade> facade, Session session)
         {
             facade.Setup(f => f.GetProtocolRules(session)).Returns(() => new ProtocolRules(session));
             facade.Setup(f => f.GetProtocolManager(It.IsAny<Platform.Domain.Protocol>(), It.IsAny<IProtocolRules>()))

@@ -134,11 +134,11 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         [Fact]
         public void EveryResultRibbonButtonTheManagerAllowsAddsAStepAndItsNodeButNotWhileTheSessionIsLocked()
         {
-            this.Click("AbsorbanceMeasurement");
             var execution = new Mock<IExecutionFacade> { DefaultValue = DefaultValue.Mock };
             var resultTree = new ResultTreeManager(this.session, this.facade.Object, execution.Object, new EventAggregator(), this.protocolTree, null, this.executor.Object, Guid.NewGuid(), null, null);
             resultTree.CreateTree();
             resultTree.Update(this.session);
+            this.Click("AbsorbanceMeasurement");
             resultTree.RootNode.Children.Single().IsSelected = true;
             var curveFitStyles = new[] { "BarButtonItemStandardCurveStyle", "BarButtonItemEffectiveDoseStyle" };
             var buttons = resultTree.RootNode.Ribbon.Pages.SelectMany(p => p.Groups).SelectMany(g => g.Commands).Where(c => !curveFitStyles.Contains(c.Style)).ToList();

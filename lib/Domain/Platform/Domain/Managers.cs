@@ -188,7 +188,7 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Returns the range and default of the carbon dioxide target.</summary>
         bool GetCO2GasAtmosphereRangeAndDefault(out double defaultValue, out double min, out double max);
 
-        /// <summary>Returns the range and default of the monitoring temperature (1/100 °C).</summary>
+        /// <summary>Returns the range and default of the monitoring temperature (1/10 °C, as the temperature popup and the protocol settings read it).</summary>
         bool GetMonitoringTemperatureCentiCelsiusLimits(out int defaultValue, out int min, out int max);
 
         /// <summary>Returns whether the monitoring temperature can be set.</summary>

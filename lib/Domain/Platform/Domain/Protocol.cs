@@ -38,7 +38,7 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Gets or sets the measurement order.</summary>
         public int? MeasurementOrder { get; set; }
 
-        /// <summary>Gets or sets the monitoring temperature (centi-degrees Celsius); null when not monitored.</summary>
+        /// <summary>Gets or sets the monitoring temperature (tenths of a degree Celsius, as the protocol settings write it); null when not monitored.</summary>
         public int? MonitoringTemperature { get; set; }
 
         /// <summary>Gets or sets whether a settle delay is used.</summary>
