@@ -41,7 +41,7 @@ namespace Brimerel.MIP.UI.Client
 
         #endregion
 
-        private DispenserCapability capability;
+        private ReaderCapability capability;
 
         /// <summary>Initializes a new instance of the <see cref="ProtocolRules"/> class.</summary>
         /// <param name="session">The session whose instrument sets the rules.</param>
@@ -159,6 +159,11 @@ namespace Brimerel.MIP.UI.Client
             if (shake != null && (!shake.ShakeDuration.HasValue || shake.ShakeDuration.Value <= TimeSpan.Zero))
             {
                 Add(found, step, "ShakeDuration", "Set the shaking time.");
+            }
+
+            if (shake != null && shake.Force.HasValue && shake.Frequency.HasValue && !ReaderCapability.IsForceAvailable(shake.Force.Value, shake.Frequency.Value))
+            {
+                Add(found, step, "Force", "The shake force cannot be used at this speed.");
             }
 
             var pause = step as PauseStep;
@@ -332,9 +337,9 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>Returns which shake forces can be used at a speed.</summary>
         public void GetAvailableShakeForceSelections(int rpm, out bool low, out bool medium, out bool high)
         {
-            low = DispenserCapability.IsForceAvailable(ShakingForce.Low, rpm);
-            medium = DispenserCapability.IsForceAvailable(ShakingForce.Medium, rpm);
-            high = DispenserCapability.IsForceAvailable(ShakingForce.High, rpm);
+            low = ReaderCapability.IsForceAvailable(ShakingForce.Low, rpm);
+            medium = ReaderCapability.IsForceAvailable(ShakingForce.Medium, rpm);
+            high = ReaderCapability.IsForceAvailable(ShakingForce.High, rpm);
         }
 
         /// <summary>Returns the excitation, delay and integration time limits of Alpha measurements; false when the instrument has none.</summary>

@@ -117,7 +117,7 @@ namespace Brimerel.MIP.UI.Client
         private void SetMeasurementDefaults(MeasurementStep step, StepType type)
         {
             var technology = type.GetTechnologyType();
-            var capability = this.rules != null ? this.rules.InstrumentCapability as DispenserCapability : null;
+            var capability = this.rules != null ? this.rules.InstrumentCapability as ReaderCapability : null;
             if (capability == null)
             {
                 return;

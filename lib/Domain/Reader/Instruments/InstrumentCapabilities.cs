@@ -10,7 +10,7 @@ namespace Brimerel.MIP.Reader.Domain
     /// filters and gas and temperature control, read from the model's settings and the instrument's installed
     /// modules, filters and dispensers. The models below set what differs.
     /// </summary>
-    public abstract class DispenserCapability : IInstrumentCapability, ICapabilityKnowledge
+    public abstract class ReaderCapability : IInstrumentCapability, ICapabilityKnowledge
     {
         private static readonly int[] ShakeSpeeds = { 60, 120, 240, 360, 480, 600, 720, 840, 960, 1200 };
 
@@ -20,8 +20,8 @@ namespace Brimerel.MIP.Reader.Domain
         private readonly uint primeDefault;
         private readonly uint emptyDefault;
 
-        /// <summary>Initializes a new instance of the <see cref="DispenserCapability"/> class.</summary>
-        protected DispenserCapability(Instrument instrument, uint min, uint max, uint increment, uint primeDefault, uint emptyDefault)
+        /// <summary>Initializes a new instance of the <see cref="ReaderCapability"/> class.</summary>
+        protected ReaderCapability(Instrument instrument, uint min, uint max, uint increment, uint primeDefault, uint emptyDefault)
         {
             this.Instrument = instrument ?? new Instrument();
             this.min = min;
@@ -311,7 +311,7 @@ namespace Brimerel.MIP.Reader.Domain
     }
 
     /// <summary>Capabilities of an absorbance reader, and of any model without its own capability class.</summary>
-    public class PhotometerCapability : DispenserCapability
+    public class PhotometerCapability : ReaderCapability
     {
         /// <summary>Initializes a new instance of the <see cref="PhotometerCapability"/> class.</summary>
         public PhotometerCapability(Instrument instrument)
@@ -326,7 +326,7 @@ namespace Brimerel.MIP.Reader.Domain
     public static class InstrumentCapabilityFactory
     {
         /// <summary>Returns the capability of the instrument's model; an absorbance reader's for other models and for no instrument.</summary>
-        public static DispenserCapability Create(Instrument instrument)
+        public static ReaderCapability Create(Instrument instrument)
         {
             var type = instrument != null ? instrument.InstrumentType : null;
             var identifier = type != null ? (type.Identifier ?? string.Empty).Replace("&", string.Empty) : string.Empty;
@@ -338,7 +338,7 @@ namespace Brimerel.MIP.Reader.Domain
                     return new Alpha.Domain.InstrumentCapability(instrument);
                 case 374:
                     return identifier.EndsWith("FL")
-                        ? (DispenserCapability)new FluoroskanFL.Domain.InstrumentCapability(instrument)
+                        ? (ReaderCapability)new FluoroskanFL.Domain.InstrumentCapability(instrument)
                         : new Fluoroskan.Domain.InstrumentCapability(instrument);
                 case 392:
                     return new Luminoskan.Domain.InstrumentCapability(instrument);
@@ -355,7 +355,7 @@ namespace Brimerel.MIP.Reader.Luminoskan.Domain
     using Brimerel.MIP.Reader.Domain;
 
     /// <summary>Capabilities of the luminometer.</summary>
-    public class InstrumentCapability : DispenserCapability
+    public class InstrumentCapability : ReaderCapability
     {
         /// <summary>Initializes a new instance of the <see cref="InstrumentCapability"/> class.</summary>
         public InstrumentCapability(Instrument instrument)
@@ -380,7 +380,7 @@ namespace Brimerel.MIP.Reader.Fluoroskan.Domain
     using Brimerel.MIP.Reader.Domain;
 
     /// <summary>Capabilities of the fluorometer.</summary>
-    public class InstrumentCapability : DispenserCapability
+    public class InstrumentCapability : ReaderCapability
     {
         /// <summary>Initializes a new instance of the <see cref="InstrumentCapability"/> class.</summary>
         public InstrumentCapability(Instrument instrument)
@@ -404,7 +404,7 @@ namespace Brimerel.MIP.Reader.FluoroskanFL.Domain
     using Brimerel.MIP.Reader.Domain;
 
     /// <summary>Capabilities of the fluorometer and luminometer.</summary>
-    public class InstrumentCapability : DispenserCapability
+    public class InstrumentCapability : ReaderCapability
     {
         /// <summary>Initializes a new instance of the <see cref="InstrumentCapability"/> class.</summary>
         public InstrumentCapability(Instrument instrument)
@@ -425,11 +425,12 @@ namespace Brimerel.MIP.Reader.FluoroskanFL.Domain
 
 namespace Brimerel.MIP.Reader.VarioskanFlash.Domain
 {
+    using System.Linq;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
 
     /// <summary>Capabilities of the multimode reader.</summary>
-    public class InstrumentCapability : DispenserCapability
+    public class InstrumentCapability : ReaderCapability
     {
         /// <summary>The measurement kinds of the multimode readers: absorbance, fluorescence, luminescence and time-resolved fluorescence, endpoints and spectra.</summary>
         internal static readonly StepType[] MultimodeStepTypes =
@@ -442,7 +443,7 @@ namespace Brimerel.MIP.Reader.VarioskanFlash.Domain
         public InstrumentCapability(Instrument instrument)
             : base(instrument, 1000, 10000, 100, 2000, 2000)
         {
-            this.MeasurementStepTypes = MultimodeStepTypes;
+            this.MeasurementStepTypes = MultimodeStepTypes.ToList();
             this.PrecisionMeasurementModeType = PrecisionMeasurementModeType.Normal;
         }
     }
@@ -455,7 +456,7 @@ namespace Brimerel.MIP.Reader.Alpha.Domain
     using Brimerel.MIP.Reader.Domain;
 
     /// <summary>Capabilities of the multimode reader with Alpha technology.</summary>
-    public class InstrumentCapability : DispenserCapability
+    public class InstrumentCapability : ReaderCapability
     {
         /// <summary>Initializes a new instance of the <see cref="InstrumentCapability"/> class.</summary>
         public InstrumentCapability(Instrument instrument)
