@@ -471,6 +471,23 @@ namespace Brimerel.MIP.UI.Client
             return false;
         }
 
+        /// <summary>Checks each item of a step's collection; its errors name the collection and the item's index, as the step views show them.</summary>
+        private static void ForEachItem<TItem>(List<TItem> items, string property, List<ValidationError> errors, Func<TItem, List<ValidationError>, bool> check)
+        {
+            for (var i = 0; i < items.Count; i++)
+            {
+                var found = new List<ValidationError>();
+                check(items[i], found);
+                foreach (var error in found)
+                {
+                    error.Property = property;
+                    error.CollectionIndex = i;
+                }
+
+                errors.AddRange(found);
+            }
+        }
+
         private static ReadingType? GetReading(ProtocolStep step)
         {
             var fluorometric = step as FluorometricMultiWLMeasurementStep;
@@ -558,7 +575,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 else
                 {
-                    photometricFilter.Filters.ForEach(f => CheckRange(step.Id, "Filters", "filter wavelength", f.Wavelength, excitationMin, excitationMax, errors));
+                    ForEachItem(photometricFilter.Filters, "Filters", errors, (f, found) => CheckRange(step.Id, "Filters", "filter wavelength", f.Wavelength, excitationMin, excitationMax, found));
                 }
             }
 
@@ -571,7 +588,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 else
                 {
-                    photometricMulti.Wavelengths.ForEach(w => this.IsPhotometricMultiWLWavelengthValid(step.Id, w.Wavelength, errors));
+                    ForEachItem(photometricMulti.Wavelengths, "Wavelengths", errors, (w, found) => this.IsPhotometricMultiWLWavelengthValid(step.Id, w.Wavelength, found));
                 }
             }
 
@@ -590,7 +607,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 else
                 {
-                    fluorometricMulti.Wavelengths.ForEach(w => this.AreFluorometricMultiWLWavelengthsValid(step.Id, w.ExcitationWavelength, w.EmissionWavelength, errors));
+                    ForEachItem(fluorometricMulti.Wavelengths, "Wavelengths", errors, (w, found) => this.AreFluorometricMultiWLWavelengthsValid(step.Id, w.ExcitationWavelength, w.EmissionWavelength, found));
                 }
             }
 
@@ -603,11 +620,9 @@ namespace Brimerel.MIP.UI.Client
                 }
                 else
                 {
-                    foreach (var pair in trfMulti.Wavelengths)
-                    {
-                        this.AreTRFMultiWLWavelengthsValid(step.Id, pair.ExcitationWavelength, pair.EmissionWavelength, errors);
-                        this.AreDelayAndIntegrationValid(step.Id, pair.Delay, pair.Integration, errors);
-                    }
+                    ForEachItem(trfMulti.Wavelengths, "Wavelengths", errors, (w, found) =>
+                        this.AreTRFMultiWLWavelengthsValid(step.Id, w.ExcitationWavelength, w.EmissionWavelength, found)
+                        & this.AreDelayAndIntegrationValid(step.Id, w.Delay, w.Integration, found));
                 }
             }
 
@@ -620,7 +635,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 else
                 {
-                    trfFilter.Filters.ForEach(f => this.AreDelayAndIntegrationValid(step.Id, f.Delay, f.Integration, errors));
+                    ForEachItem(trfFilter.Filters, "Filters", errors, (f, found) => this.AreDelayAndIntegrationValid(step.Id, f.Delay, f.Integration, found));
                 }
             }
 

@@ -4,12 +4,10 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Collections.Generic;
     using System.Linq;
     using Brimerel.MIP.Platform.Domain;
-    using Brimerel.MIP.Platform.Domain.Filters;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.Protocol;
     using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
-    using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
     using GongSolutions.Wpf.DragDrop;
     using Microsoft.Practices.Prism.Events;
     using Moq;
@@ -159,7 +157,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.True(rules.ValidateStep(step, errors = new List<ValidationError>()));
             step.Wavelengths.Add(new FluorometricWavelengthPair { ExcitationWavelength = 485, EmissionWavelength = 900 });
             Assert.False(rules.ValidateStep(step, errors));
-            Assert.Equal("EmissionWavelength", errors.Single().Property);
+            Assert.Equal(Tuple.Create("Wavelengths", 1), errors.Select(e => Tuple.Create(e.Property, e.CollectionIndex)).Single());
             Assert.False(rules.AreFluorometricMultiWLWavelengthsValid(step.Id, 520, 485, errors = new List<ValidationError>()));
             Assert.Single(errors);
             Assert.False(rules.IsPhotometricMultiWLWavelengthValid(step.Id, 150, errors));

@@ -4,7 +4,6 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Collections.Generic;
     using System.Linq;
     using Brimerel.MIP.Platform.Domain;
-    using Brimerel.MIP.Platform.Domain.Filters;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
     using Brimerel.MIP.UI.SessionModule.Protocol;
