@@ -128,8 +128,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Places a known sample (by id) in a well.</summary>
         Sample AddSample(Guid plateId, WellCoordinate coordinate, IEnumerable<SampleGroup> groups, SampleType sampleType, string name, decimal concentration, decimal dilution, string unit, Guid sampleId);
 
-        /// <summary>Places a specific blank of a sample.</summary>
-        void AddSpecificBlank(Guid blankId, Guid plateId, WellCoordinate coordinate, Guid sampleId);
+        /// <summary>Places the specific blank <paramref name="blankId"/> of the sample <paramref name="sampleId"/>.</summary>
+        void AddSpecificBlank(Guid sampleId, Guid plateId, WellCoordinate coordinate, Guid blankId);
 
         /// <summary>Places another replicate of a sample in a well.</summary>
         bool AddReplicate(Guid sampleId, Guid plateId, WellCoordinate coordinate);
