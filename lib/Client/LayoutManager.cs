@@ -420,7 +420,8 @@ namespace Brimerel.MIP.UI.Client
 
         /// <summary>
         /// Places a new sample with a replicate in each well of the rectangle, and, where asked, its specific blank in the
-        /// well at <paramref name="specificBlankLocation"/>. Returns null and changes nothing when a well is missing or taken.
+        /// well at <paramref name="specificBlankLocation"/>; a blank under the name of a blank in the layout adds replicates to
+        /// that blank. Returns null and changes nothing when a well is missing or taken.
         /// </summary>
         public Sample AddSample(Guid plateId, WellCoordinate topLeft, WellCoordinate bottomRight, IEnumerable<SampleGroup> groups, SampleType sampleType, string name, decimal concentration, decimal dilution, string unit, bool useSpecificBlank, WellCoordinate specificBlankLocation)
         {
@@ -445,16 +446,24 @@ namespace Brimerel.MIP.UI.Client
                 }
             }
 
-            var sample = new Sample
+            // Blanks of one set of groups share one name (the pipetting names them so), and one name is one blank.
+            var sample = sampleType == SampleType.Blank
+                ? this.GetPlacedSamples().FirstOrDefault(s => s.SampleType == SampleType.Blank && !s.IsSpecificBlank && s.Name == name)
+                : null;
+            if (sample == null)
             {
-                Id = Guid.NewGuid(),
-                Name = name,
-                SampleType = sampleType,
-                Concentration = concentration,
-                Dilution = dilution,
-                Unit = unit,
-                Groups = this.ResolveGroups(groups, true),
-            };
+                sample = new Sample
+                {
+                    Id = Guid.NewGuid(),
+                    Name = name,
+                    SampleType = sampleType,
+                    Concentration = concentration,
+                    Dilution = dilution,
+                    Unit = unit,
+                    Groups = this.ResolveGroups(groups, true),
+                };
+            }
+
             foreach (var well in wells)
             {
                 Place(sample, well);
