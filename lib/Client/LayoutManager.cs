@@ -589,7 +589,7 @@ namespace Brimerel.MIP.UI.Client
                 .Select(c => this.GetWell(c.PlateId, c))
                 .Where(w => w != null)
                 .ToList();
-            return this.ToCoordinates(this.RemoveReplicates(wells).Keys);
+            return ToCoordinates(this.RemoveReplicates(wells));
         }
 
         /// <summary>Empties the wells of a rectangle (see <see cref="DeleteReplicates(List{WellCoordinateEx})"/>).</summary>
@@ -601,7 +601,7 @@ namespace Brimerel.MIP.UI.Client
             }
 
             var wells = this.GetRectangle(plateId, topLeft, bottomRight).Where(w => w != null).ToList();
-            return this.ToCoordinates(this.RemoveReplicates(wells).Keys);
+            return ToCoordinates(this.RemoveReplicates(wells));
         }
 
         /// <summary>Empties every well; hands back the wells emptied.</summary>
@@ -612,7 +612,7 @@ namespace Brimerel.MIP.UI.Client
                 return new List<WellCoordinateEx>();
             }
 
-            return this.ToCoordinates(this.RemoveReplicates(this.Layout.GetAllWells().ToList()).Keys);
+            return ToCoordinates(this.RemoveReplicates(this.Layout.GetAllWells().ToList()));
         }
 
         /// <summary>
@@ -878,10 +878,10 @@ namespace Brimerel.MIP.UI.Client
             return emptied;
         }
 
-        private List<WellCoordinateEx> ToCoordinates(IEnumerable<Well> wells)
+        private static List<WellCoordinateEx> ToCoordinates(Dictionary<Well, Plate> wells)
         {
             return wells
-                .Select(w => new WellCoordinateEx(this.GetPlateIdByWellId(w.Id), w.WellLocationX, w.WellLocationY))
+                .Select(w => new WellCoordinateEx(w.Value != null ? w.Value.Id : Guid.Empty, w.Key.WellLocationX, w.Key.WellLocationY))
                 .ToList();
         }
 
