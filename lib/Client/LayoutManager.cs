@@ -12,11 +12,12 @@ namespace Brimerel.MIP.UI.Client
     /// specific blanks and sample groups.
     /// </summary>
     /// <remarks>
-    /// Every sample is one object however many wells hold it; a specific blank is a sample of its own, named and grouped
-    /// like the sample it belongs to. A sample whose last replicate goes leaves the layout, and takes its specific blank
-    /// with it. The layout always has a plate once a template is set. After a run (<see cref="IsExecutedMode"/>) what sits
-    /// where is fixed: plates, template, samples and replicates can't be added, moved or removed; the samples' values,
-    /// the plate names and the sample groups can still change.
+    /// Every sample is one object however many wells hold it. A specific blank is a sample of its own, in the groups of
+    /// the sample it belongs to and named after it (not the same name: the editor checks sample names for being unique).
+    /// A sample whose last replicate goes leaves the layout and takes its specific blank with it. The layout always has a
+    /// plate once a template is set. After a run (<see cref="IsExecutedMode"/>) what sits where is fixed: plates, template,
+    /// samples and replicates can't be added, moved or removed; the samples' values, the plate names and the sample groups
+    /// can still change.
     /// </remarks>
     public class LayoutManager : ILayoutManager
     {
@@ -617,7 +618,7 @@ namespace Brimerel.MIP.UI.Client
 
         /// <summary>
         /// Takes the name, type, concentration, dilution, unit and groups of the given samples (copies, matched by id) into
-        /// the layout's samples; their specific blanks take the new name and groups. Groups the layout lacks are added to
+        /// the layout's samples; their specific blanks follow the new name and groups. Groups the layout lacks are added to
         /// it where <paramref name="updateGroups"/> is set, else left out.
         /// </summary>
         public void UpdateSamples(IList<Sample> samples, bool updateGroups)
@@ -644,7 +645,7 @@ namespace Brimerel.MIP.UI.Client
                 sample.Groups = this.ResolveGroups(changed.Groups, updateGroups);
                 if (sample.SpecificBlank != null)
                 {
-                    sample.SpecificBlank.Name = sample.Name;
+                    sample.SpecificBlank.Name = LayoutGeometry.GetSpecificBlankName(sample.Name);
                     sample.SpecificBlank.Groups = sample.Groups.ToList();
                 }
             }
@@ -736,7 +737,7 @@ namespace Brimerel.MIP.UI.Client
             return new Sample
             {
                 Id = id,
-                Name = sample.Name,
+                Name = LayoutGeometry.GetSpecificBlankName(sample.Name),
                 SampleType = SampleType.Blank,
                 IsSpecificBlank = true,
                 Unit = sample.Unit,

@@ -19,6 +19,15 @@ namespace Brimerel.MIP.UI.Client.Layout
         /// <summary>The name of new cuvettes, followed by their number.</summary>
         internal const string CuvetteNamePrefix = "Cuvette";
 
+        /// <summary>The name of a specific blank, from the name of its sample.</summary>
+        internal const string SpecificBlankNameFormat = "{0} Blank";
+
+        /// <summary>Returns the name of the specific blank of a sample of the given name.</summary>
+        internal static string GetSpecificBlankName(string sampleName)
+        {
+            return string.Format(CultureInfo.CurrentCulture, SpecificBlankNameFormat, sampleName);
+        }
+
         /// <summary>Returns whether the template is a cuvette, whose plates hold one well each.</summary>
         internal static bool IsCuvette(PlateTemplate template)
         {
