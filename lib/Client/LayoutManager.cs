@@ -715,6 +715,7 @@ namespace Brimerel.MIP.UI.Client
 
         #region Helpers
 
+        /// <summary>Returns whether the template is meant for the instrument's model (same id or product number) and a cuvette's instrument has its cuvette port.</summary>
         private static bool FitsInstrument(PlateTemplate template, Instrument instrument)
         {
             if (instrument == null)
@@ -729,7 +730,7 @@ namespace Brimerel.MIP.UI.Client
 
             var type = instrument.InstrumentType;
             return type == null || template.InstrumentTypes == null || template.InstrumentTypes.Count == 0
-                || template.InstrumentTypes.Any(t => t != null && t.Id == type.Id);
+                || template.InstrumentTypes.Any(t => t != null && ((type.Id != Guid.Empty && t.Id == type.Id) || (type.ProductId != 0 && t.ProductId == type.ProductId)));
         }
 
         private static Sample CreateSpecificBlank(Sample sample, Guid id)
