@@ -4,12 +4,12 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
     using System.ComponentModel;
     using System.Globalization;
     using System.Text.RegularExpressions;
-    using System.Windows.Data;
 
     /// <summary>
     /// Gives the display text of an enum value: its Description attribute, or its name split into words.
+    /// Code calls it directly (no XAML binds it), so it implements no WPF interface and loads where WPF is absent.
     /// </summary>
-    public class EnumToLocalizedStringConverter : IValueConverter
+    public class EnumToLocalizedStringConverter
     {
         /// <summary>Converts an enum value to its text; other values to their string.</summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
@@ -27,12 +27,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
             }
 
             return field != null ? Regex.Replace(value.ToString(), "(?<=[a-z])(?=[A-Z])", " ") : value.ToString();
-        }
-
-        /// <summary>Not supported.</summary>
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return Binding.DoNothing;
         }
     }
 }
