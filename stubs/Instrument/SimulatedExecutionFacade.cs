@@ -150,6 +150,11 @@ namespace Brimerel.MIP.Instrument.Simulator
                 return Task.FromResult<IList<PreExecutionInformation>>(infos);
             }
 
+            if (!this.instrumentFacade.IsFree(serial))
+            {
+                infos.Add(Info(PreExecutionInformationType.Error, this.instrumentFacade.GetTranslatedErrorMessage(serial, SimulatorErrors.Busy, false)));
+            }
+
             if (rules != null)
             {
                 var errors = new List<ValidationError>();
@@ -180,55 +185,60 @@ namespace Brimerel.MIP.Instrument.Simulator
         /// <inheritdoc />
         public Task<bool> ExecuteSessionPrepare(Session session, List<Guid> protocolStepIds)
         {
+            string serial;
+            bool running;
             lock (this.locker)
             {
-                if (this.run != null)
+                serial = this.engine;
+                running = this.run != null;
+                if (!running && serial != null && this.instrumentFacade.IsFree(serial))
                 {
-                    return Task.FromResult(false);
+                    var steps = protocolStepIds != null && protocolStepIds.Count > 0
+                        ? protocolStepIds.Select(id => session.Protocol.GetProtocolStep(id)).Where(s => s != null).ToList()
+                        : InTreeOrder(session.Protocol);
+                    this.preparedSession = steps.Count > 0 ? session : null;
+                    this.preparedSteps = steps;
+                    return Task.FromResult(steps.Count > 0);
                 }
-
-                if (this.engine == null || !this.instrumentFacade.IsConnected(this.engine))
-                {
-                    this.RaiseCommunicationError(this.engine);
-                    return Task.FromResult(false);
-                }
-
-                var steps = protocolStepIds != null && protocolStepIds.Count > 0
-                    ? protocolStepIds.Select(id => session.Protocol.GetProtocolStep(id)).Where(s => s != null).ToList()
-                    : InTreeOrder(session.Protocol);
-                this.preparedSession = steps.Count > 0 ? session : null;
-                this.preparedSteps = steps;
-                return Task.FromResult(steps.Count > 0);
             }
+
+            // Not prepared: a reader that is gone is reported; a busy one only refuses.
+            if (!running && (serial == null || !this.instrumentFacade.IsConnected(serial)))
+            {
+                this.RaiseCommunicationError(serial);
+            }
+
+            return Task.FromResult(false);
         }
 
         /// <inheritdoc />
         public bool ExecuteSession(Session session)
         {
             string serial;
-            List<ProtocolStep> steps;
-            CancellationToken token;
+            Task<Task> start;
             lock (this.locker)
             {
-                if (this.run != null || session == null || this.preparedSession != session || this.engine == null || !this.instrumentFacade.IsConnected(this.engine))
+                if (this.run != null || session == null || this.preparedSession != session || this.engine == null || !this.instrumentFacade.IsFree(this.engine))
                 {
                     return false;
                 }
 
                 serial = this.engine;
-                steps = this.preparedSteps;
+                var steps = this.preparedSteps;
                 this.preparedSession = null;
                 this.cancel = new CancellationTokenSource();
-                token = this.cancel.Token;
+                var token = this.cancel.Token;
                 if (!session.ExecutionStart.HasValue)
                 {
                     session.ExecutionStart = DateTime.UtcNow;
                 }
 
-                this.instrumentFacade.SetRunning(serial, true);
-                this.run = Task.Run(() => this.Run(session, serial, steps, token));
+                start = new Task<Task>(() => this.Run(session, serial, steps, token));
+                this.run = start.Unwrap();
             }
 
+            this.instrumentFacade.SetRunning(serial, true);
+            start.Start(TaskScheduler.Default);
             return true;
         }
 

@@ -331,6 +331,16 @@ namespace Brimerel.MIP.Instrument.Simulator
             }
         }
 
+        /// <summary>Returns whether the reader is connected and runs neither a session nor a procedure.</summary>
+        internal bool IsFree(string serialNumber)
+        {
+            var reader = this.Find(serialNumber);
+            lock (this.locker)
+            {
+                return reader != null && reader.IsConnected && !reader.IsRunning && reader.Procedure == null;
+            }
+        }
+
         /// <summary>Returns a copy of the reader's description, or null.</summary>
         internal Instrument GetDescription(string serialNumber)
         {

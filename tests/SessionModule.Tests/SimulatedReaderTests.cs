@@ -1,0 +1,198 @@
+namespace Brimerel.MIP.UI.SessionModule.Tests
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using Brimerel.MIP.Instrument.Simulator;
+    using Brimerel.MIP.Platform.Common;
+    using Brimerel.MIP.Platform.Domain;
+    using Brimerel.MIP.Reader.Domain;
+    using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
+    using Brimerel.MIP.UI.SessionModule.Result;
+    using Brimerel.MIP.UI.SessionModule.ViewModels;
+    using Microsoft.Practices.Prism.Events;
+    using Moq;
+    using Xunit;
+    using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
+    using ResultRow = Brimerel.MIP.UI.SessionModule.Result.Models.Result;
+
+    /// <summary>
+    /// The run and the instrument panel on the simulated reader, called in the order the session view model calls them.
+    /// The protocol rules are a Moq stand-in until lib/Client's ProtocolRules comes.
+    /// </summary>
+    public class SimulatedReaderTests
+    {
+        private const string Serial = "SIM-MM-0001";
+
+        private readonly SimulatedInstrumentFacade instruments = new SimulatedInstrumentFacade { DelayMilliseconds = 0 };
+        private readonly SimulatedExecutionFacade execution;
+        private readonly Mock<IProtocolRules> rules = new Mock<IProtocolRules>();
+        private readonly Session session;
+        private readonly KineticLoopStep loop = new KineticLoopStep { Id = Guid.NewGuid(), Name = "Kinetic loop", Type = StepType.KineticLoop, LoopCount = 2, IterationInterval = TimeSpan.FromMinutes(1) };
+        private readonly PhotometricFilterMeasurementStep absorbance;
+
+        /// <summary>
+        /// A 96-well plate with two standards (concentrations 1 and 4) in two wells each, and a kinetic loop of two
+        /// iterations around an absorbance measurement at 450 and 620 nm, on the simulated multimode reader.
+        /// </summary>
+        public SimulatedReaderTests()
+        {
+            this.execution = new SimulatedExecutionFacade(this.instruments) { DelayMilliseconds = 0 };
+            this.rules.Setup(r => r.ValidateProtocolRoot(It.IsAny<Protocol>(), It.IsAny<List<ValidationError>>())).Returns(true);
+            this.rules.Setup(r => r.ValidateStep(It.IsAny<ProtocolStep>(), It.IsAny<List<ValidationError>>())).Returns(true);
+
+            this.session = new Session { Id = Guid.NewGuid(), Name = "Run.skax", Instrument = this.instruments.GetInstrument(Serial).Result };
+            var template = new PlateTemplate { Id = Guid.NewGuid(), Name = "96", Type = PlateTemplateType.Plate, WellCountX = 12, WellCountY = 8 };
+            var plate = new Plate { Id = Guid.NewGuid(), Name = "Plate 1", PlateNumber = 1, PlateTemplate = template };
+            for (var i = 0; i < template.WellCount; i++)
+            {
+                plate.Wells.Add(new Well { Id = Guid.NewGuid(), WellLocationX = i % 12, WellLocationY = i / 12 });
+            }
+
+            this.session.PlateLayout.DefaultPlateTemplate = template;
+            this.session.PlateLayout.Plates.Add(plate);
+            Place(plate, new Sample { Id = Guid.NewGuid(), Name = "S1", SampleType = SampleType.Standard, Concentration = 1 }, 0);
+            Place(plate, new Sample { Id = Guid.NewGuid(), Name = "S2", SampleType = SampleType.Standard, Concentration = 4 }, 1);
+
+            this.absorbance = new PhotometricFilterMeasurementStep
+            {
+                Id = Guid.NewGuid(),
+                Name = "Absorbance",
+                Type = StepType.AbsorbanceEndpointMeasurement,
+                Parent = this.loop,
+                Filters = new List<PhotometricFilter> { new PhotometricFilter { FilterPosition = 2, Wavelength = 450 }, new PhotometricFilter { FilterPosition = 4, Wavelength = 620 } },
+            };
+            this.session.Protocol.ProtocolSteps.AddRange(new ProtocolStep[] { this.loop, this.absorbance });
+        }
+
+        [Fact]
+        public void ASessionWithTwoSamplesRunsItsValuesReachTheResultsAndTheSessionEndsExecuted()
+        {
+            var received = new ConcurrentQueue<ResultRow>();
+            var logged = new ConcurrentQueue<ExecutionLog>();
+            var iterations = new List<int>();
+            var provider = new ResultDataProvider(this.session, new Mock<ISessionFacade> { DefaultValue = DefaultValue.Mock }.Object, this.execution, null);
+            provider.ResultsReceived += (s, e) => e.Results.ToList().ForEach(received.Enqueue);
+            provider.RunLogsReceived += (s, e) => e.ToList().ForEach(logged.Enqueue);
+            this.execution.CurrentLoopIteration += (s, e) => iterations.Add(e.Iteration);
+            var saved = new TaskCompletionSource<bool>();
+            this.execution.AllDataSaved += (s, e) => saved.TrySetResult(this.session.IsExecuted);
+
+            Assert.Empty(this.PreCheck());
+            Assert.True(this.Start());
+
+            Assert.True(saved.Task.Wait(10000) && saved.Task.Result);
+            Assert.True(SpinWait.SpinUntil(() => received.Count == 16 && logged.Any(l => l.Info == "Run completed."), 5000));
+            Assert.True(this.session.State.HasFlag(SessionState.Executed) && this.session.ExecutionStart <= this.session.ExecutionEnd);
+            Assert.Equal(16, this.session.MeasurementValues.Count);
+            Assert.Equal(new[] { 0, 1, -1 }, iterations);
+
+            // 2 samples x 2 replicates x 2 wavelengths x 2 iterations, each joined to its well by the module.
+            Func<string, int, int, double> mean = (sample, wavelength, iteration) => received
+                .Where(r => r.Iteration == iteration && (int)r.Data[CalculationDataType.Excitation].Data == wavelength && r.WellCoordinate.Y == (sample == "S1" ? 0 : 1))
+                .Average(r => (double)r.Data[CalculationDataType.MeasValue].Data);
+            Assert.True(mean("S2", 450, 1) > mean("S1", 450, 1) && mean("S1", 450, 1) > mean("S1", 620, 1));
+            Assert.True(mean("S2", 450, 2) > mean("S2", 450, 1));
+            var replicates = this.session.MeasurementValues.Where(v => v.WellY == 0 && v.ExcitationWavelength == 450 && v.Iteration == 0).Select(v => v.MeasurementValue).ToList();
+            Assert.NotEqual(replicates[0], replicates[1]);
+            Assert.InRange(replicates[0] / replicates[1], 0.95, 1.05);
+        }
+
+        [Fact]
+        public void AnAbortDuringAPauseStopsTheRunAndKeepsWhatWasMeasured()
+        {
+            var pause = new PauseStep { Id = Guid.NewGuid(), Name = "Pause", Type = StepType.PauseControlDevice, UserAction = true, Message = "Add reagent", OrderNumber = 1 };
+            this.session.Protocol.ProtocolSteps.Add(pause);
+            var asked = new TaskCompletionSource<UserActionPackage>();
+            this.execution.UserActionRequired += (s, e) => asked.TrySetResult(e.UserActionPackage);
+            var aborted = 0;
+            this.execution.SessionAborted += (s, e) => aborted++;
+            this.execution.SessionExecuted += (s, e) => aborted += 100;
+
+            Assert.True(this.Start());
+            Assert.True(asked.Task.Wait(10000));
+            Assert.Equal("Add reagent", asked.Task.Result.Message);
+            this.session.State |= SessionState.AbortingInternal;
+            Assert.True(this.execution.Abort(AbortType.TrueAbort).Wait(10000));
+
+            Assert.Equal(1, aborted);
+            Assert.True(this.session.IsAborted && this.session.IsExecuted);
+            Assert.Equal(16, this.session.MeasurementValues.Count);
+            Assert.Equal(Severity.Warning, this.session.ExecutionLogs.Last().Severity);
+            Assert.Equal(InstrumentState.Initialized, this.instruments.GetConnectedInstruments().Result.Single().State);
+        }
+
+        [Fact]
+        public void AStepTheRulesRejectHoldsTheRunBackInThePrompt()
+        {
+            this.rules.Setup(r => r.ValidateStep(this.absorbance, It.IsAny<List<ValidationError>>()))
+                .Callback((ProtocolStep s, List<ValidationError> errors) => errors.Add(new ValidationError { StepId = s.Id, Message = "No filter." }))
+                .Returns(false);
+            var prompt = new PreExecutionPromptViewModel(b => { }, () => { }) { IsOpen = true };
+
+            var infos = this.PreCheck();
+            prompt.Update(infos);
+
+            Assert.Equal("The step Absorbance is not valid: No filter.", infos.Single(i => i.Type == PreExecutionInformationType.Error).Message);
+            Assert.False(prompt.AcceptCommand.CanExecute(null));
+            Assert.True(prompt.IsRetryAllowed);
+        }
+
+        [Fact]
+        public void ThePanelListsTheSimulatorOfItsTypeAndItsPrimeDialogPrimesAndAbortsThroughIt()
+        {
+            var panel = new InstrumentViewModel(this.session.Instrument.InstrumentType, new EventAggregator(), this.instruments, null, new Mock<ISessionExecutor>().Object, this.session.PlateLayout.DefaultPlateTemplate, this.rules.Object, Guid.NewGuid());
+            Assert.Equal(new[] { Serial }, panel.Instruments.Select(i => i.SerialNumber));
+
+            // The panel's own procedure handler shows message boxes, which Mono can't load: it lets go of the facade first.
+            panel.Close();
+            Assert.True(this.instruments.ConnectSimulator(Serial).Result);
+            var prime = new PrimeEmptyViewModel(b => { }, true, this.instruments, panel.Instruments.Single(), new EventAggregator());
+            Assert.Equal(2, prime.Dispensers.Count);
+            prime.Dispensers[0].IsSelected = true;
+            prime.ExecuteCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => !prime.IsPrimingOrEmptying, 5000));
+
+            this.instruments.DelayMilliseconds = 60000;
+            prime.ExecuteCommand.Execute(null);
+            Assert.True(prime.IsPrimingOrEmptying);
+            prime.ExecuteCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => !prime.IsPrimingOrEmptying && !prime.IsAborting, 5000));
+        }
+
+        private static void Place(Plate plate, Sample sample, int row)
+        {
+            foreach (var well in plate.Wells.Where(w => w.WellLocationY == row && w.WellLocationX < 2))
+            {
+                well.Replicate = new ReaderReplicate { Id = Guid.NewGuid(), Sample = sample };
+            }
+        }
+
+        /// <summary>Connects the reader and runs the checks as the session view model does before a run.</summary>
+        private IList<PreExecutionInformation> PreCheck()
+        {
+            this.instruments.InitializeConnection(Serial).Wait();
+            this.execution.SetEngine(Serial).Wait();
+            var infos = this.execution.RunPreExecutionChecks(this.session, this.rules.Object).Result;
+            Assert.True(this.execution.ReleaseEngine().Result);
+            return infos;
+        }
+
+        /// <summary>Starts the run as the session view model does: the steps in tree order, then the start time.</summary>
+        private bool Start()
+        {
+            this.instruments.InitializeConnection(Serial).Wait();
+            this.execution.SetEngine(Serial).Wait();
+            if (!this.execution.ExecuteSessionPrepare(this.session, this.session.Protocol.ProtocolSteps.Select(s => s.Id).ToList()).Result)
+            {
+                return false;
+            }
+
+            this.session.ExecutionStart = DateTime.UtcNow;
+            return this.execution.ExecuteSession(this.session);
+        }
+    }
+}
