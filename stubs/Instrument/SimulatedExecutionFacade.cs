@@ -391,18 +391,19 @@ namespace Brimerel.MIP.Instrument.Simulator
         private async Task Run(Session session, string serial, List<ProtocolStep> steps, CancellationToken token)
         {
             var context = new RunContext { Session = session, Serial = serial, Steps = steps, Token = token, Signal = new SimulatedSignal(session.PlateLayout) };
-            var outcome = SimulatorErrors.Aborted;
+            var completed = false;
             try
             {
                 this.Log(session, Guid.Empty, Severity.Ok, string.Format("Run started on {0}.", serial));
                 await this.RunSteps(context, steps.Where(s => s.Parent == null || !steps.Contains(s.Parent)).ToList(), new Scope());
-                outcome = 0;
+                completed = true;
             }
             catch (OperationCanceledException)
             {
             }
             catch (Exception exception)
             {
+                this.Log(session, Guid.Empty, Severity.Error, exception.Message);
                 var caught = this.ExceptionCaught;
                 if (caught != null)
                 {
@@ -415,7 +416,7 @@ namespace Brimerel.MIP.Instrument.Simulator
             session.MeasurementValues.RemoveAll(v => ran.Contains(v.StepID));
             session.MeasurementValues.AddRange(context.Values);
             session.ExecutionEnd = DateTime.UtcNow;
-            if (outcome == 0)
+            if (completed)
             {
                 session.State |= SessionState.Executed;
                 this.Log(session, Guid.Empty, Severity.Ok, "Run completed.");
@@ -433,7 +434,7 @@ namespace Brimerel.MIP.Instrument.Simulator
             }
 
             this.instrumentFacade.SetRunning(serial, false);
-            if (outcome == 0)
+            if (completed)
             {
                 var executed = this.SessionExecuted;
                 if (executed != null)
@@ -505,14 +506,20 @@ namespace Brimerel.MIP.Instrument.Simulator
             }
             else if (area != null)
             {
-                var wells = new HashSet<Tuple<Guid, int, int>>(area.WellLocations.Where(l => l.Plate != null && l.Coordinate != null).Select(l => Tuple.Create(l.Plate.Id, l.Coordinate.X, l.Coordinate.Y)));
-                if (scope.Wells != null)
+                // The area limits its steps to its wells (and to those of an enclosing area or block).
+                var wells = scope.Wells;
+                if (area.WellLocations.Count > 0)
                 {
-                    wells.IntersectWith(scope.Wells);
+                    wells = new HashSet<Tuple<Guid, int, int>>(area.WellLocations.Where(l => l.Plate != null && l.Coordinate != null).Select(l => Tuple.Create(l.Plate.Id, l.Coordinate.X, l.Coordinate.Y)));
+                    if (scope.Wells != null)
+                    {
+                        wells.IntersectWith(scope.Wells);
+                    }
+
+                    this.Log(session, step.Id, Severity.Ok, string.Format("Area of {0} wells.", wells.Count));
                 }
 
-                this.Log(session, step.Id, Severity.Ok, string.Format("Area of {0} wells.", wells.Count));
-                await this.RunSteps(context, this.ChildrenOf(context, step), new Scope { Wells = area.WellLocations.Count == 0 ? scope.Wells : wells, Iteration = scope.Iteration, LoopStart = scope.LoopStart });
+                await this.RunSteps(context, this.ChildrenOf(context, step), new Scope { Wells = wells, Iteration = scope.Iteration, LoopStart = scope.LoopStart });
             }
             else if (pause != null)
             {

@@ -248,7 +248,8 @@ namespace Brimerel.MIP.Instrument.Simulator
                 {
                     error = SimulatorErrors.NotConnected;
                 }
-                else if (reader.Procedure != null || (reader.IsRunning && procedure.Procedure == InstrumentAsyncProcedures.ExtraDataUpdate))
+                else if ((reader.Procedure != null && !(procedure is ExtraDataUpdateProcedure && reader.ProcedureKind == InstrumentAsyncProcedures.ExtraDataUpdate))
+                    || (reader.IsRunning && procedure is ExtraDataUpdateProcedure))
                 {
                     error = SimulatorErrors.Busy;
                 }
@@ -257,8 +258,15 @@ namespace Brimerel.MIP.Instrument.Simulator
                     error = CheckModules(reader.Instrument, procedure);
                     if (error == 0)
                     {
+                        // New targets replace those still settling.
+                        if (reader.Procedure != null)
+                        {
+                            reader.Procedure.Cancel();
+                        }
+
                         cancel = new CancellationTokenSource();
                         reader.Procedure = cancel;
+                        reader.ProcedureKind = procedure.Procedure;
                     }
                 }
             }
@@ -270,7 +278,7 @@ namespace Brimerel.MIP.Instrument.Simulator
             }
 
             this.RaiseProcedure(serialNumber, procedure.Procedure, InstrumentProcedureStatus.Started, null);
-            return Task.Run(() => this.RunProcedure(reader, procedure, cancel.Token));
+            return Task.Run(() => this.RunProcedure(reader, procedure, cancel));
         }
 
         /// <inheritdoc />
@@ -331,13 +339,14 @@ namespace Brimerel.MIP.Instrument.Simulator
             }
         }
 
-        /// <summary>Returns whether the reader is connected and runs neither a session nor a procedure.</summary>
+        /// <summary>Returns whether the reader is connected and runs neither a session nor a plate or dispenser procedure
+        /// (a temperature or gas target may still be settling).</summary>
         internal bool IsFree(string serialNumber)
         {
             var reader = this.Find(serialNumber);
             lock (this.locker)
             {
-                return reader != null && reader.IsConnected && !reader.IsRunning && reader.Procedure == null;
+                return reader != null && reader.IsConnected && !reader.IsRunning && (reader.Procedure == null || reader.ProcedureKind == InstrumentAsyncProcedures.ExtraDataUpdate);
             }
         }
 
@@ -461,8 +470,9 @@ namespace Brimerel.MIP.Instrument.Simulator
         }
 
         /// <summary>Runs a procedure to its end, reporting Completed and CompletedOrFailed, or CompletedOrFailed alone when aborted.</summary>
-        private async Task RunProcedure(SimulatedReader reader, IInstrumentProcedure procedure, CancellationToken cancel)
+        private async Task RunProcedure(SimulatedReader reader, IInstrumentProcedure procedure, CancellationTokenSource source)
         {
+            var cancel = source.Token;
             var serial = reader.Instrument.SerialNumber;
             try
             {
@@ -495,21 +505,25 @@ namespace Brimerel.MIP.Instrument.Simulator
             {
                 // The reader stops its movement, then reports the end of the aborted procedure.
                 await Task.Delay(StopMilliseconds);
-                this.EndProcedure(reader);
+                this.EndProcedure(reader, source);
                 this.RaiseProcedure(serial, procedure.Procedure, InstrumentProcedureStatus.CompletedOrFailed, this.GetTranslatedErrorMessage(serial, SimulatorErrors.Aborted, false));
                 return;
             }
 
-            this.EndProcedure(reader);
+            this.EndProcedure(reader, source);
             this.RaiseProcedure(serial, procedure.Procedure, InstrumentProcedureStatus.Completed, null);
             this.RaiseProcedure(serial, procedure.Procedure, InstrumentProcedureStatus.CompletedOrFailed, null);
         }
 
-        private void EndProcedure(SimulatedReader reader)
+        /// <summary>Frees the reader of a procedure, unless another one has already taken its place.</summary>
+        private void EndProcedure(SimulatedReader reader, CancellationTokenSource source)
         {
             lock (this.locker)
             {
-                reader.Procedure = null;
+                if (reader.Procedure == source)
+                {
+                    reader.Procedure = null;
+                }
             }
         }
 
@@ -659,6 +673,8 @@ namespace Brimerel.MIP.Instrument.Simulator
             public HashSet<Guid> InterestedViews { get; private set; }
 
             public CancellationTokenSource Procedure { get; set; }
+
+            public InstrumentAsyncProcedures ProcedureKind { get; set; }
 
             public double Temperature { get; set; }
 
