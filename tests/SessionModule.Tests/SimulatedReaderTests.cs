@@ -69,7 +69,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
-        public void ASessionWithTwoSamplesRunsItsValuesReachTheResultsAndTheSessionEndsExecuted()
+        public async Task ASessionWithTwoSamplesRunsItsValuesReachTheResultsAndTheSessionEndsExecuted()
         {
             var received = new ConcurrentQueue<ResultRow>();
             var logged = new ConcurrentQueue<ExecutionLog>();
@@ -81,10 +81,10 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var saved = new TaskCompletionSource<bool>();
             this.execution.AllDataSaved += (s, e) => saved.TrySetResult(this.session.IsExecuted);
 
-            Assert.Empty(this.PreCheck());
-            Assert.True(this.Start());
+            Assert.Empty(await this.PreCheck());
+            Assert.True(await this.Start());
 
-            Assert.True(saved.Task.Wait(10000) && saved.Task.Result);
+            Assert.True(await Within(saved.Task));
             Assert.True(SpinWait.SpinUntil(() => received.Count == 16 && logged.Any(l => l.Info == "Run completed."), 5000));
             Assert.True(this.session.State.HasFlag(SessionState.Executed) && this.session.ExecutionStart <= this.session.ExecutionEnd);
             Assert.Equal(16, this.session.MeasurementValues.Count);
@@ -102,38 +102,37 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
-        public void AnAbortDuringAPauseStopsTheRunAndKeepsWhatWasMeasured()
+        public async Task AnAbortDuringAPauseStopsTheRunAndKeepsWhatWasMeasured()
         {
             var pause = new PauseStep { Id = Guid.NewGuid(), Name = "Pause", Type = StepType.PauseControlDevice, UserAction = true, Message = "Add reagent", OrderNumber = 1 };
             this.session.Protocol.ProtocolSteps.Add(pause);
             var asked = new TaskCompletionSource<UserActionPackage>();
             this.execution.UserActionRequired += (s, e) => asked.TrySetResult(e.UserActionPackage);
-            var aborted = 0;
+            int aborted = 0, executed = 0;
             this.execution.SessionAborted += (s, e) => aborted++;
-            this.execution.SessionExecuted += (s, e) => aborted += 100;
+            this.execution.SessionExecuted += (s, e) => executed++;
 
-            Assert.True(this.Start());
-            Assert.True(asked.Task.Wait(10000));
-            Assert.Equal("Add reagent", asked.Task.Result.Message);
+            Assert.True(await this.Start());
+            Assert.Equal("Add reagent", (await Within(asked.Task)).Message);
             this.session.State |= SessionState.AbortingInternal;
-            Assert.True(this.execution.Abort(AbortType.TrueAbort).Wait(10000));
+            await Within(this.execution.Abort(AbortType.TrueAbort).ContinueWith(t => true));
 
-            Assert.Equal(1, aborted);
+            Assert.Equal(new[] { 1, 0 }, new[] { aborted, executed });
             Assert.True(this.session.IsAborted && this.session.IsExecuted);
             Assert.Equal(16, this.session.MeasurementValues.Count);
             Assert.Equal(Severity.Warning, this.session.ExecutionLogs.Last().Severity);
-            Assert.Equal(InstrumentState.Initialized, this.instruments.GetConnectedInstruments().Result.Single().State);
+            Assert.Equal(InstrumentState.Initialized, (await this.instruments.GetConnectedInstruments()).Single().State);
         }
 
         [Fact]
-        public void AStepTheRulesRejectHoldsTheRunBackInThePrompt()
+        public async Task AStepTheRulesRejectHoldsTheRunBackInThePrompt()
         {
             this.rules.Setup(r => r.ValidateStep(this.absorbance, It.IsAny<List<ValidationError>>()))
                 .Callback((ProtocolStep s, List<ValidationError> errors) => errors.Add(new ValidationError { StepId = s.Id, Message = "No filter." }))
                 .Returns(false);
             var prompt = new PreExecutionPromptViewModel(b => { }, () => { }) { IsOpen = true };
 
-            var infos = this.PreCheck();
+            var infos = await this.PreCheck();
             prompt.Update(infos);
 
             Assert.Equal("The step Absorbance is not valid: No filter.", infos.Single(i => i.Type == PreExecutionInformationType.Error).Message);
@@ -142,14 +141,14 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
-        public void ThePanelListsTheSimulatorOfItsTypeAndItsPrimeDialogPrimesAndAbortsThroughIt()
+        public async Task ThePanelListsTheSimulatorOfItsTypeAndItsPrimeDialogPrimesAndAbortsThroughIt()
         {
             var panel = new InstrumentViewModel(this.session.Instrument.InstrumentType, new EventAggregator(), this.instruments, null, new Mock<ISessionExecutor>().Object, this.session.PlateLayout.DefaultPlateTemplate, this.rules.Object, Guid.NewGuid());
             Assert.Equal(new[] { Serial }, panel.Instruments.Select(i => i.SerialNumber));
 
             // The panel's own procedure handler shows message boxes, which Mono can't load: it lets go of the facade first.
             panel.Close();
-            Assert.True(this.instruments.ConnectSimulator(Serial).Result);
+            Assert.True(await this.instruments.ConnectSimulator(Serial));
             var prime = new PrimeEmptyViewModel(b => { }, true, this.instruments, panel.Instruments.Single(), new EventAggregator());
             Assert.Equal(2, prime.Dispensers.Count);
             prime.Dispensers[0].IsSelected = true;
@@ -171,22 +170,29 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             }
         }
 
-        /// <summary>Connects the reader and runs the checks as the session view model does before a run.</summary>
-        private IList<PreExecutionInformation> PreCheck()
+        /// <summary>Returns the task's result, failing when it takes longer than ten seconds.</summary>
+        private static async Task<T> Within<T>(Task<T> task)
         {
-            this.instruments.InitializeConnection(Serial).Wait();
-            this.execution.SetEngine(Serial).Wait();
-            var infos = this.execution.RunPreExecutionChecks(this.session, this.rules.Object).Result;
-            Assert.True(this.execution.ReleaseEngine().Result);
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(10000)));
+            return await task;
+        }
+
+        /// <summary>Connects the reader and runs the checks as the session view model does before a run.</summary>
+        private async Task<IList<PreExecutionInformation>> PreCheck()
+        {
+            await this.instruments.InitializeConnection(Serial);
+            await this.execution.SetEngine(Serial);
+            var infos = await this.execution.RunPreExecutionChecks(this.session, this.rules.Object);
+            Assert.True(await this.execution.ReleaseEngine());
             return infos;
         }
 
         /// <summary>Starts the run as the session view model does: the steps in tree order, then the start time.</summary>
-        private bool Start()
+        private async Task<bool> Start()
         {
-            this.instruments.InitializeConnection(Serial).Wait();
-            this.execution.SetEngine(Serial).Wait();
-            if (!this.execution.ExecuteSessionPrepare(this.session, this.session.Protocol.ProtocolSteps.Select(s => s.Id).ToList()).Result)
+            await this.instruments.InitializeConnection(Serial);
+            await this.execution.SetEngine(Serial);
+            if (!await this.execution.ExecuteSessionPrepare(this.session, this.session.Protocol.ProtocolSteps.Select(s => s.Id).ToList()))
             {
                 return false;
             }
