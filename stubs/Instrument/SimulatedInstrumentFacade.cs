@@ -1,5 +1,5 @@
 // Stands in for the reader instrument and its execution engine, which these machines lack: the instrument service of a simulated reader.
-namespace Brimerel.MIP.Instrument.Simulator
+namespace Brimerel.MIP.InstrumentSimulator
 {
     using System;
     using System.Collections.Generic;

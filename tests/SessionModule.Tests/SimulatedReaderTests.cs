@@ -6,7 +6,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Brimerel.MIP.Instrument.Simulator;
+    using Brimerel.MIP.InstrumentSimulator;
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
