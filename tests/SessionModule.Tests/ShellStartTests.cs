@@ -1,12 +1,15 @@
 namespace Brimerel.MIP.UI.SessionModule.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
     using System.IO;
     using System.Linq;
     using Brimerel.MIP.Platform.Domain;
+    using Brimerel.MIP.InstrumentSimulator;
     using Brimerel.MIP.Reader.Domain;
+    using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.Shell;
     using Xunit;
 
@@ -35,10 +38,14 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var session = SessionExtensionMethods.GetSession(example, true, true, true, true);
             Assert.NotEqual(Guid.Empty, session.Id);
             Assert.Equal("Example.skax", Path.GetFileName(session.GetLoadedPath()));
-            Assert.NotNull(session.Instrument.InstrumentType);
             Assert.Equal(96, session.PlateLayout.DefaultPlateTemplate.WellCount);
             var measurement = Assert.IsType<PhotometricFilterMeasurementStep>(session.Protocol.Steps.Single());
             Assert.Equal(StepType.AbsorbanceEndpointMeasurement, measurement.Type);
+
+            // The simulated reader serves the session's instrument, and the step is valid on it.
+            var served = new SimulatedInstrumentFacade().GetInstrument(session.Instrument.SerialNumber).Result;
+            Assert.Equal(session.Instrument.InstrumentType.Identifier, InstrumentIdentification.GetProduct(served.InstrumentType));
+            Assert.True(new ProtocolRules(session).ValidateStep(measurement, new List<ValidationError>()));
             var samples = session.PlateLayout.GetAllSamples(false);
             Assert.Equal(new[] { 1, 7, 40 }, new[] { SampleType.Blank, SampleType.Standard, SampleType.Unknown }.Select(t => samples.Count(s => s.SampleType == t)));
             Assert.All(samples.Where(s => s.SampleType == SampleType.Standard), s => Assert.True(s.Concentration > 0));
