@@ -108,15 +108,17 @@ namespace Brimerel.MIP.UI.Client
         /// Writes the session to its loaded path with an audit trail entry of the current user; a new session becomes a saved one.
         /// Raises <see cref="UpdateSessionEvent"/> and, when saved, <see cref="SessionUpdated"/>.
         /// </summary>
-        public Task<RetValSessionBoolString> UpdateSession(Session session, string comment, AuditTrailActionType action = AuditTrailActionType.SessionSaved)
+        public async Task<RetValSessionBoolString> UpdateSession(Session session, string comment, AuditTrailActionType action = AuditTrailActionType.SessionSaved)
         {
-            return Task.Run(() => this.Save(session, session.GetLoadedPath(), comment, action));
+            var result = await Task.Run(() => this.Save(session, session.GetLoadedPath(), comment, action));
+            this.OnSaved(result);
+            return result;
         }
 
         /// <summary>Writes the session under a new path, which becomes its loaded path and gives it its name.</summary>
-        public Task<RetValSessionBoolString> SessionSaveAs(Session session, string comment, string path)
+        public async Task<RetValSessionBoolString> SessionSaveAs(Session session, string comment, string path)
         {
-            return Task.Run(() =>
+            var saved = await Task.Run(() =>
             {
                 var oldPath = session.GetLoadedPath();
                 var oldName = session.Name;
@@ -131,11 +133,14 @@ namespace Brimerel.MIP.UI.Client
 
                 return result;
             });
+            this.OnSaved(saved);
+            return saved;
         }
 
         /// <summary>
         /// Writes a copy of the session under a new path as a new session: a new id, state New, no run data, run log,
-        /// audit trail or signatures, so that it can be run again. The copy is returned; the session is left as it was.
+        /// audit trail or signatures, so that it can be run again. The copy is returned; the session is left as it was,
+        /// and this tab's save events are not raised: the copy opens in a tab of its own.
         /// </summary>
         public Task<RetValSessionBoolString> SessionSaveAsNew(Session session, string comment, string path)
         {
@@ -144,14 +149,14 @@ namespace Brimerel.MIP.UI.Client
                 var copy = CreateNewCopy(session, this.authorization != null ? this.authorization.GetCurrentUser() : null);
                 copy.Name = Path.GetFileName(path);
                 copy.SetLoadedPath(path);
-                return this.Save(copy, path, comment, AuditTrailActionType.SessionSaved, isNewCopy: true);
+                return this.Save(copy, path, comment, AuditTrailActionType.SessionSaved, keepState: true);
             });
         }
 
         /// <summary>Keeps an unsaved copy of the session in the data folder and raises <see cref="TemporarySessionUpdated"/>.</summary>
-        public Task UpdateTemporarySession(Session session)
+        public async Task UpdateTemporarySession(Session session)
         {
-            return Task.Run(() =>
+            var written = await Task.Run(() =>
             {
                 var path = Path.Combine(this.dataFolder, TemporaryFolderName, session.Id + ".skax");
                 try
@@ -166,15 +171,17 @@ namespace Brimerel.MIP.UI.Client
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
                     this.OnExceptionCaught(e);
-                    return;
+                    return false;
                 }
 
-                var handler = this.TemporarySessionUpdated;
-                if (handler != null)
-                {
-                    handler(this, session);
-                }
+                return true;
             });
+
+            var handler = this.TemporarySessionUpdated;
+            if (written && handler != null)
+            {
+                handler(this, session);
+            }
         }
 
         /// <summary>Releases what the facade keeps for a session that is closed: its temporary copies.</summary>
@@ -523,7 +530,7 @@ namespace Brimerel.MIP.UI.Client
             return new RetValSessionBoolString { Success = false, ErrorCode = error, Message = message, Session = session };
         }
 
-        private RetValSessionBoolString Save(Session session, string path, string comment, AuditTrailActionType action, bool isNewCopy = false)
+        private RetValSessionBoolString Save(Session session, string path, string comment, AuditTrailActionType action, bool keepState = false)
         {
             RetValSessionBoolString result;
             if (string.IsNullOrWhiteSpace(path))
@@ -535,7 +542,7 @@ namespace Brimerel.MIP.UI.Client
                 var state = session.State;
                 var entry = new SessionTracker(this.authorization != null ? this.authorization.GetCurrentUser() : null, action, session, comment, true).AuditTrail;
                 session.AddAuditTrailSession(entry);
-                if (!isNewCopy)
+                if (!keepState)
                 {
                     session.State = (session.State | SessionState.Loaded) & ~SessionState.NotSaved;
                 }
@@ -560,12 +567,12 @@ namespace Brimerel.MIP.UI.Client
                 }
             }
 
-            // A new copy belongs to another tab: this tab's history and name stay as they are.
-            if (isNewCopy)
-            {
-                return result;
-            }
+            return result;
+        }
 
+        /// <summary>Raises <see cref="UpdateSessionEvent"/> and, when saved, <see cref="SessionUpdated"/>, on the thread that asked for the save.</summary>
+        private void OnSaved(RetValSessionBoolString result)
+        {
             var handler = this.UpdateSessionEvent;
             if (handler != null)
             {
@@ -575,10 +582,8 @@ namespace Brimerel.MIP.UI.Client
             var updated = this.SessionUpdated;
             if (result.Success && updated != null)
             {
-                updated(this, session);
+                updated(this, result.Session);
             }
-
-            return result;
         }
 
         private IResultTree CalculateForReport(Session session)

@@ -92,8 +92,13 @@ namespace Brimerel.MIP.UI.Client.Reporting
                 using (var package = Package.Open(path, FileMode.Create))
                 using (var xps = new XpsDocument(package))
                 {
+                    // The preview reads the document through its fixed document sequence.
+                    var reference = new DocumentReference();
+                    reference.SetDocument(document);
+                    var sequence = new FixedDocumentSequence();
+                    sequence.References.Add(reference);
                     var manager = new XpsSerializationManager(new XpsPackagingPolicy(xps), false);
-                    manager.SaveAsXaml(document);
+                    manager.SaveAsXaml(sequence);
                     manager.Commit();
                 }
 
