@@ -185,6 +185,20 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.False(Directory.Exists(Path.GetDirectoryName(missing)));
         }
 
+        [Fact]
+        public void ChangedSettingsReachTheModuleThroughTheEventAndAreKeptInTheDataFolder()
+        {
+            var settings = (SettingsFacade)this.factory.GetSettingsFacade(string.Empty);
+            settings.UpdateApplicationSettingsEvent += ApplicationSettingsSingleton.Instance.OnAppSettingsUpdated;
+            Assert.True(settings.GetApplicationSettings().Result.CommentRequired);
+
+            settings.UpdateApplicationSettings(new ApplicationSettings { CommentRequired = false, LaboratoryName = "Lab" }).Wait();
+
+            Assert.Equal("Lab", ApplicationSettingsSingleton.Instance.ApplicationSettings.LaboratoryName);
+            Assert.False(this.facade.GetApplicationSettings().Result.CommentRequired);
+            settings.UpdateApplicationSettingsEvent -= ApplicationSettingsSingleton.Instance.OnAppSettingsUpdated;
+        }
+
         /// <summary>Releases the facade as the module does on close and deletes the files.</summary>
         public void Dispose()
         {
