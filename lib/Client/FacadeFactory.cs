@@ -4,7 +4,6 @@ namespace Brimerel.MIP.UI.Client
     using System.Collections.Generic;
     using System.IO;
     using Brimerel.MIP.Instrument.Simulator;
-    using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
 
     /// <summary>

@@ -283,6 +283,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 catch (Exception e)
                 {
+                    // Any failure still answers with the event: the result view waits for it before it takes the next request.
                     success = false;
                     this.OnExceptionCaught(e);
                 }
@@ -436,8 +437,9 @@ namespace Brimerel.MIP.UI.Client
                     var report = new ReportBuilder(session, uiData, this.CalculateForReport(session)).Build(reports, command);
                     return new ExportData { Success = true, SessionExportData = ReportWriters.Write(report, command, templateFile) };
                 }
-                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is InvalidOperationException || e is ArgumentException)
+                catch (Exception e)
                 {
+                    // A template that is missing or no workbook, a folder denied or no font: the module shows the message.
                     this.OnExceptionCaught(e);
                     return new ExportData { Success = false, Message = e.Message };
                 }
