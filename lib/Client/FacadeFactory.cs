@@ -3,7 +3,7 @@ namespace Brimerel.MIP.UI.Client
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using Brimerel.MIP.Instrument.Simulator;
+    using Brimerel.MIP.InstrumentSimulator;
     using Brimerel.MIP.Platform.Domain;
 
     /// <summary>
