@@ -6,8 +6,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.ComponentModel.Composition.Hosting;
     using System.IO;
     using System.Linq;
-    using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.InstrumentSimulator;
+    using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.Shell;
