@@ -561,9 +561,8 @@ namespace Brimerel.MIP.InstrumentSimulator
             var session = context.Session;
             var technology = step.Type.GetTechnologyType();
             var wavelengths = GetWavelengths(step);
-            var points = (step.IsMultipoint || step.IsFluoroSpotEquivalentMeasurement == true) && step.WellPoints.Count > 0
-                ? step.WellPoints.ToList()
-                : new List<WellGridPoint> { new WellGridPoint() };
+            var multipoint = (step.IsMultipoint || step.IsFluoroSpotEquivalentMeasurement == true) && step.WellPoints.Count > 0;
+            var points = multipoint ? step.WellPoints.ToList() : new List<WellGridPoint> { new WellGridPoint() };
             var readingMilliseconds = step.SamplingTime.HasValue ? step.SamplingTime.Value.TotalMilliseconds : 100;
             var wells = GetWells(session, scope);
             this.Log(session, step.Id, Severity.Ok, string.Format("Measuring {0} wells at {1} wavelength settings.", wells.Count, wavelengths.Count));
@@ -571,6 +570,12 @@ namespace Brimerel.MIP.InstrumentSimulator
             foreach (var plateWell in wells)
             {
                 context.Token.ThrowIfCancellationRequested();
+
+                // A point is written as its offset (µm) from the well centre, a spot distance per grid step, as the result rules read it.
+                var template = plateWell.Item1.PlateTemplate ?? session.PlateLayout.DefaultPlateTemplate;
+                var gridSize = step.WellDiameterPointCount > 0 ? step.WellDiameterPointCount : WellGeometry.GetPointCount(template);
+                var spotDistance = (double)(WellGeometry.GetWellDiameter(template) / (uint)gridSize);
+                Func<int, int> offset = i => multipoint ? (int)Math.Round((i - ((gridSize - 1) / 2.0)) * spotDistance) : 0;
                 for (var p = 0; p < points.Count; p++)
                 {
                     foreach (var wavelength in wavelengths)
@@ -583,8 +588,8 @@ namespace Brimerel.MIP.InstrumentSimulator
                             PlateId = plateWell.Item1.Id,
                             WellX = plateWell.Item2.WellLocationX,
                             WellY = plateWell.Item2.WellLocationY,
-                            WellPointX = points[p].X,
-                            WellPointY = points[p].Y,
+                            WellPointX = offset(points[p].X),
+                            WellPointY = offset(points[p].Y),
                             Iteration = scope.Iteration,
                             ExcitationWavelength = wavelength.Item1,
                             EmissionWavelength = wavelength.Item2,

@@ -2,6 +2,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
@@ -21,17 +22,16 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     public class ProtocolRulesTests
     {
         private readonly Session session = new Session { Instrument = AlphaReader() };
-        private readonly Mock<ISessionFacade> facade = new Mock<ISessionFacade> { DefaultValue = DefaultValue.Mock };
+        private readonly ISessionFacade facade = RealSessionFacade();
         private readonly Mock<ISessionExecutor> executor = new Mock<ISessionExecutor>();
         private readonly ProtocolTreeManager tree;
 
-        /// <summary>Sets up a protocol tree on a multimode reader with a dispenser, whose facade hands out the real rules and managers.</summary>
+        /// <summary>Sets up a protocol tree on a multimode reader with a dispenser, on the session facade the factory hands out.</summary>
         public ProtocolRulesTests()
         {
             this.session.PlateLayout.DefaultPlateTemplate = new PlateTemplate { Name = "96", WellCountX = 12, WellCountY = 8 };
-            HandOutRealRulesAndManagers(this.facade, this.session);
             this.executor.Setup(e => e.CanAddProtocolSteps()).Returns(true);
-            this.tree = new ProtocolTreeManager(this.session, this.facade.Object, new EventAggregator(), this.executor.Object, Guid.NewGuid());
+            this.tree = new ProtocolTreeManager(this.session, this.facade, new EventAggregator(), this.executor.Object, Guid.NewGuid());
             this.tree.CreateTree();
             this.tree.Update(this.session);
         }
@@ -47,15 +47,10 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             };
         }
 
-        /// <summary>Makes a stand-in session facade hand out the real protocol rules, step manager, result rules and result manager.</summary>
-        internal static void HandOutRealRulesAndManagers(Mock<ISessionFacade> facade, Session session)
+        /// <summary>Returns the session facade that the facade factory hands a session tab, on a data folder of its own under the temporary folder.</summary>
+        internal static ISessionFacade RealSessionFacade()
         {
-            facade.Setup(f => f.GetProtocolRules(session)).Returns(() => new ProtocolRules(session));
-            facade.Setup(f => f.GetProtocolManager(It.IsAny<Platform.Domain.Protocol>(), It.IsAny<IProtocolRules>()))
-                .Returns((Platform.Domain.Protocol p, IProtocolRules r) => new StepManager(p, r));
-            facade.Setup(f => f.GetResultRules(session)).Returns(() => new ResultRules(session));
-            facade.Setup(f => f.GetResultManager(It.IsAny<Platform.Domain.Protocol>(), It.IsAny<IResultRules>()))
-                .Returns((Platform.Domain.Protocol p, IResultRules r) => new ResultManager(p, r));
+            return new FacadeFactory(null, null, Path.Combine(Path.GetTempPath(), "SessionModule.Tests " + Guid.NewGuid())).GetSessionFacade(null);
         }
 
         [Fact]

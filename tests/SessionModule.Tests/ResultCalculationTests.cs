@@ -4,14 +4,13 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using Brimerel.MIP.InstrumentSimulator;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.Reader.ResultDataStructures;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.Result;
-    using Moq;
     using Xunit;
-    using ReaderSessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
 
     /// <summary>
     /// The result calculation engine: the result views filled through the module's data provider,
@@ -45,14 +44,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var measurement = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(0.1, 0.1, 0.3, 0.5, 0.9, 0.7));
             var blanking = this.AddResultStep(new BlankSubtractionStep { Type = StepType.ResultBlankSubtract }, measurement);
             var curve = this.AddResultStep(new StandardCurveStep { Type = StepType.ResultStandardCurve, FitType = CurveFitTypes.Linear, SampleGroups = { this.group } }, blanking);
-            var facade = new Mock<ReaderSessionFacade>();
-            facade.Setup(f => f.RecalculateResults(It.IsAny<Session>(), It.IsAny<Guid>(), It.IsAny<bool>(), It.IsAny<bool>()))
-                .Returns(Task.FromResult(0))
-                .Callback<Session, Guid, bool, bool>((s, requester, full, bypass) => facade.Raise(
-                    f => f.RecalculateResultsEvent += null,
-                    new GenericEvent<RecalculateResponse> { Success = true, Result = new RecalculateResponse { ResultTree = this.engine.Calculate(s, requester, full, bypass), Requester = requester } }));
             var loaded = new TaskCompletionSource<IDictionary<Guid, ResultData>>();
-            var provider = new ResultDataProvider(this.session, facade.Object, new Mock<IExecutionFacade>().Object, null);
+            var provider = new ResultDataProvider(this.session, ProtocolRulesTests.RealSessionFacade(), new SimulatedExecutionFacade(new SimulatedInstrumentFacade()), null);
             provider.ResultsLoaded += (s, results) => loaded.TrySetResult(results);
 
             provider.LoadAllResults(true);

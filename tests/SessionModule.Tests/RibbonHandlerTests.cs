@@ -3,6 +3,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Brimerel.MIP.InstrumentSimulator;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
@@ -67,20 +68,18 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         private static readonly StepType[] ReductionsOfOtherData = { StepType.ResultKinetics, StepType.ResultSpectral, StepType.ResultMultipoint };
 
         private readonly Session session = new Session { Instrument = ProtocolRulesTests.AlphaReader() };
-        private readonly Mock<ISessionFacade> facade = new Mock<ISessionFacade> { DefaultValue = DefaultValue.Mock };
+        private readonly ISessionFacade facade = ProtocolRulesTests.RealSessionFacade();
         private readonly Mock<ISessionExecutor> executor = new Mock<ISessionExecutor>();
         private readonly ProtocolTreeManager protocolTree;
 
         /// <summary>
-        /// Sets up a session on a multimode reader with a dispenser whose facade hands out the real rules and step managers
-        /// (the facade itself is a stand-in).
+        /// Sets up a session on a multimode reader with a dispenser, on the session facade the factory hands out.
         /// </summary>
         public RibbonHandlerTests()
         {
             this.session.PlateLayout.DefaultPlateTemplate = new PlateTemplate { Name = "96", WellCountX = 12, WellCountY = 8 };
-            ProtocolRulesTests.HandOutRealRulesAndManagers(this.facade, this.session);
             this.executor.Setup(e => e.CanAddProtocolSteps()).Returns(true);
-            this.protocolTree = new ProtocolTreeManager(this.session, this.facade.Object, new EventAggregator(), this.executor.Object, Guid.NewGuid());
+            this.protocolTree = new ProtocolTreeManager(this.session, this.facade, new EventAggregator(), this.executor.Object, Guid.NewGuid());
             this.protocolTree.CreateTree();
             this.protocolTree.Update(this.session);
         }
@@ -133,8 +132,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         [Fact]
         public void EveryResultRibbonButtonTheManagerAllowsAddsAStepAndItsNodeButNotWhileTheSessionIsLocked()
         {
-            var execution = new Mock<IExecutionFacade> { DefaultValue = DefaultValue.Mock };
-            var resultTree = new ResultTreeManager(this.session, this.facade.Object, execution.Object, new EventAggregator(), this.protocolTree, null, this.executor.Object, Guid.NewGuid(), null, null);
+            var execution = new SimulatedExecutionFacade(new SimulatedInstrumentFacade());
+            var resultTree = new ResultTreeManager(this.session, this.facade, execution, new EventAggregator(), this.protocolTree, null, this.executor.Object, Guid.NewGuid(), null, null);
             resultTree.CreateTree();
             resultTree.Update(this.session);
             this.Click("AbsorbanceMeasurement");

@@ -10,18 +10,18 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
+    using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
     using Brimerel.MIP.UI.SessionModule.Result;
     using Brimerel.MIP.UI.SessionModule.ViewModels;
     using Microsoft.Practices.Prism.Events;
     using Moq;
     using Xunit;
-    using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
     using ResultRow = Brimerel.MIP.UI.SessionModule.Result.Models.Result;
 
     /// <summary>
-    /// The run and the instrument panel on the simulated reader, called in the order the session view model calls them.
-    /// The protocol rules are a Moq stand-in until lib/Client's ProtocolRules comes.
+    /// The run and the instrument panel on the simulated reader with the real protocol rules, called in the order the
+    /// session view model calls them.
     /// </summary>
     public class SimulatedReaderTests
     {
@@ -29,7 +29,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
         private readonly SimulatedInstrumentFacade instruments = new SimulatedInstrumentFacade { DelayMilliseconds = 0 };
         private readonly SimulatedExecutionFacade execution;
-        private readonly Mock<IProtocolRules> rules = new Mock<IProtocolRules>();
+        private readonly ProtocolRules rules;
         private readonly Session session;
         private readonly KineticLoopStep loop = new KineticLoopStep { Id = Guid.NewGuid(), Name = "Kinetic loop", Type = StepType.KineticLoop, LoopCount = 2, IterationInterval = TimeSpan.FromMinutes(1) };
         private readonly PhotometricFilterMeasurementStep absorbance;
@@ -41,10 +41,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         public SimulatedReaderTests()
         {
             this.execution = new SimulatedExecutionFacade(this.instruments) { DelayMilliseconds = 0 };
-            this.rules.Setup(r => r.ValidateProtocolRoot(It.IsAny<Protocol>(), It.IsAny<List<ValidationError>>())).Returns(true);
-            this.rules.Setup(r => r.ValidateStep(It.IsAny<ProtocolStep>(), It.IsAny<List<ValidationError>>())).Returns(true);
-
             this.session = new Session { Id = Guid.NewGuid(), Name = "Run.skax", Instrument = this.instruments.GetInstrument(Serial).Result };
+            this.rules = new ProtocolRules(this.session);
             var template = new PlateTemplate { Id = Guid.NewGuid(), Name = "96", Type = PlateTemplateType.Plate, WellCountX = 12, WellCountY = 8 };
             var plate = new Plate { Id = Guid.NewGuid(), Name = "Plate 1", PlateNumber = 1, PlateTemplate = template };
             for (var i = 0; i < template.WellCount; i++)
@@ -74,7 +72,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var received = new ConcurrentQueue<ResultRow>();
             var logged = new ConcurrentQueue<ExecutionLog>();
             var iterations = new List<int>();
-            var provider = new ResultDataProvider(this.session, new Mock<ISessionFacade> { DefaultValue = DefaultValue.Mock }.Object, this.execution, null);
+            var provider = new ResultDataProvider(this.session, ProtocolRulesTests.RealSessionFacade(), this.execution, null);
             provider.ResultsReceived += (s, e) => e.Results.ToList().ForEach(received.Enqueue);
             provider.RunLogsReceived += (s, e) => e.ToList().ForEach(logged.Enqueue);
             this.execution.CurrentLoopIteration += (s, e) => iterations.Add(e.Iteration);
@@ -127,15 +125,13 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         [Fact]
         public async Task AStepTheRulesRejectHoldsTheRunBackInThePrompt()
         {
-            this.rules.Setup(r => r.ValidateStep(this.absorbance, It.IsAny<List<ValidationError>>()))
-                .Callback((ProtocolStep s, List<ValidationError> errors) => errors.Add(new ValidationError { StepId = s.Id, Message = "No filter." }))
-                .Returns(false);
+            this.absorbance.Filters.Clear();
             var prompt = new PreExecutionPromptViewModel(b => { }, () => { }) { IsOpen = true };
 
             var infos = await this.PreCheck();
             prompt.Update(infos);
 
-            Assert.Equal("The step Absorbance is not valid: No filter.", infos.Single(i => i.Type == PreExecutionInformationType.Error).Message);
+            Assert.Equal("The step Absorbance is not valid: Select a filter.", infos.Single(i => i.Type == PreExecutionInformationType.Error).Message);
             Assert.False(prompt.AcceptCommand.CanExecute(null));
             Assert.True(prompt.IsRetryAllowed);
         }
@@ -143,7 +139,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         [Fact]
         public async Task ThePanelListsTheSimulatorOfItsTypeAndItsPrimeDialogPrimesAndAbortsThroughIt()
         {
-            var panel = new InstrumentViewModel(this.session.Instrument.InstrumentType, new EventAggregator(), this.instruments, null, new Mock<ISessionExecutor>().Object, this.session.PlateLayout.DefaultPlateTemplate, this.rules.Object, Guid.NewGuid());
+            var panel = new InstrumentViewModel(this.session.Instrument.InstrumentType, new EventAggregator(), this.instruments, null, new Mock<ISessionExecutor>().Object, this.session.PlateLayout.DefaultPlateTemplate, this.rules, Guid.NewGuid());
             Assert.Equal(new[] { Serial }, panel.Instruments.Select(i => i.SerialNumber));
 
             // The panel's own procedure handler shows message boxes, which Mono can't load: it lets go of the facade first.
@@ -182,7 +178,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         {
             await this.instruments.InitializeConnection(Serial);
             await this.execution.SetEngine(Serial);
-            var infos = await this.execution.RunPreExecutionChecks(this.session, this.rules.Object);
+            var infos = await this.execution.RunPreExecutionChecks(this.session, this.rules);
             Assert.True(await this.execution.ReleaseEngine());
             return infos;
         }

@@ -247,10 +247,10 @@ namespace Brimerel.MIP.Platform.Domain
         Envelope,
         /// <summary>Template by columns.</summary>
         Columns,
-        /// <summary>Single well.</summary>
-        Well,
-        /// <summary>Micro-drop plate of one drop per position.</summary>
-        Microdrop1,
+        /// <summary>Second name of <see cref="Plate"/>: a plate of wells, as the layout editor names it.</summary>
+        [XmlIgnore] Well = Plate,
+        /// <summary>Second name of <see cref="MicroDrop"/>, as the layout editor names it.</summary>
+        [XmlIgnore] Microdrop1 = MicroDrop,
         /// <summary>Second name of <see cref="UnknownPlate"/>.</summary>
         [XmlIgnore] General = UnknownPlate,
         /// <summary>Second name of <see cref="Plate"/>.</summary>

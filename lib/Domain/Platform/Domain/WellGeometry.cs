@@ -1,13 +1,13 @@
 using System;
-using Brimerel.MIP.Platform.Domain;
 
-namespace Brimerel.MIP.UI.Client
+namespace Brimerel.MIP.Platform.Domain
 {
     /// <summary>
     /// The size of a well of a plate template and the grid of measurement points across it: the wells of a plate
     /// of the standard footprint (108 mm of wells across) take about 70 % of their pitch, and points lie 1 mm apart.
+    /// The result rules read measurement points by it, and the simulated reader writes them by it.
     /// </summary>
-    internal static class WellGeometry
+    public static class WellGeometry
     {
         private const double WellRowLengthMicrometers = 108000;
         private const double WellToPitchRatio = 0.7;
