@@ -100,6 +100,23 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public async Task TheValuesOfAMultipointRunLandOnTheGridPointsOfTheirStepInTheResults()
+        {
+            this.absorbance.IsMultipoint = true;
+            this.absorbance.WellDiameterPointCount = 3;
+            this.absorbance.WellPoints = new List<WellGridPoint> { new WellGridPoint { X = 0, Y = 0 }, new WellGridPoint { X = 2, Y = 1 } };
+            var facade = ProtocolRulesTests.RealSessionFacade();
+            var received = new ConcurrentQueue<ResultRow>();
+            var provider = new ResultDataProvider(this.session, facade, this.execution, null) { ResultRules = facade.GetResultRules(this.session) };
+            provider.ResultsReceived += (s, e) => e.Results.ToList().ForEach(received.Enqueue);
+
+            Assert.True(await this.Start());
+
+            Assert.True(SpinWait.SpinUntil(() => received.Count == 32, 5000));
+            Assert.Equal(new[] { "0:0", "2:1" }, received.Select(r => r.WellGridPointX + ":" + r.WellGridPointY).Distinct().OrderBy(p => p));
+        }
+
+        [Fact]
         public async Task AnAbortDuringAPauseStopsTheRunAndKeepsWhatWasMeasured()
         {
             var pause = new PauseStep { Id = Guid.NewGuid(), Name = "Pause", Type = StepType.PauseControlDevice, UserAction = true, Message = "Add reagent", OrderNumber = 1 };
