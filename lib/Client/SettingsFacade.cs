@@ -42,6 +42,12 @@ namespace Brimerel.MIP.UI.Client
 
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(SettingsFile));
 
+        /// <summary>The readers the plate formats are made for: the models the instrument panel and the capability factory name.</summary>
+        private static readonly short[] PlateReaders = { 357, 374, 392, 1510, 1530, 1540, 3001, 3020 };
+
+        /// <summary>The readers with a cuvette port, as the instrument panel checks them.</summary>
+        private static readonly short[] CuvetteReaders = { 1510, 1530, 1540 };
+
         private static readonly Func<PlateTemplate>[] Templates =
         {
             () => CreateTemplate("b3a0c1d2-0006-4a00-9000-000000000006", "6 well plate", PlateTemplateType.Plate, 3, 2, 15),
@@ -171,7 +177,9 @@ namespace Brimerel.MIP.UI.Client
 
         private static PlateTemplate CreateTemplate(string id, string name, PlateTemplateType type, int columns, int rows, int wellDiameterPointCount)
         {
-            return new PlateTemplate { Id = new Guid(id), Name = name, Type = type, WellCountX = columns, WellCountY = rows, WellDiameterPointCount = wellDiameterPointCount };
+            // The instrument panel asks before it takes a reader that the template does not list.
+            var readers = (type == PlateTemplateType.Cuvette ? CuvetteReaders : PlateReaders).Select(p => new InstrumentType { ProductId = p }).ToList();
+            return new PlateTemplate { Id = new Guid(id), Name = name, Type = type, WellCountX = columns, WellCountY = rows, WellDiameterPointCount = wellDiameterPointCount, InstrumentTypes = readers };
         }
 
         private SettingsFile Read()

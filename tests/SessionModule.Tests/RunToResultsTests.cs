@@ -41,7 +41,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             // The layout as the editor pipettes it: blanks in A1:A2, standards 0.5 to 32 (doubling) in rows B to H, unknowns in D3:D4 and F3:F4.
             var layout = facade.GetLayoutManager();
             layout.EditLayout(session);
-            layout.SetTemplate((await facade.GetPlateTemplates()).Single(t => t.WellCount == 96));
+            layout.SetTemplate(layout.GetSelectablePlateTemplates(await facade.GetPlateTemplates()).Single(t => t.WellCount == 96));
             var plate = layout.Plates.Single();
             Func<int, int, SampleType, string, decimal, Sample> pipette = (x, y, type, name, concentration) =>
                 layout.AddSample(plate.Id, new WellCoordinate(x, y), new WellCoordinate(x + 1, y), new[] { group }, type, name, concentration, 1, "mg/l", false, null);
