@@ -46,7 +46,12 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Func<int, int, SampleType, string, decimal, Sample> pipette = (x, y, type, name, concentration) =>
                 layout.AddSample(plate.Id, new WellCoordinate(x, y), new WellCoordinate(x + 1, y), new[] { group }, type, name, concentration, 1, "mg/l", false, null);
             pipette(0, 0, SampleType.Blank, "Blank", 0);
-            new[] { 0.5m, 1m, 2m, 4m, 8m, 16m, 32m }.Select((c, i) => pipette(0, i + 1, SampleType.Standard, "S" + c, c)).ToList();
+            for (var row = 1; row < 8; row++)
+            {
+                var concentration = 0.25m * (1 << row);
+                pipette(0, row, SampleType.Standard, "S" + concentration, concentration);
+            }
+
             var unknowns = new[] { pipette(2, 3, SampleType.Unknown, "U1", 0), pipette(2, 5, SampleType.Unknown, "U2", 0) };
 
             // An absorbance endpoint at 450 nm, its blank subtraction and a four-parameter standard curve under that.
@@ -73,7 +78,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Same(saved.Task, await Task.WhenAny(saved.Task, Task.Delay(10000)));
             await execution.ReleaseEngine();
 
-            // The simulator reads c / (c + 4) above the blank (4 being the middle standard), its unknown at c = 4 × (0.25 + 0.15 × ((5 × column + 11 × row) mod 20)) on the first plate.
+            // The simulator reads 2 c / (c + 4) above its blank (4 being the middle standard) and gives an unknown c = 4 × (0.25 + 0.15 × ((5 x + 11 y) mod 20)) by its first well x, y (from 0) on the first plate.
             var fitted = await FittedConcentrations(session, facade, layout, curveId, unknowns);
             Assert.InRange(fitted[0], 2.8 * 0.9, 2.8 * 1.1);
             Assert.InRange(fitted[1], 4.0 * 0.9, 4.0 * 1.1);
