@@ -195,7 +195,7 @@ namespace Brimerel.MIP.UI.Client
                 // A second run from the first minimum gets the simplex out of a collapsed shape.
                 for (var run = 0; run < 2; run++)
                 {
-                    point = NelderMeadSimplex.Minimum(function, point, 1e-12, 20000).MinimizingPoint;
+                    point = NelderMeadSimplex.Minimum(function, point, 1e-10, 50000).MinimizingPoint;
                 }
             }
             catch (MaximumIterationsException)
