@@ -3,6 +3,7 @@ namespace Brimerel.MIP.InstrumentSimulator
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Reactive.Subjects;
     using System.Threading;
@@ -16,7 +17,7 @@ namespace Brimerel.MIP.InstrumentSimulator
     /// Runs a session's protocol on a simulated reader of a <see cref="SimulatedInstrumentFacade"/>: the steps in the
     /// prepared order on a background thread, loops repeated, pauses waiting for the user, one measured value per well,
     /// point, wavelength and iteration of every measurement step (see <see cref="SimulatedSignal"/>), the run log, and at
-    /// the end the session marked executed with its raw values kept on <see cref="Session.MeasurementValues"/>.
+    /// the end the session marked executed with its raw values kept on <see cref="Session.MeasurementValues"/> and written to its file.
     /// </summary>
     public class SimulatedExecutionFacade : IExecutionFacade
     {
@@ -427,6 +428,9 @@ namespace Brimerel.MIP.InstrumentSimulator
                 this.Log(session, Guid.Empty, Severity.Warning, "Run aborted.");
             }
 
+            // As the reader's engine does, the run is written to the session's file before AllDataSaved.
+            this.SaveRun(session);
+
             lock (this.locker)
             {
                 this.run = null;
@@ -709,6 +713,34 @@ namespace Brimerel.MIP.InstrumentSimulator
             entry.FillViewData(session, null);
             session.ExecutionLogs.Add(entry);
             this.runLogs.OnNext(entry);
+        }
+
+        /// <summary>
+        /// Writes the session with its run to its file; a session without a file, or a file that can't be written, is
+        /// left marked changed, so that the module asks to save it.
+        /// </summary>
+        private void SaveRun(Session session)
+        {
+            var path = session.GetLoadedPath();
+            try
+            {
+                if (!string.IsNullOrWhiteSpace(path))
+                {
+                    using (var stream = new MemoryStream())
+                    {
+                        SessionSerializer.Serialize(session, stream);
+                        File.WriteAllBytes(path, stream.ToArray());
+                    }
+
+                    return;
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                this.Log(session, Guid.Empty, Severity.Error, string.Format("The run could not be written to {0}: {1}", path, e.Message));
+            }
+
+            session.IsDirty = true;
         }
 
         private void RaiseIteration(StepIterationChangedEventArgs args)

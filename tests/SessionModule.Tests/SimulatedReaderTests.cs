@@ -3,6 +3,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
@@ -97,6 +98,29 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var replicates = this.session.MeasurementValues.Where(v => v.WellY == 0 && v.ExcitationWavelength == 450 && v.Iteration == 0).Select(v => v.MeasurementValue).ToList();
             Assert.NotEqual(replicates[0], replicates[1]);
             Assert.InRange(replicates[0] / replicates[1], 0.95, 1.05);
+        }
+
+        [Fact]
+        public async Task TheRunIsInTheSessionsFileWhenAllDataSavedReachesTheModule()
+        {
+            // The module neither saves nor marks the session changed after a run: closing the tab would lose it.
+            var path = Path.Combine(Path.GetTempPath(), "Run " + Guid.NewGuid() + ".skax");
+            this.session.SetLoadedPath(path);
+            var saved = new TaskCompletionSource<Session>();
+            this.execution.AllDataSaved += (s, e) => saved.TrySetResult(SessionExtensionMethods.GetSession(path, true, true, true, true));
+            try
+            {
+                Assert.True(await this.Start());
+
+                var read = await Within(saved.Task);
+                Assert.True(read != null && read.State.HasFlag(SessionState.Executed) && read.IsExecuted);
+                Assert.Equal(16, read.MeasurementValues.Count);
+                Assert.False(this.session.IsDirty);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
