@@ -138,8 +138,9 @@ namespace Brimerel.MIP.UI.Client
         }
 
         /// <summary>
-        /// Writes a copy of the session under a new path as a new session: a new id, state New, no run data, run log,
-        /// audit trail or signatures, so that it can be run again. The copy is returned; the session is left as it was,
+        /// Writes a copy of the session under a new path as a new session: a new id, not run, no run data, run log,
+        /// audit trail or signatures, so that it can be run again; the file written is its file (state Loaded), which its
+        /// tab saves to and runs from. The copy is returned; the session is left as it was,
         /// and this tab's save events are not raised: the copy opens in a tab of its own.
         /// </summary>
         public Task<RetValSessionBoolString> SessionSaveAsNew(Session session, string comment, string path)
@@ -149,7 +150,7 @@ namespace Brimerel.MIP.UI.Client
                 var copy = CreateNewCopy(session, this.authorization != null ? this.authorization.GetCurrentUser() : null);
                 copy.Name = Path.GetFileName(path);
                 copy.SetLoadedPath(path);
-                return this.Save(copy, path, comment, AuditTrailActionType.SessionSaved, keepState: true);
+                return this.Save(copy, path, comment, AuditTrailActionType.SessionSaved);
             });
         }
 
@@ -532,7 +533,7 @@ namespace Brimerel.MIP.UI.Client
             return new RetValSessionBoolString { Success = false, ErrorCode = error, Message = message, Session = session };
         }
 
-        private RetValSessionBoolString Save(Session session, string path, string comment, AuditTrailActionType action, bool keepState = false)
+        private RetValSessionBoolString Save(Session session, string path, string comment, AuditTrailActionType action)
         {
             RetValSessionBoolString result;
             if (string.IsNullOrWhiteSpace(path))
@@ -544,10 +545,7 @@ namespace Brimerel.MIP.UI.Client
                 var state = session.State;
                 var entry = new SessionTracker(this.authorization != null ? this.authorization.GetCurrentUser() : null, action, session, comment, true).AuditTrail;
                 session.AddAuditTrailSession(entry);
-                if (!keepState)
-                {
-                    session.State = (session.State | SessionState.Loaded) & ~SessionState.NotSaved;
-                }
+                session.State = (session.State | SessionState.Loaded) & ~SessionState.NotSaved;
 
                 try
                 {

@@ -93,7 +93,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.True(result.Success);
             var copy = result.Session;
             Assert.NotEqual(this.session.Id, copy.Id);
-            Assert.Equal(new object[] { SessionState.New, "Again.skax", newPath, false }, new object[] { copy.State, copy.Name, copy.GetLoadedPath(), copy.IsExecutingOrExecuted });
+            // Its file is its own: its tab saves to it and runs from it, and doesn't ask for another name.
+            Assert.Equal(new object[] { SessionState.Loaded, "Again.skax", newPath, false }, new object[] { copy.State, copy.Name, copy.GetLoadedPath(), copy.IsExecutingOrExecuted });
             Assert.Empty(copy.MeasurementValues);
             Assert.Empty(copy.Signatures);
             var read = SessionExtensionMethods.GetSession(newPath, true, true, true, true);
