@@ -169,6 +169,19 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void AReadOnlySessionSavedAsAnotherFileCanBeSavedThere()
+        {
+            File.SetAttributes(this.path, FileAttributes.ReadOnly);
+            var readOnly = SessionExtensionMethods.GetSession(this.path, true, true, true, true);
+            File.SetAttributes(this.path, FileAttributes.Normal);
+            Assert.True(readOnly.GetReadOnlyFlag());
+
+            Assert.True(this.facade.SessionSaveAs(readOnly, "copy", Path.Combine(this.folder, "Copy.skax")).Result.Success);
+
+            Assert.False(readOnly.GetReadOnlyFlag());
+        }
+
+        [Fact]
         public void SavingIntoAFolderThatDoesNotExistGivesTheErrorTheModuleOffersSaveAsForAndChangesNothing()
         {
             var missing = Path.Combine(this.folder, "gone", "Run.skax");

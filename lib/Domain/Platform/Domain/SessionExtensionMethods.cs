@@ -77,10 +77,11 @@ namespace Brimerel.MIP.Platform.Domain
             return session != null ? session.LoadedPath : null;
         }
 
-        /// <summary>Sets the path the session is saved to.</summary>
+        /// <summary>Sets the path the session is saved to; the session is read-only when that file can't be written.</summary>
         public static void SetLoadedPath(this Session session, string path)
         {
             session.LoadedPath = path;
+            session.ReadOnly = path != null && File.Exists(path) && !CanWrite(path);
         }
 
         /// <summary>Returns whether the file of the session cannot be written.</summary>
