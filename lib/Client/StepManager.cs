@@ -31,7 +31,7 @@ namespace Brimerel.MIP.UI.Client
             { StepType.TResolvedFluorescenceEndpointMeasurementWithReference, () => new TRFFilterMeasurementStep { Filters = new List<TRFFilterPair>() } },
             { StepType.TResolvedFluorescenceSpectrum, () => new TRFSpectrumMeasurementStep { FixedWavelengthType = WavelengthType.Excitation, Delay = 100, Integration = 400 } },
             { StepType.AlphaEndpointMeasurement, () => new AlphaFilterMeasurementStep { Filters = new List<AlphaFilter>(), ExcitationTime = TimeSpan.FromMilliseconds(100), Delay = TimeSpan.FromMilliseconds(40), IntegrationTime = TimeSpan.FromMilliseconds(200) } },
-            { StepType.KineticLoop, () => new KineticLoopStep { LoopCount = 10 } },
+            { StepType.KineticLoop, () => new KineticLoopStep { LoopCount = 10, ShakeForce = ShakingForce.Medium, ShakeSpeed = ShakeSpeed.Medium, ShakeFrequency = 600 } },
             { StepType.WellLoop, () => new WellLoopStep { WellCount = 1 } },
             { StepType.AreaSelection, () => new AreaDefinitionStep() },
             { StepType.ShakingControlDevice, () => new ShakeStep { ShakeType = ShakeType.ShakeInBackground, Force = ShakingForce.Medium, Speed = ShakeSpeed.Medium, Frequency = 600, ShakeDuration = TimeSpan.FromSeconds(10) } },

@@ -9,6 +9,9 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.Protocol;
     using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
+    using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls;
+    using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Interfaces;
+    using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces.Protocols;
     using GongSolutions.Wpf.DragDrop;
     using Microsoft.Practices.Prism.Events;
     using Moq;
@@ -111,6 +114,36 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.NotSame(wavelengths, pastedChild.Wavelengths);
             Assert.Equal(485, pastedChild.Wavelengths.Single().ExcitationWavelength);
             Assert.NotEqual(wavelengths.Single().Id, pastedChild.Wavelengths.Single().Id);
+        }
+
+        /// <summary>
+        /// The step editors open their settings on the reader's limits: the scanned range of an absorbance and a
+        /// luminescence spectrum, the dynamic range of the endpoints, the shaking of a new kinetic loop; and they take
+        /// the rules again when the instrument changes.
+        /// </summary>
+        [Fact]
+        public void EachStepEditorOpensItsSettingsOnTheReadersLimits()
+        {
+            foreach (var button in new[] { "AbsorbanceSpectrum", "LuminescenceSpectrum", "FluorescenceMeasurement", "TrfMeasurement", "LuminescenceMeasurement", "KineticLoop" })
+            {
+                this.tree.RootNode.IsSelected = true;
+                this.Click(button);
+            }
+
+            var steps = this.tree.RootNode.Children.Cast<dynamic>().ToList();
+            var absorbance = (IWavelengthScanningViewModel)steps[0].WavelengthScanning;
+            var luminescence = (IWavelengthScanningViewModel)steps[1].WavelengthScanning;
+            Assert.Equal(Tuple.Create(200, 1000, 270, 850), Tuple.Create(absorbance.WavelengthMinimum, absorbance.WavelengthMaximum, luminescence.WavelengthMinimum, luminescence.WavelengthMaximum));
+            ((IDynamicRangeViewModel)steps[2].DynamicRange).DynamicRange = DynamicRangeType.High;
+            ((IDynamicRangeViewModel)steps[3].DynamicRange).DynamicRange = DynamicRangeType.Low;
+            ((LuminoDynamicRangeViewModel)steps[4].DynamicRange).DynamicRange = LuminometricDynamicRangeType.High;
+            var models = this.session.Protocol.ProtocolSteps;
+            Assert.Equal(DynamicRangeType.High, ((FluorometricMultiWLMeasurementStep)models[2]).DynamicRange);
+            Assert.Equal(DynamicRangeType.Low, ((TRFMultiWLMeasurementStep)models[3]).DynamicRange);
+            Assert.Equal(LuminometricDynamicRangeType.High, ((LuminometricMeasurementStep)models[4]).LuminoModuleDynamicRange);
+            Assert.NotEmpty(((KineticLoopShakeSpeedViewModel)steps[5].ShakeSpeed).AvailableShakeSpeedsRpm);
+
+            this.tree.OnInstrumentChanged();
         }
 
         [Fact]

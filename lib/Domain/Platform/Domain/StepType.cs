@@ -98,10 +98,6 @@ namespace Brimerel.MIP.Platform.Domain
         EndpointGenericPhotometric,
         /// <summary>Absorbance measurement of one instrument family.</summary>
         AbsorbanceInfiniteF200,
-        /// <summary>Excitation wavelength scan.</summary>
-        ExcitationWavelengthScanningMeasurement,
-        /// <summary>Emission wavelength scan.</summary>
-        EmissionWavelengthScanningMeasurement,
         /// <summary>Luminescence scanning.</summary>
         LuminescenceScanning,
         /// <summary>Luminescence through a filter.</summary>
@@ -259,6 +255,8 @@ namespace Brimerel.MIP.Platform.Domain
         [XmlIgnore] PhotometricSpectrumMeasurement = AbsorbanceSpectrum,
         /// <summary>Measurement-type name of <see cref="AbsorbanceSpectrum"/>.</summary>
         [XmlIgnore] SpectrophotometrySpectrum = AbsorbanceSpectrum,
+        /// <summary>Wavelength-scanning editor's name of <see cref="AbsorbanceSpectrum"/>: the scan runs over the excitation side.</summary>
+        [XmlIgnore] ExcitationWavelengthScanningMeasurement = AbsorbanceSpectrum,
         /// <summary>Name provider's name of <see cref="MeasurementPLC"/>.</summary>
         [XmlIgnore] PLC = MeasurementPLC,
         /// <summary>Result tree name of <see cref="MeasurementPLC"/>.</summary>
@@ -297,6 +295,8 @@ namespace Brimerel.MIP.Platform.Domain
         [XmlIgnore] MeasurementLuminometricSpectrum = LuminescenceSpectrum,
         /// <summary>Name provider's name of <see cref="LuminescenceSpectrum"/>.</summary>
         [XmlIgnore] LuminometricSpectrum = LuminescenceSpectrum,
+        /// <summary>Wavelength-scanning editor's name of <see cref="LuminescenceSpectrum"/>: the scan runs over the emission side.</summary>
+        [XmlIgnore] EmissionWavelengthScanningMeasurement = LuminescenceSpectrum,
         /// <summary>Result tree name of <see cref="LuminescenceSpectrum"/>.</summary>
         [XmlIgnore] LumimetricSpectrumMeasurement = LuminescenceSpectrum,
         /// <summary>Measurement-type name of <see cref="LuminescenceSpectrum"/>.</summary>
@@ -438,7 +438,7 @@ namespace Brimerel.MIP.Platform.Domain
         private static readonly StepType[] Fluorometric =
         {
             StepType.FluorescenceEndpointMeasurement, StepType.FluorescenceCalibrationMeasurement, StepType.FluorescenceSpectrum,
-            StepType.EndpointGenericFluorometric, StepType.ExcitationWavelengthScanningMeasurement, StepType.EmissionWavelengthScanningMeasurement
+            StepType.EndpointGenericFluorometric
         };
 
         private static readonly StepType[] TimeResolved =

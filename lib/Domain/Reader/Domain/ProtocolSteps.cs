@@ -209,6 +209,9 @@ namespace Brimerel.MIP.Reader.Domain
         /// <summary>Gets or sets the optics.</summary>
         public ReadingType Reading { get; set; }
 
+        /// <summary>Gets or sets the dynamic range.</summary>
+        public DynamicRangeType DynamicRange { get; set; }
+
         /// <summary>Returns the pairs by excitation, then emission wavelength.</summary>
         public IEnumerable<FluorometricWavelengthPair> GetWavelengths()
         {
@@ -262,6 +265,14 @@ namespace Brimerel.MIP.Reader.Domain
         /// <summary>Gets or sets the dynamic range of the luminometric module.</summary>
         public LuminometricDynamicRangeType LuminoModuleDynamicRange { get; set; }
 
+        /// <summary>Gets or sets <see cref="LuminoModuleDynamicRange"/> under the name its validation errors carry.</summary>
+        [XmlIgnore]
+        public LuminometricDynamicRangeType DynamicRange
+        {
+            get { return this.LuminoModuleDynamicRange; }
+            set { this.LuminoModuleDynamicRange = value; }
+        }
+
         /// <summary>Returns the filters by position.</summary>
         public IEnumerable<LuminometricFilter> GetFilters()
         {
@@ -300,6 +311,9 @@ namespace Brimerel.MIP.Reader.Domain
     {
         /// <summary>Gets or sets the wavelength pairs.</summary>
         public List<TRFWavelengthPair> Wavelengths { get; set; }
+
+        /// <summary>Gets or sets the dynamic range.</summary>
+        public DynamicRangeType DynamicRange { get; set; }
 
         /// <summary>Returns the pairs by excitation, then emission wavelength.</summary>
         public IEnumerable<TRFWavelengthPair> GetWavelengths()
