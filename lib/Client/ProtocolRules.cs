@@ -182,7 +182,11 @@ namespace Brimerel.MIP.UI.Client
             return found.All(e => e.Severity < Severity.Error);
         }
 
-        /// <summary>Validates the protocol settings: it has steps, and its well interval and monitoring temperature are within the instrument's limits.</summary>
+        /// <summary>
+        /// Validates the protocol settings: it has steps, and its well interval and monitoring temperature are within the
+        /// instrument's limits. A gas check left on from a reader with gas control is not an error: the protocol view
+        /// disables that box on a reader without it, so it could not be cleared there.
+        /// </summary>
         public bool ValidateProtocolRoot(Protocol protocol, List<ValidationError> errors)
         {
             var found = new List<ValidationError>();
@@ -203,11 +207,6 @@ namespace Brimerel.MIP.UI.Client
                 && (protocol.MonitoringTemperature < minTemperature || protocol.MonitoringTemperature > maxTemperature))
             {
                 found.Add(Error(protocol.Id, "MonitoringTemperature", string.Format("The temperature must be {0:0.0} to {1:0.0} °C.", minTemperature / 10.0, maxTemperature / 10.0)));
-            }
-
-            if (protocol.CheckGasAtmosphere && !knowledge.IsGasAtmosphereCheckSelectable)
-            {
-                found.Add(Error(protocol.Id, "CheckGasAtmosphere", "The instrument has no gas control."));
             }
 
             errors.AddRange(found);

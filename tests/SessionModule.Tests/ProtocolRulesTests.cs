@@ -71,6 +71,15 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void AGasCheckLeftOnFromAReaderWithGasControlDoesNotHoldTheRunBack()
+        {
+            this.session.Protocol.CheckGasAtmosphere = true;
+            this.Click("Shake");
+
+            Assert.True(this.tree.IsProtocolValid);
+        }
+
+        [Fact]
         public void ADroppedStepMovesIntoTheLoopButALoopNotIntoItself()
         {
             this.Click("KineticLoop");
