@@ -51,6 +51,10 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.All(samples.Where(s => s.SampleType == SampleType.Standard), s => Assert.True(s.Concentration > 0));
             Assert.Equal(96, session.PlateLayout.GetAllWells().Count(w => w.GetFirstSample() != null));
 
+            // The layout editor shows a layout only when it has sample groups, and selects its template among those the settings offer.
+            Assert.All(samples, s => Assert.Equal(session.PlateLayout.SampleGroups.Single().Id, s.Groups.Single().Id));
+            Assert.Contains(new SettingsFacade(Path.GetTempPath()).GetPlateTemplates().Result, t => t.Id == session.PlateLayout.DefaultPlateTemplate.Id);
+
             // A file that is not a session gives no session: the view id is empty and the view is the invalid-data one.
             File.WriteAllText(this.unreadable, "not a session");
             var none = SessionExtensionMethods.GetSession(this.unreadable, true, true, true, true);
