@@ -420,8 +420,8 @@ namespace Brimerel.MIP.UI.Client
 
         /// <summary>
         /// Makes the report sections asked for in the form of the command: an XPS document for the preview and print commands,
-        /// a PDF, an .xlsx workbook (filled into the template when one is given), XML under a Sessions root, tab separated text,
-        /// or the session file. <c>Success</c> is false, with a message, when the export can't be made.
+        /// a PDF, an .xlsx workbook (filled into the template when one is given), XML under a Sessions root or tab separated text.
+        /// <c>Success</c> is false, with a message, when the export can't be made.
         /// </summary>
         public Task<ExportData> GetExportData(Session session, List<ReportExportType> reports, ReportExportUiData uiData, ExportCommand command, string templateFile)
         {
@@ -429,11 +429,6 @@ namespace Brimerel.MIP.UI.Client
             {
                 try
                 {
-                    if (command == ExportCommand.ExportSession)
-                    {
-                        return new ExportData { Success = true, SessionExportData = Serialize(session) };
-                    }
-
                     var report = new ReportBuilder(session, uiData, this.CalculateForReport(session)).Build(reports, command);
                     return new ExportData { Success = true, SessionExportData = ReportWriters.Write(report, command, templateFile) };
                 }

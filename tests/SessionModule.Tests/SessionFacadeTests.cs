@@ -4,6 +4,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.Xml.Linq;
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
@@ -165,6 +166,30 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.False(this.facade.VerifyExcelFile(this.path, File.ReadAllBytes(template)).Result);
             Assert.False(this.facade.VerifyExcelFile(this.path, new byte[] { 1, 2, 3 }).Result);
             Assert.False(this.facade.GetExportData(this.session, new List<ReportExportType>(), null, ExportCommand.Template, Path.Combine(this.folder, "missing.xlsx")).Result.Success);
+        }
+
+        [Fact]
+        public async Task TheExcelFiguresExportWritesTheFilledTemplateToItsDatedFile()
+        {
+            var template = Path.Combine(this.folder, "figures.xlsx");
+            using (var book = new XLWorkbook())
+            {
+                book.AddWorksheet("Cover").Cell(1, 1).Value = "kept";
+                book.SaveAs(template);
+            }
+
+            var summary = new SummaryTreeManager(this.session, this.facade, null, new EventAggregator(), this.session.Id, (c, f, a, g, l, t) => { }, null, e => { }, null);
+            summary.CreateTree();
+            var file = Path.Combine(this.folder, "figures 1.xlsx");
+
+            // As SessionViewModel.SaveExport does for the ribbon's Excel figures command.
+            Assert.True((await summary.GetExportData(ExportCommand.CommandExportExcelFigures, true, this.session.Protocol.ProtocolSteps[0].Id, false, template)).Success);
+            summary.Save(ExportCommand.CommandExportExcelFigures, file, false);
+
+            using (var book = new XLWorkbook(file))
+            {
+                Assert.Equal("kept", book.Worksheet("Cover").Cell(1, 1).GetString());
+            }
         }
 
         [Fact]

@@ -159,8 +159,6 @@ namespace Brimerel.MIP.Platform.Domain
         ExportSessionXml,
         /// <summary>Text transfer data.</summary>
         ExportTransferData,
-        /// <summary>The session file.</summary>
-        ExportSession,
         /// <summary>Excel workbook filled in from a template.</summary>
         Template,
         /// <summary>Print with the settings of the summary.</summary>
@@ -175,6 +173,8 @@ namespace Brimerel.MIP.Platform.Domain
         ExportSelectionToExcel,
         /// <summary>Print the selected view.</summary>
         PrintSelectedView,
+        /// <summary>The summary manager's save name of <see cref="Template"/>: the filled template written to its dated file.</summary>
+        ExportSession = Template,
         /// <summary>Ribbon name of <see cref="ExportPdf"/>.</summary>
         CommandExportPdf = ExportPdf,
         /// <summary>Ribbon name of <see cref="ExportExcelWorkbook"/>.</summary>
