@@ -30,7 +30,6 @@ namespace Brimerel.MIP.UI.Client.Reporting
                     return PdfReportWriter.Write(report);
                 case ExportCommand.ExportExcelWorkbook:
                 case ExportCommand.Template:
-                case ExportCommand.ExportSelectionToExcel:
                     return WriteWorkbook(report, templateFile);
                 case ExportCommand.ExportSessionXml:
                     return WriteXml(report);

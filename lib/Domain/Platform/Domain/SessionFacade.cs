@@ -169,12 +169,12 @@ namespace Brimerel.MIP.Platform.Domain
         AreaDefinition,
         /// <summary>Instrument report.</summary>
         InstrumentReport,
-        /// <summary>The selected results to Excel.</summary>
-        ExportSelectionToExcel,
-        /// <summary>Print the selected view.</summary>
-        PrintSelectedView,
         /// <summary>The summary manager's save name of <see cref="Template"/>: the filled template written to its dated file.</summary>
         ExportSession = Template,
+        /// <summary>A result view's name of <see cref="ExportExcelWorkbook"/>: the selected results to Excel.</summary>
+        ExportSelectionToExcel = ExportExcelWorkbook,
+        /// <summary>A result view's name of <see cref="PrintDirect"/>: the selected view printed through the print dialog.</summary>
+        PrintSelectedView = PrintDirect,
         /// <summary>Ribbon name of <see cref="ExportPdf"/>.</summary>
         CommandExportPdf = ExportPdf,
         /// <summary>Ribbon name of <see cref="ExportExcelWorkbook"/>.</summary>
