@@ -170,6 +170,23 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void AFormulaVariableOnADeletedStepGivesAnErrorNamingThatStep()
+        {
+            this.AddSample("U", SampleType.Unknown, 0, 1.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0));
+            var blanking = this.AddResultStep(new BlankSubtractionStep { Type = StepType.ResultBlankSubtract }, endpoint);
+            var formula = this.AddResultStep(new CustomFormulaStep { Type = StepType.ResultUserDefinedEquation, Formula = "[x] * 2", Variables = { new FormulaVariable { Name = "x", DataSourceStep = blanking } } }, endpoint);
+
+            new ResultManager(this.session.Protocol, new ResultRules(this.session)).DeleteStep(blanking.Id);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            // CustomFormulaStepViewModel drops the variable whose data source the error names.
+            var calculation = tree.Roots.Single().Children.Single(n => n.Step == formula).Calculation;
+            Assert.Equal(new[] { blanking.Id }, calculation.Errors.Select(e => e.StepCausingError));
+            Assert.Empty(calculation.Item.ResultData);
+        }
+
+        [Fact]
         public void DisabledReplicateIsMarkedAndLeftOutOfMeansAndFits()
         {
             this.AddSample("S1", SampleType.Standard, 1, 0.2);

@@ -91,6 +91,9 @@ namespace Brimerel.MIP.UI.Client
                 calculation.AddError("DataSourceB", "The second data source or a factor is missing.");
             }
 
+            this.IsRemoved(calculation, step.DataSourceA, "DataSourceA");
+            this.IsRemoved(calculation, step.DataSourceB, "DataSourceB");
+
             Func<double, double, double> operation;
             switch (step.CalculationType)
             {

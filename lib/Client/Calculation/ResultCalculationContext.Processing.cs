@@ -278,6 +278,11 @@ namespace Brimerel.MIP.UI.Client
             }
 
             var variables = (step.Variables ?? new List<FormulaVariable>()).GroupBy(v => v.Name ?? string.Empty, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+            if (variables.Values.Count(v => this.IsRemoved(calculation, v.DataSourceStep, "Variables")) > 0)
+            {
+                return;
+            }
+
             foreach (var row in ResultRows.InGroups(rows, step.SampleGroups))
             {
                 double value;
@@ -354,6 +359,11 @@ namespace Brimerel.MIP.UI.Client
             if (step.Steps == null || step.Steps.Count == 0)
             {
                 calculation.AddError("Steps", "Choose the steps to merge.");
+                return;
+            }
+
+            if (step.Steps.Count(source => this.IsRemoved(calculation, source, "Steps")) > 0)
+            {
                 return;
             }
 

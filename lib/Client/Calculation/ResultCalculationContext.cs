@@ -176,6 +176,23 @@ namespace Brimerel.MIP.UI.Client
             return this.disabledIds.Contains(id);
         }
 
+        /// <summary>
+        /// Adds an error when a data source is no longer in the protocol (deleting a step leaves the steps that
+        /// take it as a data source pointing at it); the error names that step as its cause, so the view can drop
+        /// what points at it.
+        /// </summary>
+        private bool IsRemoved(Calculation calculation, Step source, string property)
+        {
+            if (source == null || this.Session.Protocol.Steps.Any(s => s.Id == source.Id))
+            {
+                return false;
+            }
+
+            calculation.AddError(property, string.Format("The data source '{0}' is no longer in the protocol.", source.Name));
+            calculation.Errors[calculation.Errors.Count - 1].StepCausingError = source.Id;
+            return true;
+        }
+
         /// <summary>Adds a missing-setting error when the step is not of its settings class.</summary>
         private static bool HasSettings(Calculation calculation, object settings)
         {
