@@ -13,6 +13,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.Reader.ResultDataStructures;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.General;
+    using Brimerel.MIP.UI.SessionModule.Protocol;
+    using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
     using Brimerel.MIP.UI.SessionModule.Summary;
     using ClosedXML.Excel;
     using Microsoft.Practices.Prism.Events;
@@ -140,6 +142,23 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
                 Assert.Equal(1, document.PageCount);
                 Assert.Equal("Run.skax", document.Info.Title);
             }
+        }
+
+        [Fact]
+        public async Task TheReportOfTheSummaryTabHasEachChosenStepsResultsOnce()
+        {
+            ApplicationSettingsSingleton.Instance.OnAppSettingsUpdated(this.factory.GetSettingsFacade(string.Empty), new GenericEvent<bool> { Success = true });
+            this.session.MeasurementValues.Single().StepID = this.session.Protocol.ProtocolSteps[0].Id;
+            var summary = new SummaryTreeManager(this.session, this.facade, null, new EventAggregator(), this.session.Id, (c, f, a, g, l, t) => { }, null, e => { }, null);
+            var protocol = new ProtocolTreeManager(this.session, this.facade, new EventAggregator(), new Mock<ISessionExecutor>().Object, this.session.Id);
+            protocol.CreateTree();
+
+            // The section tree as SessionViewModel builds it: a Results heading with a checked entry per step.
+            summary.CreateTree().CreateReportSections(false, protocol.ProtocolTree.Roots);
+            var xml = await summary.GetExportData(ExportCommand.ExportSessionXml);
+
+            var titles = XDocument.Load(new MemoryStream(xml.SessionExportData)).Descendants("Section").Select(s => s.Attribute("Title").Value).ToList();
+            Assert.Equal(new[] { "Abs - Plate 1" }, titles.Where(t => t.StartsWith("Abs")));
         }
 
         [Fact]

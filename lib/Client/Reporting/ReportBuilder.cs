@@ -130,6 +130,8 @@ namespace Brimerel.MIP.UI.Client.Reporting
                 case ExportReportType.Summary:
                     return new[] { this.Summary() };
                 case ExportReportType.Section:
+                case ExportReportType.Result:
+                    // Headings of the summary tab's section tree: their steps come as entries of their own.
                     return Enumerable.Empty<ReportSection>();
                 default:
                     return this.Results(item);
