@@ -133,6 +133,21 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void NormalizationDividesByTheMeanOfTheReferenceSampleTheViewChose()
+        {
+            this.AddSample("R", SampleType.Control, 0, 1.0, 3.0);
+            var unknown = this.AddSample("U", SampleType.Unknown, 0, 4.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0, 3.0, 4.0));
+
+            // NormalizationStepViewModel.SelectedSample stores the replicate of the sample's first well.
+            var normalization = this.AddResultStep(new NormalizationStep { Type = StepType.ResultReferenceWell, B0 = this.plate.Wells[0].Replicate, IsRatio = true }, endpoint);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            var rows = tree.Roots.Single().Children.Single(n => n.Step == normalization).Calculation.Item.ResultData;
+            Assert.Equal(2.0, rows.Single(r => r.Sample == unknown).Value.Value, 6);
+        }
+
+        [Fact]
         public void IncompleteSettingsGiveErrorsInsteadOfRows()
         {
             this.AddSample("U", SampleType.Unknown, 0, 1.0);

@@ -164,7 +164,7 @@ namespace Brimerel.MIP.UI.Client
             }
         }
 
-        /// <summary>Divides each value by the mean of the reference replicate (B0) or by the largest value, as a ratio or in percent.</summary>
+        /// <summary>Divides each value by the mean of the reference sample (the sample of the replicate B0, as the normalization view stores it) or by the largest value, as a ratio or in percent.</summary>
         private void Normalization(Calculation calculation, NormalizationStep step, List<ResultRow> rows)
         {
             if (!HasSettings(calculation, step))
@@ -181,7 +181,7 @@ namespace Brimerel.MIP.UI.Client
 
             var scale = step.IsRatio == true ? 1 : 100;
             var references = rows.Where(ResultRows.IsUsable)
-                .Where(r => useMax || (r.Replicate != null && r.Replicate.Id == step.B0.Id))
+                .Where(r => useMax || (step.B0.Sample != null ? ResultRows.IsOf(r, step.B0.Sample) : r.Replicate != null && r.Replicate.Id == step.B0.Id))
                 .GroupBy(r => r.Iteration + "|" + ResultRows.WavelengthKey(r))
                 .ToDictionary(g => g.Key, g => useMax ? g.Max(r => ResultRows.ValueOf(r)) : ResultRows.Mean(g.Select(ResultRows.ValueOf)));
             if (references.Count == 0)
