@@ -39,7 +39,8 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>
         /// Calculates the results of the session: one tree per protocol step with measured values, a node per
         /// result step under it. Every step is calculated from the current data; with
-        /// <paramref name="bypassCalculation"/> the last tree of the session is returned when there is one.
+        /// <paramref name="bypassCalculation"/> the last tree of the session is returned when there is one,
+        /// without the steps removed since.
         /// </summary>
         public IResultTree Calculate(Session session, Guid requester, bool forceFullRecalculation, bool bypassCalculation)
         {
@@ -48,6 +49,9 @@ namespace Brimerel.MIP.UI.Client
                 ResultTree tree;
                 if (bypassCalculation && this.lastTrees.TryGetValue(session.Id, out tree))
                 {
+                    // A step removed since (the module bypasses the calculation when a removal changes no other step) leaves with its branch.
+                    var steps = new HashSet<Guid>(session.Protocol.Steps.Select(s => s.Id));
+                    Prune(tree.Roots, steps);
                     return tree;
                 }
 
@@ -216,6 +220,12 @@ namespace Brimerel.MIP.UI.Client
             }
             while (added);
             return found;
+        }
+
+        private static void Prune(List<ResultTreeNode> nodes, HashSet<Guid> steps)
+        {
+            nodes.RemoveAll(n => !steps.Contains(n.Step.Id));
+            nodes.ForEach(n => Prune(n.Children, steps));
         }
 
         private static IEnumerable<Step> DataSources(Step step)

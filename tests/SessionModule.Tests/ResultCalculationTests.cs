@@ -202,6 +202,23 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void AStepRemovedWithoutRecalculationLeavesTheTreeAndTheSummary()
+        {
+            this.AddSample("U", SampleType.Unknown, 0, 1.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0));
+            var blanking = this.AddResultStep(new BlankSubtractionStep { Type = StepType.ResultBlankSubtract }, endpoint);
+            this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            // As ResultTreeManager.OnRemoveRequested: removal that changes no other step bypasses the calculation.
+            Assert.False(this.engine.StepRemoveNeedsRecalculation(this.session, blanking.Id));
+            new ResultManager(this.session.Protocol, new ResultRules(this.session)).DeleteStep(blanking.Id);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, false, true);
+
+            Assert.Empty(tree.Roots.Single().Children);
+            Assert.Equal(new[] { endpoint.Name }, this.engine.GetSummary(this.session, tree).Replicates.Single().StepColumns.Select(c => c.Item2));
+        }
+
+        [Fact]
         public void DisabledReplicateIsMarkedAndLeftOutOfMeansAndFits()
         {
             this.AddSample("S1", SampleType.Standard, 1, 0.2);
