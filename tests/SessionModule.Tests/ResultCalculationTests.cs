@@ -133,6 +133,21 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void NormalizationDividesByTheMeanOfTheReferenceSampleTheViewChose()
+        {
+            this.AddSample("R", SampleType.Control, 0, 1.0, 3.0);
+            var unknown = this.AddSample("U", SampleType.Unknown, 0, 4.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0, 3.0, 4.0));
+
+            // NormalizationStepViewModel.SelectedSample stores the replicate of the sample's first well.
+            var normalization = this.AddResultStep(new NormalizationStep { Type = StepType.ResultReferenceWell, B0 = this.plate.Wells[0].Replicate, IsRatio = true }, endpoint);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            var rows = tree.Roots.Single().Children.Single(n => n.Step == normalization).Calculation.Item.ResultData;
+            Assert.Equal(2.0, rows.Single(r => r.Sample == unknown).Value.Value, 6);
+        }
+
+        [Fact]
         public void IncompleteSettingsGiveErrorsInsteadOfRows()
         {
             this.AddSample("U", SampleType.Unknown, 0, 1.0);
@@ -167,6 +182,40 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.All(nodes, n => Assert.True(n.Calculation.Errors.Any(e => e.Severity == Severity.Error && e.StepId == n.Step.Id), n.Step.Type.ToString()));
             Assert.All(nodes, n => Assert.Empty(n.Calculation.Item.ResultData));
             Assert.NotEmpty(nodes[0].Children.Single(n => n.Step == child).Calculation.Errors);
+        }
+
+        [Fact]
+        public void AFormulaVariableOnADeletedStepGivesAnErrorNamingThatStep()
+        {
+            this.AddSample("U", SampleType.Unknown, 0, 1.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0));
+            var blanking = this.AddResultStep(new BlankSubtractionStep { Type = StepType.ResultBlankSubtract }, endpoint);
+            var formula = this.AddResultStep(new CustomFormulaStep { Type = StepType.ResultUserDefinedEquation, Formula = "[x] * 2", Variables = { new FormulaVariable { Name = "x", DataSourceStep = blanking } } }, endpoint);
+
+            new ResultManager(this.session.Protocol, new ResultRules(this.session)).DeleteStep(blanking.Id);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            // CustomFormulaStepViewModel drops the variable whose data source the error names.
+            var calculation = tree.Roots.Single().Children.Single(n => n.Step == formula).Calculation;
+            Assert.Equal(new[] { blanking.Id }, calculation.Errors.Select(e => e.StepCausingError));
+            Assert.Empty(calculation.Item.ResultData);
+        }
+
+        [Fact]
+        public void AStepRemovedWithoutRecalculationLeavesTheTreeAndTheSummary()
+        {
+            this.AddSample("U", SampleType.Unknown, 0, 1.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0));
+            var blanking = this.AddResultStep(new BlankSubtractionStep { Type = StepType.ResultBlankSubtract }, endpoint);
+            this.engine.Calculate(this.session, Guid.Empty, true, false);
+
+            // As ResultTreeManager.OnRemoveRequested: removal that changes no other step bypasses the calculation.
+            Assert.False(this.engine.StepRemoveNeedsRecalculation(this.session, blanking.Id));
+            new ResultManager(this.session.Protocol, new ResultRules(this.session)).DeleteStep(blanking.Id);
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, false, true);
+
+            Assert.Empty(tree.Roots.Single().Children);
+            Assert.Equal(new[] { endpoint.Name }, this.engine.GetSummary(this.session, tree).Replicates.Single().StepColumns.Select(c => c.Item2));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.Xml.Linq;
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
@@ -12,6 +13,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.Reader.ResultDataStructures;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.General;
+    using Brimerel.MIP.UI.SessionModule.Protocol;
+    using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
     using Brimerel.MIP.UI.SessionModule.Summary;
     using ClosedXML.Excel;
     using Microsoft.Practices.Prism.Events;
@@ -143,6 +146,23 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public async Task TheReportOfTheSummaryTabHasEachChosenStepsResultsOnce()
+        {
+            ApplicationSettingsSingleton.Instance.OnAppSettingsUpdated(this.factory.GetSettingsFacade(string.Empty), new GenericEvent<bool> { Success = true });
+            this.session.MeasurementValues.Single().StepID = this.session.Protocol.ProtocolSteps[0].Id;
+            var summary = new SummaryTreeManager(this.session, this.facade, null, new EventAggregator(), this.session.Id, (c, f, a, g, l, t) => { }, null, e => { }, null);
+            var protocol = new ProtocolTreeManager(this.session, this.facade, new EventAggregator(), new Mock<ISessionExecutor>().Object, this.session.Id);
+            protocol.CreateTree();
+
+            // The section tree as SessionViewModel builds it: a Results heading with a checked entry per step.
+            summary.CreateTree().CreateReportSections(false, protocol.ProtocolTree.Roots);
+            var xml = await summary.GetExportData(ExportCommand.ExportSessionXml);
+
+            var titles = XDocument.Load(new MemoryStream(xml.SessionExportData)).Descendants("Section").Select(s => s.Attribute("Title").Value).ToList();
+            Assert.Equal(new[] { "Abs - Plate 1" }, titles.Where(t => t.StartsWith("Abs")));
+        }
+
+        [Fact]
         public void AnExcelTemplateIsFilledAndAVerificationWorkbookIsKnownByItsSessionFile()
         {
             var template = Path.Combine(this.folder, "template.xlsx");
@@ -179,6 +199,30 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.True(this.facade.SessionSaveAs(readOnly, "copy", Path.Combine(this.folder, "Copy.skax")).Result.Success);
 
             Assert.False(readOnly.GetReadOnlyFlag());
+        }
+
+        [Fact]
+        public async Task TheExcelFiguresExportWritesTheFilledTemplateToItsDatedFile()
+        {
+            var template = Path.Combine(this.folder, "figures.xlsx");
+            using (var book = new XLWorkbook())
+            {
+                book.AddWorksheet("Cover").Cell(1, 1).Value = "kept";
+                book.SaveAs(template);
+            }
+
+            var summary = new SummaryTreeManager(this.session, this.facade, null, new EventAggregator(), this.session.Id, (c, f, a, g, l, t) => { }, null, e => { }, null);
+            summary.CreateTree();
+            var file = Path.Combine(this.folder, "figures 1.xlsx");
+
+            // As SessionViewModel.SaveExport does for the ribbon's Excel figures command.
+            Assert.True((await summary.GetExportData(ExportCommand.CommandExportExcelFigures, true, this.session.Protocol.ProtocolSteps[0].Id, false, template)).Success);
+            summary.Save(ExportCommand.CommandExportExcelFigures, file, false);
+
+            using (var book = new XLWorkbook(file))
+            {
+                Assert.Equal("kept", book.Worksheet("Cover").Cell(1, 1).GetString());
+            }
         }
 
         [Fact]
