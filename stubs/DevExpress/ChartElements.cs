@@ -200,6 +200,7 @@ namespace DevExpress.Xpf.Charts
         private readonly List<FrameworkElement> children = new List<FrameworkElement>();
         private AxisX2D axisX;
         private AxisY2D axisY;
+        private DataTemplate seriesItemTemplate;
 
         /// <summary>Creates a diagram with default axes.</summary>
         public XYDiagram2D()
@@ -224,8 +225,25 @@ namespace DevExpress.Xpf.Charts
             set { this.axisY = value; this.Adopt(); }
         }
 
+        /// <summary>Identifies <see cref="SeriesItemsSource"/>.</summary>
+        public static readonly DependencyProperty SeriesItemsSourceProperty = DependencyProperty.Register("SeriesItemsSource", typeof(IEnumerable), typeof(XYDiagram2D), new PropertyMetadata(null, OnSeriesItemsSourceChanged));
+
         /// <summary>The series drawn.</summary>
         public ObservableCollection<Series> Series { get; }
+
+        /// <summary>The items of which <see cref="SeriesItemTemplate"/> makes one series each, in place of <see cref="Series"/>.</summary>
+        public IEnumerable SeriesItemsSource
+        {
+            get { return (IEnumerable)this.GetValue(SeriesItemsSourceProperty); }
+            set { this.SetValue(SeriesItemsSourceProperty, value); }
+        }
+
+        /// <summary>The template whose root is the series made for an item of <see cref="SeriesItemsSource"/>.</summary>
+        public DataTemplate SeriesItemTemplate
+        {
+            get { return this.seriesItemTemplate; }
+            set { this.seriesItemTemplate = value; this.MakeSeries(); }
+        }
 
         /// <summary>The style of the X axis's tick labels.</summary>
         public XYAxisLabel2D AxisXLabel { get; set; }
@@ -240,6 +258,27 @@ namespace DevExpress.Xpf.Charts
         protected override IEnumerator LogicalChildren
         {
             get { return this.children.GetEnumerator(); }
+        }
+
+        private static void OnSeriesItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((XYDiagram2D)d).MakeSeries();
+        }
+
+        private void MakeSeries()
+        {
+            this.Series.Clear();
+            if (this.SeriesItemsSource == null || this.seriesItemTemplate == null)
+            {
+                return;
+            }
+
+            foreach (var item in this.SeriesItemsSource)
+            {
+                var series = (Series)this.seriesItemTemplate.LoadContent();
+                series.DataContext = item;
+                this.Series.Add(series);
+            }
         }
 
         private void Adopt()
