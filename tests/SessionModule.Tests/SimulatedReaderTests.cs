@@ -199,6 +199,31 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.True(SpinWait.SpinUntil(() => !prime.IsPrimingOrEmptying && !prime.IsAborting, 5000));
         }
 
+        [Fact]
+        public async Task ATargetTemperatureAcceptedInThePanelsPopupIsReachedByTheReadingsThePanelShows()
+        {
+            Assert.True(await this.instruments.ConnectSimulator(Serial));
+            var popup = new InstrumentTemperaturePopup(Guid.NewGuid());
+            popup.Update(this.rules, false, 0);
+            popup.IsTargetTemperatureSet = true;
+            popup.TargetTemperature = popup.MaxTargetTemperature;
+            var readings = new ConcurrentQueue<double>();
+
+            // As the panel does: the accepted value goes to the reader in tenths of a degree, and its temperature readings are shown.
+            popup.ValuesChanged += (s, e) => this.instruments.ExecuteInstrumentProcedure(Serial, new ExtraDataUpdateProcedure(Convert.ToInt16(popup.TargetTemperature * 10)));
+            using (this.instruments.Responses.Subscribe(r =>
+            {
+                if (r.Item1 == Serial && r.Item2.CommandType == CommandType.Temperatures)
+                {
+                    readings.Enqueue(r.Item2.IncubatorTemperature);
+                }
+            }))
+            {
+                popup.OkCommand.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => readings.Contains((double)popup.MaxTargetTemperature), 5000));
+            }
+        }
+
         private static void Place(Plate plate, Sample sample, int row)
         {
             foreach (var well in plate.Wells.Where(w => w.WellLocationY == row && w.WellLocationX < 2))
