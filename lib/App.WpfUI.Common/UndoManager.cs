@@ -2,7 +2,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
@@ -158,12 +157,7 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common
         private static void Restore(ILayoutManager layoutManager, LayoutManagerState state)
         {
             var session = layoutManager.GetSession();
-            using (var stream = new MemoryStream())
-            {
-                SessionSerializer.Serialize(new Session { PlateLayout = state.Layout }, stream);
-                stream.Position = 0;
-                session.PlateLayout = SessionSerializer.Deserialize(stream).PlateLayout;
-            }
+            session.PlateLayout = SessionSerializer.Copy(new Session { PlateLayout = state.Layout }).PlateLayout;
 
             layoutManager.EditLayout(session);
         }

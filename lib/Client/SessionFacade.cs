@@ -163,7 +163,7 @@ namespace Brimerel.MIP.UI.Client
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    File.WriteAllBytes(path, Serialize(session));
+                    File.WriteAllBytes(path, SessionSerializer.ToBytes(session));
                     lock (this.temporaryFiles)
                     {
                         this.temporaryFiles.Add(path);
@@ -494,12 +494,7 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>Returns a deep copy of the session made ready to run again.</summary>
         internal static Session CreateNewCopy(Session session, Platform.Domain.Security.User user)
         {
-            Session copy;
-            using (var stream = new MemoryStream(Serialize(session)))
-            {
-                copy = SessionSerializer.Deserialize(stream);
-            }
-
+            var copy = SessionSerializer.Copy(session);
             copy.Id = Guid.NewGuid();
             copy.State = SessionState.New;
             copy.User = user ?? copy.User;
@@ -512,15 +507,6 @@ namespace Brimerel.MIP.UI.Client
             copy.Signatures.Clear();
             copy.IsDirty = false;
             return copy;
-        }
-
-        private static byte[] Serialize(Session session)
-        {
-            using (var stream = new MemoryStream())
-            {
-                SessionSerializer.Serialize(session, stream);
-                return stream.ToArray();
-            }
         }
 
         private static RetValSessionBoolString Failure(Session session, SessionSaveError error, string message)
@@ -545,7 +531,7 @@ namespace Brimerel.MIP.UI.Client
                 try
                 {
                     // Written whole from memory, so a failed serialization leaves the file as it was.
-                    File.WriteAllBytes(path, Serialize(session));
+                    File.WriteAllBytes(path, SessionSerializer.ToBytes(session));
                     session.IsDirty = false;
                     result = new RetValSessionBoolString { Success = true, ErrorCode = SessionSaveError.None, Session = session };
                 }

@@ -726,11 +726,7 @@ namespace Brimerel.MIP.InstrumentSimulator
             {
                 if (!string.IsNullOrWhiteSpace(path))
                 {
-                    using (var stream = new MemoryStream())
-                    {
-                        SessionSerializer.Serialize(session, stream);
-                        File.WriteAllBytes(path, stream.ToArray());
-                    }
+                    File.WriteAllBytes(path, SessionSerializer.ToBytes(session));
 
                     return;
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 
@@ -119,12 +118,7 @@ namespace Brimerel.MIP.UI.Client.Layout
         /// </summary>
         internal static PlateLayout Copy(PlateLayout layout)
         {
-            using (var stream = new MemoryStream())
-            {
-                SessionSerializer.Serialize(new Session { PlateLayout = layout }, stream);
-                stream.Position = 0;
-                return SessionSerializer.Deserialize(stream).PlateLayout;
-            }
+            return SessionSerializer.Copy(new Session { PlateLayout = layout }).PlateLayout;
         }
     }
 }

@@ -24,6 +24,25 @@ namespace Brimerel.MIP.Platform.Domain
             }
         }
 
+        /// <summary>Returns the session as the bytes of its file.</summary>
+        public static byte[] ToBytes(Session session)
+        {
+            using (var stream = new MemoryStream())
+            {
+                Serialize(session, stream);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>Returns a copy that shares nothing with the session, written and read back in the file format.</summary>
+        public static Session Copy(Session session)
+        {
+            using (var stream = new MemoryStream(ToBytes(session)))
+            {
+                return Deserialize(stream);
+            }
+        }
+
         /// <summary>Reads a session written by <see cref="Serialize"/> and joins its references again.</summary>
         public static Session Deserialize(Stream stream)
         {
