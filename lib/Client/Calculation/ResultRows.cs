@@ -6,6 +6,7 @@ namespace Brimerel.MIP.UI.Client
     using System.Linq;
     using System.Security.Cryptography;
     using System.Text;
+    using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.Reader.ResultDataStructures;
@@ -146,18 +147,7 @@ namespace Brimerel.MIP.UI.Client
         /// <summary>Returns the address of a well, A1 for the top left.</summary>
         public static string WellAddress(Well well)
         {
-            if (well == null)
-            {
-                return string.Empty;
-            }
-
-            var row = string.Empty;
-            for (var y = well.WellLocationY; y >= 0; y = (y / 26) - 1)
-            {
-                row = (char)('A' + (y % 26)) + row;
-            }
-
-            return row + (well.WellLocationX + 1).ToString(CultureInfo.InvariantCulture);
+            return well == null ? string.Empty : well.WellLocationY.GetWellAddress(int.MaxValue, well.WellLocationX);
         }
 
         /// <summary>

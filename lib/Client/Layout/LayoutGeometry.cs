@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
 
 namespace Brimerel.MIP.UI.Client.Layout
@@ -60,16 +61,7 @@ namespace Brimerel.MIP.UI.Client.Layout
         /// </summary>
         internal static string GetWellName(int x, int y)
         {
-            var letters = string.Empty;
-            var row = y;
-            do
-            {
-                letters = (char)('A' + (row % 26)) + letters;
-                row = (row / 26) - 1;
-            }
-            while (row >= 0);
-
-            return letters + (x + 1).ToString(CultureInfo.InvariantCulture);
+            return y.GetWellAddress(int.MaxValue, x);
         }
 
         /// <summary>Makes a well at the coordinate with a new id.</summary>

@@ -4,6 +4,7 @@ namespace Brimerel.MIP.UI.Client.Reporting
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
+    using Brimerel.MIP.Platform.Common;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.Reader.ResultDataStructures;
@@ -86,7 +87,7 @@ namespace Brimerel.MIP.UI.Client.Reporting
                 return well.Name;
             }
 
-            return RowName(well.WellLocationY) + (well.WellLocationX + 1).ToString(CultureInfo.InvariantCulture);
+            return well.WellLocationY.GetWellAddress(int.MaxValue, well.WellLocationX);
         }
 
         private static string RowName(int row)
