@@ -65,9 +65,9 @@ namespace Brimerel.MIP.UI.Client
         }
 
         /// <summary>
-        /// Returns whether a step of the type can be a child of the parent: any protocol kind at the top (an empty or
-        /// unknown parent id, as the protocol root's); measurements, shake, pause and dispense under a loop, and a
-        /// kinetic loop under a well loop; nothing under other steps.
+        /// Returns whether a step of the type can be a child of the parent: any protocol kind at the top (an empty
+        /// parent id or the protocol root's); measurements, shake, pause and dispense under a loop, and a kinetic loop
+        /// under a well loop; nothing under other steps, nor under an id that is no step of the protocol.
         /// </summary>
         public override bool CanHaveAsChild(StepType type, Guid parentId)
         {
@@ -79,7 +79,7 @@ namespace Brimerel.MIP.UI.Client
             var parent = this.FindParent(parentId);
             if (parent == null)
             {
-                return true;
+                return parentId == Guid.Empty || parentId == this.Protocol.Id;
             }
 
             var isLoopContent = type.IsMeasurementStepType() || LoopContents.Contains(type);

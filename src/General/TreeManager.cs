@@ -72,6 +72,10 @@ namespace Brimerel.MIP.UI.SessionModule.General {
             NodeAdded?.Invoke(this, new TreeNodeEventArgs(obj));
         }
         protected virtual void OnNodeRemoved(IBaseTreeViewModel obj) {
+            // A removed node is selected no more, so new steps go under a node in the tree.
+            if (SelectedNode == obj) {
+                SelectedNode = null;
+            }
             NodeRemoved?.Invoke(this, new TreeNodeEventArgs(obj));
         }
         protected virtual void OnNodeRenamed(IBaseTreeViewModel obj) {

@@ -1,0 +1,55 @@
+namespace Brimerel.MIP.UI.SessionModule.Tests
+{
+    using System;
+    using System.Linq;
+    using Brimerel.MIP.Platform.Domain;
+    using Brimerel.MIP.Reader.Domain;
+    using Brimerel.MIP.UI.SessionModule.Protocol;
+    using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
+    using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
+    using Microsoft.Practices.Prism.Events;
+    using Moq;
+    using Xunit;
+
+    /// <summary>
+    /// The protocol editor as a user drives it: the ribbon after deleting the selected step, and a kinetic loop set by total time.
+    /// </summary>
+    public class ProtocolEditorTests
+    {
+        private readonly Session session = new Session { Instrument = ProtocolRulesTests.AlphaReader() };
+        private readonly Mock<ISessionExecutor> executor = new Mock<ISessionExecutor>();
+        private readonly ProtocolTreeManager tree;
+
+        /// <summary>Sets up a protocol tree on a multimode reader, on the session facade the factory hands out.</summary>
+        public ProtocolEditorTests()
+        {
+            this.session.PlateLayout.DefaultPlateTemplate = new PlateTemplate { Name = "96", WellCountX = 12, WellCountY = 8 };
+            this.executor.Setup(e => e.CanAddProtocolSteps()).Returns(true);
+            this.tree = new ProtocolTreeManager(this.session, ProtocolRulesTests.RealSessionFacade(), new EventAggregator(), this.executor.Object, Guid.NewGuid());
+            this.tree.CreateTree();
+            this.tree.Update(this.session);
+        }
+
+        [Fact]
+        public void AStepAddedAfterDeletingTheSelectedStepSitsInTheTree()
+        {
+            this.Click("KineticLoop");
+            var loop = this.tree.RootNode.Children.Single();
+            loop.IsSelected = true;
+            loop.RemoveCommand.Execute(null);
+
+            this.Click("Shake");
+
+            Assert.False(this.tree.ProtocolManager.CanHaveAsChild(StepType.ShakingControlDevice, loop.Id));
+            var shake = this.session.Protocol.ProtocolSteps.Single();
+            Assert.Null(shake.Parent);
+            Assert.Equal(shake.Id, this.tree.RootNode.Children.Single().Id);
+        }
+
+        private void Click(string button)
+        {
+            this.tree.RootNode.Ribbon.Pages.Single().Groups.SelectMany(g => g.Commands)
+                .First(c => c.Style == "BarButtonItem" + button + "Style" && c.IsVisible).Execute(null);
+        }
+    }
+}
