@@ -375,7 +375,7 @@ namespace Brimerel.MIP.UI.Client
             return true;
         }
 
-        /// <summary>Returns the number of iterations of a kinetic loop: its count, or as many passes as fit its total time.</summary>
+        /// <summary>Returns the number of iterations of a kinetic loop: as many passes as fit its total time, or without one its count.</summary>
         public bool GetNumberOfKineticIterations(ref int count, Guid stepId)
         {
             var loop = this.Protocol.GetProtocolStep(stepId) as KineticLoopStep;
@@ -798,7 +798,7 @@ namespace Brimerel.MIP.UI.Client
 
         private int GetIterations(KineticLoopStep loop)
         {
-            if (loop.LoopCount.HasValue)
+            if (loop.LoopCount.HasValue && !loop.TotalDuration.HasValue)
             {
                 return loop.LoopCount.Value;
             }

@@ -46,6 +46,19 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Equal(shake.Id, this.tree.RootNode.Children.Single().Id);
         }
 
+        [Fact]
+        public void AKineticLoopSetByTotalTimeRunsTheIterationsTheTimeImplies()
+        {
+            this.Click("KineticLoop");
+            var loop = (KineticLoopViewModel)this.tree.RootNode.Children.Single();
+            loop.IsLoopCountMode = false;
+            loop.IterationInterval = TimeSpan.FromMinutes(1);
+            loop.TotalDuration = TimeSpan.FromMinutes(10);
+
+            Assert.Equal(11, loop.LoopCount);
+            Assert.Equal(11, ((KineticLoopStep)this.session.Protocol.ProtocolSteps.Single()).LoopCount);
+        }
+
         private void Click(string button)
         {
             this.tree.RootNode.Ribbon.Pages.Single().Groups.SelectMany(g => g.Commands)
