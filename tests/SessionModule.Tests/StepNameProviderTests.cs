@@ -21,6 +21,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Equal(shake + " 2", StepNameProvider.GetDefaultName(StepType.ShakingControlDevice, steps));
             Assert.Equal(Strings.ResultStepNameAverageSDCV + " 1", StepNameProvider.GetDefaultName(StepType.ResultStatistics, new ResultStep[0]));
             Assert.Equal(Strings.ProtocolStepNamePhotometricMeasurement + " 1", StepNameProvider.GetDefaultName(StepType.AbsorbanceEndpointMeasurement, new Step[0]));
+            Assert.Equal(Strings.ProtocolStepNameFluorometricSpectrum + " 1", StepNameProvider.GetDefaultName(StepType.FluorescenceSpectrum, new Step[0]));
+            Assert.Equal(Strings.ProtocolStepNameFluorometricMeasurement + " 1", StepNameProvider.GetDefaultName(StepType.FluorescenceEndpointMeasurement, new Step[0]));
         }
     }
 }

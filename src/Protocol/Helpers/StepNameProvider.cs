@@ -34,8 +34,9 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.Helpers
                 case StepType.CarrierIn: return SessionModule.ProtocolStepNamePlateIn;
                 case StepType.Dispense: return SessionModule.ProtocolStepNameDispense;
                 case StepType.EndpointGenericFluorometric:
+                case StepType.Fluorometric:
                 case StepType.EndpointFluorometric: return SessionModule.ProtocolStepNameFluorometricMeasurement;
-                case StepType.Fluorometric: return SessionModule.ProtocolStepNameFluorometricSpectrum;
+                case StepType.FluorescenceSpectrum: return SessionModule.ProtocolStepNameFluorometricSpectrum;
                 case StepType.KineticLoop: return SessionModule.ProtocolStepNameKineticLoop;
                 case StepType.Luminometric: return SessionModule.ProtocolStepNameLuminometricMeasurement;
                 case StepType.LuminometricSpectrum: return SessionModule.ProtocolStepNameLuminometricSpectrum;
