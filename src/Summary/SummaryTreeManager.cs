@@ -787,9 +787,9 @@ namespace Brimerel.MIP.UI.SessionModule.Summary
             var printed = false;
 
             var ticks = DateTime.Now.ToString("MMM ddd d yyyy HH-mm-ss-fffffff");
-            var temporaryExportFilePath = Path.GetTempPath() + "temporarySkanitExport " + ticks + ".pdf";
-            // The PDF is written without opening it. It is printed through the shell's "Print"
-            // verb for .pdf files, when one is registered.
+            var temporaryExportFilePath = Path.GetTempPath() + "temporarySkanitExport " + ticks + ".xps";
+            // The cached Print export (an XPS document) is written without opening it. It is printed
+            // through the shell's "Print" verb for .xps files, when one is registered.
             this.SaveAs(ExportCommand.ExportPdf, temporaryExportFilePath, openAfterSave: false);
 
                 var psi = new ProcessStartInfo();
