@@ -134,10 +134,11 @@ namespace Brimerel.MIP.UI.Client
             return Task.FromResult(Templates.Select(t => t()).Single(t => t.WellCount == 96));
         }
 
-        /// <summary>Returns the plate templates: the 6, 12, 24, 48, 96 and 384 well plates and the cuvette.</summary>
-        public Task<IEnumerable<PlateTemplate>> GetPlateTemplates()
+        /// <summary>Returns the plate templates: the 6, 12, 24, 48, 96 and 384 well plates and the cuvette, read after the caller has yielded.</summary>
+        public async Task<IEnumerable<PlateTemplate>> GetPlateTemplates()
         {
-            return Task.FromResult<IEnumerable<PlateTemplate>>(Templates.Select(t => t()).ToList());
+            await Task.Yield();
+            return Templates.Select(t => t()).ToList();
         }
 
         /// <summary>Puts the session file first on the list of recent sessions.</summary>

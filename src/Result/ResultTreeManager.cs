@@ -64,6 +64,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result
                                                                                , typeof(ProtocolStepResultViewModelDefault)
                                                                                },
                                                                               { StepType.FluorometricSpectrumMeasurement, typeof(ProtocolStepResultViewModelDefault) },
+                                                                              { StepType.TResolvedFluorescenceSpectrum, typeof(ProtocolStepResultViewModelDefault) },
+                                                                              { StepType.TResolvedFluorescenceEndpointMeasurementWithReference, typeof(ProtocolStepResultViewModelDefault) },
 
                                                                       {
                                                                                              StepType.TimeResolvedFluorometricsMeasurement

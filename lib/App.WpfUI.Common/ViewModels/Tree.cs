@@ -68,10 +68,10 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
             return tree;
         }
 
-        /// <summary>Builds the result tree: protocol steps with the result steps below the steps they evaluate.</summary>
+        /// <summary>Builds the result tree: the protocol steps that can have results, with the result steps below the steps they evaluate.</summary>
         public static Tree<Step> CreateResultTree(IEnumerable<ProtocolStep> protocolSteps, IEnumerable<ResultStep> resultSteps)
         {
-            return CreateTree(protocolSteps.Cast<Step>().Concat(resultSteps ?? Enumerable.Empty<ResultStep>()));
+            return CreateTree(protocolSteps.Where(s => s.CanHaveResults()).Cast<Step>().Concat(resultSteps ?? Enumerable.Empty<ResultStep>()));
         }
 
         private static Node<T> Build<T>(T step, IList<T> steps) where T : Step

@@ -80,6 +80,7 @@ namespace Brimerel.MIP.Reader.Domain
         {
             this.StepGridSettings = new Dictionary<Guid, Dictionary<Guid, SessionXmlModel>>();
             this.StepInitialGridSettings = new Dictionary<Guid, Dictionary<Guid, SessionXmlModel>>();
+            this.AutoExportSettings = new SessionXmlModel();
         }
 
         /// <summary>Gets or sets the grid layouts by step and grid.</summary>
