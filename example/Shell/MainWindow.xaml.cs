@@ -210,6 +210,20 @@ namespace Brimerel.MIP.UI.Shell
         }
 
         /// <summary>
+        /// Pushes the text typed in the focused text box to its source before a tool bar button's command runs: the tool
+        /// bar leaves the keyboard focus in the text box, so the text box does not lose it.
+        /// </summary>
+        private void OnToolBarButtonClick(object sender, RoutedEventArgs e)
+        {
+            var textBox = Keyboard.FocusedElement as TextBox;
+            var binding = textBox != null ? textBox.GetBindingExpression(TextBox.TextProperty) : null;
+            if (binding != null)
+            {
+                binding.UpdateSource();
+            }
+        }
+
+        /// <summary>
         /// Asks the module whether it may close; when it may, its views are closed with the window.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
