@@ -2,6 +2,7 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
 {
     using System;
     using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
+    using Brimerel.MIP.UI.App.WpfUI.Common.Resources;
 
     /// <summary>
     /// A dialog shown over a view: accept and cancel commands that close it and call back with a parameter.
@@ -100,22 +101,29 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
     }
 
     /// <summary>
-    /// A message dialog with yes/no (or OK) buttons.
+    /// A message dialog: Yes calls the accept callback, No (shown while <see cref="NoButtonVisible"/>) calls the second
+    /// callback, and Cancel only closes the dialog.
     /// </summary>
     public class SimpleChildWindowViewModel : ChildWindowViewModelBase<object>
     {
         /// <summary>Creates the dialog with an accept callback.</summary>
         public SimpleChildWindowViewModel(Action<object> acceptCallback, Guid viewId)
-            : base(acceptCallback, viewId)
+            : this(acceptCallback, null, viewId)
         {
         }
 
-        /// <summary>Creates the dialog with accept and cancel callbacks.</summary>
-        public SimpleChildWindowViewModel(Action<object> acceptCallback, Action<object> cancelCallback, Guid viewId)
-            : base(acceptCallback, cancelCallback, viewId)
+        /// <summary>Creates the dialog with accept (Yes) and No callbacks.</summary>
+        public SimpleChildWindowViewModel(Action<object> acceptCallback, Action<object> noCallback, Guid viewId)
+            : base(acceptCallback, noCallback, viewId)
         {
+            this.NoCommand = this.CancelCommand;
+            this.CancelCommand = new RelayCommand(o => this.IsOpen = false);
             this.NoButtonVisible = true;
+            this.OkButtonText = AppWpf_UI_Common.BtnYes;
         }
+
+        /// <summary>Gets the No command: closes the dialog and calls the second callback.</summary>
+        public RelayCommand NoCommand { get; private set; }
 
         /// <summary>Gets or sets the title.</summary>
         public string Title
@@ -145,7 +153,7 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
             set { this.Set(value); }
         }
 
-        /// <summary>Gets or sets whether the cancel button is shown.</summary>
+        /// <summary>Gets or sets whether the No button is shown.</summary>
         public bool NoButtonVisible
         {
             get { return this.Get<bool>(); }
