@@ -180,15 +180,12 @@ namespace Brimerel.MIP.Platform.Common
             this.actions.Add(action);
         }
 
-        /// <summary>Undoes the changes, last first.</summary>
+        /// <summary>Undoes the changes in the order they were added.</summary>
         public void Undo()
         {
-            for (var i = this.actions.Count - 1; i >= 0; i--)
+            foreach (var action in this.actions.Where(a => a.UnExecute != null))
             {
-                if (this.actions[i].UnExecute != null)
-                {
-                    this.actions[i].UnExecute();
-                }
+                action.UnExecute();
             }
         }
 
