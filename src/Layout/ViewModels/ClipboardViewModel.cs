@@ -21,7 +21,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 {
     public class ClipboardViewModel : PlateLayoutViewModelBase
     {
-        private static readonly SampleType[] SampleTypeOrder;
+        private static readonly SampleType[] SampleTypeOrder = { SampleType.Blank, SampleType.Standard, SampleType.Control, SampleType.Unknown };
 
         private readonly PlateLayoutViewModel _plateLayout;
         private readonly UiUndoManager _undoManager;
