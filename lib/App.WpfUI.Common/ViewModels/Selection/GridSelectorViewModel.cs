@@ -436,18 +436,11 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             this.NonAdjacentSelection = blocks.Count > 1 && blocks.Any(b => !blocks.Any(o => o != b && Rectangle.Inflate(o, 1, 1).IntersectsWith(b)));
         }
 
-        /// <summary>Sets the selection size from the bounds of the selected items.</summary>
+        /// <summary>Tells the bindings that the selection size may read otherwise now; the size itself is the one <see cref="UpdateSelectionSize"/> set.</summary>
         protected void UpdateSelection()
         {
-            if (this.SelectedItems.Count == 0)
-            {
-                this.HorizontalSelectionSize = 0;
-                this.VerticalSelectionSize = 0;
-                return;
-            }
-
-            this.HorizontalSelectionSize = this.SelectedItems.Max(i => i.Column) - this.SelectedItems.Min(i => i.Column) + 1;
-            this.VerticalSelectionSize = this.SelectedItems.Max(i => i.Row) - this.SelectedItems.Min(i => i.Row) + 1;
+            this.OnPropertyChanged("HorizontalSelectionSize");
+            this.OnPropertyChanged("VerticalSelectionSize");
         }
 
         /// <summary>Sets IsSelected of every item and header from the selection.</summary>
@@ -533,14 +526,15 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             }
 
             this.LeftMouseButtonSelecting = false;
-            var block = new Rectangle(endItem.Column, endItem.Row, 1, 1);
+            var ctrl = this.IsCtrlPressed;
+            this.OnSelectionStarting(endItem, ctrl);
+            var block = new Rectangle(endItem.Column, endItem.Row, Math.Max(1, this.HorizontalSelectionSize), Math.Max(1, this.VerticalSelectionSize));
             if (!this.CanSelectBlock(block))
             {
+                this.OnSelectionEnding(endItem);
                 return;
             }
 
-            var ctrl = this.IsCtrlPressed;
-            this.OnSelectionStarting(endItem, ctrl);
             try
             {
                 this.StartSelecting();
