@@ -25,6 +25,9 @@ namespace Brimerel.MIP.UI.Client
 
         private Session session;
 
+        /// <summary>Whether the run of <see cref="session"/> had started when it was given (<see cref="SetSession"/>).</summary>
+        private bool isExecutedMode;
+
         /// <summary>The layout that <see cref="wellIndex"/> was built from.</summary>
         private PlateLayout indexedLayout;
 
@@ -50,10 +53,13 @@ namespace Brimerel.MIP.UI.Client
             get { return this.Layout != null ? this.Layout.DefaultPlateTemplate : null; }
         }
 
-        /// <summary>Gets whether the session's run started, so that no sample, replicate, plate or template can change.</summary>
+        /// <summary>
+        /// Gets whether the run of the session had started when it was last given, so that no sample, replicate, plate or
+        /// template can change.
+        /// </summary>
         public bool IsExecutedMode
         {
-            get { return this.session != null && this.session.IsExecutingOrExecuted; }
+            get { return this.isExecutedMode; }
         }
 
         /// <summary>Gets the plates in their order.</summary>
@@ -110,6 +116,7 @@ namespace Brimerel.MIP.UI.Client
             }
 
             this.session = session;
+            this.isExecutedMode = session.IsExecutingOrExecuted;
             this.InvalidateIndex();
         }
 

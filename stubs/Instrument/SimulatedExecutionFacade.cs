@@ -199,6 +199,12 @@ namespace Brimerel.MIP.InstrumentSimulator
                         : InTreeOrder(session.Protocol);
                     this.preparedSession = steps.Count > 0 ? session : null;
                     this.preparedSteps = steps;
+                    if (steps.Count > 0)
+                    {
+                        // As the reader's engine does, the session acquires from the prepared run on (the layout locks on it).
+                        session.State |= SessionState.Acquiring;
+                    }
+
                     return Task.FromResult(steps.Count > 0);
                 }
             }
@@ -416,6 +422,7 @@ namespace Brimerel.MIP.InstrumentSimulator
             var ran = new HashSet<Guid>(steps.Select(s => s.Id));
             session.MeasurementValues.RemoveAll(v => ran.Contains(v.StepID));
             session.MeasurementValues.AddRange(context.Values);
+            session.State = (session.State & ~SessionState.Acquiring) | SessionState.Acquired;
             session.ExecutionEnd = DateTime.UtcNow;
             if (completed)
             {
