@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Brimerel.MIP.UI.App.WpfUI.Common.Controls;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
+using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection.Arguments;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 
 namespace Brimerel.MIP.UI.SessionModule.UserControls
@@ -54,6 +55,9 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
             PlateGrid.PreviewKeyDown += MultiSelectableListView_PreviewKeyDown;
             ColumnSelector.PreviewKeyDown += MultiSelectableListView_PreviewKeyDown;
             RowSelector.PreviewKeyDown += MultiSelectableListView_PreviewKeyDown;
+
+            // A click on a well goes to the plate's selector, as CuvettesControl does for cuvettes.
+            PlateGrid.PreviewMouseLeftButtonUp += PlateGrid_PreviewMouseLeftButtonUp;
         }
 
         #endregion
@@ -104,6 +108,30 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
 
 
         #region --- Private Methods ---
+
+        /// <summary>
+        /// Hands a click on a well to the plate's selector: the button state first (SetEndItem
+        /// reads Ctrl from it), then the well as the end item.
+        /// </summary>
+        private void PlateGrid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var viewModel = PlateGrid.DataContext as GridSelectorViewModel;
+            var container = System.Windows.Controls.ItemsControl.ContainerFromElement(PlateGrid, e.OriginalSource as DependencyObject);
+            if (viewModel == null || container == null)
+            {
+                return;
+            }
+
+            object item = PlateGrid.ItemContainerGenerator.ItemFromContainer(container);
+            if (item == DependencyProperty.UnsetValue)
+            {
+                return;
+            }
+
+            bool isControlPressed = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            viewModel.SetMouseButtonCommand.Execute(new MouseArguments(MouseButton.Left, MouseAction.LeftClick, MouseButtonState.Released, isControlPressed));
+            viewModel.SetEndItemCommand.Execute(item);
+        }
 
         /// <summary>
         /// Maps the touched row container back to its data item and mirrors it into

@@ -1,5 +1,8 @@
 // Stand-in for DevExpress.Xpf.Editors (BaseEdit, TextEditBase, TextEdit, ComboBoxEdit, CheckEdit, ListBoxEdit) on the WPF TextBox, ComboBox, CheckBox and ListBox.
 using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -78,9 +81,78 @@ namespace DevExpress.Xpf.Editors
     }
 
     /// <summary>
-    /// A list editor.
+    /// A list editor; its EditValue is the list of the selected items.
     /// </summary>
     public class ListBoxEdit : ListBox
     {
+        /// <summary>
+        /// The selected items, as a list of objects; two-way by default.
+        /// </summary>
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
+            "EditValue",
+            typeof(object),
+            typeof(ListBoxEdit),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((ListBoxEdit)d).SelectEditValue()));
+
+        /// <summary>Whether the selection and EditValue are being matched, so that neither change answers the other.</summary>
+        private bool syncing;
+
+        /// <summary>
+        /// The selected items, as a list of objects.
+        /// </summary>
+        public object EditValue
+        {
+            get { return this.GetValue(EditValueProperty); }
+            set { this.SetValue(EditValueProperty, value); }
+        }
+
+        /// <summary>
+        /// Copies the selection into EditValue.
+        /// </summary>
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            if (!this.syncing)
+            {
+                this.syncing = true;
+                this.EditValue = this.SelectedItems.Cast<object>().ToList();
+                this.syncing = false;
+            }
+        }
+
+        /// <summary>
+        /// Selects EditValue's items again once the items were replaced.
+        /// </summary>
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            this.syncing = true;
+            base.OnItemsChanged(e);
+            this.syncing = false;
+            this.SelectEditValue();
+        }
+
+        private void SelectEditValue()
+        {
+            if (this.syncing)
+            {
+                return;
+            }
+
+            this.syncing = true;
+            this.UnselectAll();
+            var items = this.EditValue as IEnumerable;
+            foreach (var item in items != null ? items.Cast<object>().Where(i => this.Items.Contains(i)) : Enumerable.Empty<object>())
+            {
+                if (this.SelectionMode == SelectionMode.Single)
+                {
+                    this.SelectedItem = item;
+                    break;
+                }
+
+                this.SelectedItems.Add(item);
+            }
+
+            this.syncing = false;
+        }
     }
 }
