@@ -692,7 +692,7 @@ namespace Brimerel.MIP.InstrumentSimulator
             var info = this.instrumentFacade.GetInfo(serial);
             if (session.Protocol.MonitoringTemperature.HasValue)
             {
-                var wanted = session.Protocol.MonitoringTemperature.Value / 100.0;
+                var wanted = session.Protocol.MonitoringTemperature.Value / 10.0;
                 if (Math.Abs(info.IncubatorTemperature - wanted) > 1)
                 {
                     yield return Info(PreExecutionInformationType.Warning, string.Format("The incubator is at {0:0.0} °C; the protocol monitors {1:0.0} °C.", info.IncubatorTemperature, wanted));
