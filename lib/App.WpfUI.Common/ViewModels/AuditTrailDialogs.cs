@@ -3,7 +3,10 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Text;
     using System.Windows.Input;
+    using System.Xml;
+    using System.Xml.Serialization;
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.UI.App.WpfUI.Common.Commands;
     using Microsoft.Win32;
@@ -66,10 +69,23 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
         {
         }
 
-        /// <summary>Gets the record's data dump.</summary>
+        /// <summary>Gets the record as XML: its date, user, action and comment and its data dump.</summary>
         protected override string GetDetails()
         {
-            return this.AcceptCallBackParameter != null ? Convert.ToString(this.AcceptCallBackParameter.DataDump) : string.Empty;
+            if (this.AcceptCallBackParameter == null)
+            {
+                return string.Empty;
+            }
+
+            using (var text = new MemoryStream())
+            {
+                using (var writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
+                {
+                    new XmlSerializer(typeof(AuditTrailSession)).Serialize(writer, this.AcceptCallBackParameter);
+                }
+
+                return Encoding.UTF8.GetString(text.ToArray());
+            }
         }
     }
 }

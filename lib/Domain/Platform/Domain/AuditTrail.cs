@@ -199,7 +199,7 @@ namespace Brimerel.MIP.Platform.Domain
     {
         private readonly Session session;
         private readonly DateTime created;
-        private readonly StringBuilder text = new StringBuilder();
+        private readonly MemoryStream text = new MemoryStream();
         private XmlWriter writer;
 
         /// <summary>Initializes a new instance of the <see cref="SessionHistoryXmlDocument"/> class.</summary>
@@ -215,8 +215,8 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>Starts the document.</summary>
         public void Open()
         {
-            this.text.Clear();
-            this.writer = XmlWriter.Create(this.text, new XmlWriterSettings { Indent = true });
+            this.text.SetLength(0);
+            this.writer = XmlWriter.Create(this.text, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) });
             this.writer.WriteStartElement("SessionHistory");
             this.writer.WriteAttributeString("SessionId", this.session.Id.ToString());
             this.writer.WriteAttributeString("Name", this.session.Name ?? string.Empty);
@@ -239,7 +239,7 @@ namespace Brimerel.MIP.Platform.Domain
         {
             this.writer.WriteEndElement();
             this.writer.Dispose();
-            this.XmlString = this.text.ToString();
+            this.XmlString = Encoding.UTF8.GetString(this.text.ToArray());
         }
     }
 
