@@ -272,6 +272,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                     // fit type and may now report Logarithmic.
                     OnPropertyChanged(() => ConcentrationTransformation);
                     OnPropertyChanged(() => IsConcentrationTransformationSelectable);
+                    OnPropertyChanged(() => IsLinearRegressionChecked);
+                    OnPropertyChanged(() => IsFourParameterLogisticChecked);
+                    OnPropertyChanged(() => IsAdvancedSettingsEnabled);
 
                     bool needUpdateView = Step.FitType != _fitType;
 
@@ -282,6 +285,75 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                         RequestRecalculationIfNeeded();
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the fit type is a linear regression; checking it selects that fit type.
+        /// </summary>
+        public bool IsLinearRegressionChecked
+        {
+            get
+            {
+                return FitType == CurveFitTypes.Linear;
+            }
+
+            set
+            {
+                if (value)
+                {
+                    FitType = CurveFitTypes.Linear;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the fit type is a four parameter logistic; checking it selects that fit type.
+        /// </summary>
+        public bool IsFourParameterLogisticChecked
+        {
+            get
+            {
+                return FitType == CurveFitTypes.FourPLogistic;
+            }
+
+            set
+            {
+                if (value)
+                {
+                    FitType = CurveFitTypes.FourPLogistic;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the fit type is one of the other kinds (neither linear nor four parameter logistic);
+        /// checking it selects the first of them, the five parameter logistic.
+        /// </summary>
+        public bool IsAdvancedSettingsEnabled
+        {
+            get
+            {
+                return FitType != CurveFitTypes.Linear && FitType != CurveFitTypes.FourPLogistic;
+            }
+
+            set
+            {
+                if (value && !IsAdvancedSettingsEnabled)
+                {
+                    FitType = CurveFitTypes.FivePLogistic;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the fit parameters can be edited.
+        /// </summary>
+        public virtual bool AreParamsEnabled
+        {
+            get
+            {
+                return true;
             }
         }
 

@@ -51,6 +51,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             // Read-only wrapper over the private list; only ResetSavedCurves changes its contents,
             // and views still get its change notifications.
             SavedCurves = new ReadOnlyObservableCollection<Curve>(_savedCurves);
+            _savedCurves.CollectionChanged += (s, e) => OnPropertyChanged(() => CanReuseSavedCurveFit);
         }
 
         /// <summary>
@@ -160,6 +161,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 {
                     _useSavedCurve = value;
                     OnPropertyChanged(() => UseSavedCurve);
+                    OnPropertyChanged(() => UseSavedCurveFit);
+                    OnPropertyChanged(() => AreParamsEnabled);
 
                     // Turning the option off detaches the curve from the step before the flag is
                     // written, so SelectedCurve reads null straight away.
@@ -201,6 +204,44 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                         RequestRecalculation(int.MinValue);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the curve is taken from a saved curve (see <see cref="UseSavedCurve"/>).
+        /// </summary>
+        public bool UseSavedCurveFit
+        {
+            get
+            {
+                return UseSavedCurve;
+            }
+
+            set
+            {
+                UseSavedCurve = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether a saved curve is there to be used.
+        /// </summary>
+        public bool CanReuseSavedCurveFit
+        {
+            get
+            {
+                return SavedCurves.Count > 0;
+            }
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the fit parameters can be edited: not while a saved curve is used.
+        /// </summary>
+        public override bool AreParamsEnabled
+        {
+            get
+            {
+                return !UseSavedCurve;
             }
         }
 
