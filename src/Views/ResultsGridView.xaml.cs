@@ -228,6 +228,10 @@ namespace Brimerel.MIP.UI.SessionModule.Views
                     return;
                 }
 
+                // The step's columns are shown from the first display on; a stored layout is
+                // then restored onto them.
+                ResultsGrid.ColumnsSource = _vm.Settings.Columns;
+
                 // With no stored layout yet, the current layout is saved, so the next
                 // Restore(false) has something to read.
                 if (Restore(false) == false)
@@ -249,6 +253,21 @@ namespace Brimerel.MIP.UI.SessionModule.Views
             }
 
             GridView.DataControl.ClipboardCopyMode = ClipboardCopyMode.ExcludeHeader;
+        }
+
+        /// <summary>
+        /// Every result step is shown through one content template, so this view is handed each
+        /// step's grid in turn: it leaves the previous grid and takes the new one as on its first
+        /// display (now, or on the next Loaded).
+        /// </summary>
+        private void ResultsGridView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            _initialRestoreAndSaveDone = false;
+            if (IsLoaded)
+            {
+                ResultGridControl_Unloaded(sender, null);
+                ResultsGridView_OnLoaded(sender, null);
+            }
         }
 
         private void _vm_ResultsUpdated(object sender, EventArgs e)
