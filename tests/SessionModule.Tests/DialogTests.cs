@@ -2,14 +2,39 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 {
     using System;
     using Brimerel.MIP.Platform.Domain;
+    using Brimerel.MIP.UI.App.WpfUI.Common.Resources;
+    using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels;
     using Brimerel.MIP.UI.SessionModule.ViewModels;
     using Xunit;
 
     /// <summary>
-    /// The session's small dialogs: invalid-data tab, save comment, signature, pre-run checks, incubator temperature and gas targets.
+    /// The session's small dialogs: yes/no/cancel prompts, invalid-data tab, save comment, signature, pre-run checks, incubator temperature and gas targets.
     /// </summary>
     public class DialogTests
     {
+        [Fact]
+        public void TheClosePromptsCancelKeepsTheSessionAndAYesNoPromptHasNoCancel()
+        {
+            var answers = string.Empty;
+            var close = new SimpleChildWindowViewModel(c => answers += "save", c => answers += "close", Guid.Empty)
+            {
+                NoButtonVisible = true,
+                CancelButtonText = AppWpf_UI_Common.BtnCancel,
+                IsOpen = true,
+            };
+            close.CancelCommand.Execute(null);
+            Assert.Equal(string.Empty, answers);
+            Assert.False(close.IsOpen);
+            close.NoCommand.Execute(null);
+            Assert.Equal("close", answers);
+            Assert.True(close.CancelButtonVisible);
+
+            var abort = new SimpleChildWindowViewModel(c => answers += "abort", Guid.Empty) { CancelButtonText = AppWpf_UI_Common.BtnNo };
+            Assert.True(abort.NoButtonVisible && !abort.CancelButtonVisible);
+            abort.NoCommand.Execute(null);
+            Assert.Equal("close", answers);
+        }
+
         [Fact]
         public void AnInvalidSessionTabCanOnlyBeClosed()
         {

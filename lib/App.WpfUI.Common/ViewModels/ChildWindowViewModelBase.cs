@@ -102,7 +102,8 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
 
     /// <summary>
     /// A message dialog: Yes calls the accept callback, No (shown while <see cref="NoButtonVisible"/>) calls the second
-    /// callback, and Cancel only closes the dialog.
+    /// callback, and Cancel only closes the dialog. Cancel is a button of its own where the cancel text is Cancel
+    /// (Yes, No, Cancel); otherwise the No button shows the cancel text (Yes/No, Continue/Abort).
     /// </summary>
     public class SimpleChildWindowViewModel : ChildWindowViewModelBase<object>
     {
@@ -150,14 +151,40 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels
         public string CancelButtonText
         {
             get { return this.Get<string>(); }
-            set { this.Set(value); }
+            set
+            {
+                this.Set(value);
+                this.OnButtonsChanged();
+            }
         }
 
         /// <summary>Gets or sets whether the No button is shown.</summary>
         public bool NoButtonVisible
         {
             get { return this.Get<bool>(); }
-            set { this.Set(value); }
+            set
+            {
+                this.Set(value);
+                this.OnButtonsChanged();
+            }
+        }
+
+        /// <summary>Gets whether a Cancel button that only closes the dialog is shown beside No.</summary>
+        public bool CancelButtonVisible
+        {
+            get { return this.NoButtonVisible && this.CancelButtonText == AppWpf_UI_Common.BtnCancel; }
+        }
+
+        /// <summary>Gets the No button's text: No beside a Cancel button, else the cancel text.</summary>
+        public string NoButtonText
+        {
+            get { return this.CancelButtonVisible || this.CancelButtonText == null ? AppWpf_UI_Common.BtnNo : this.CancelButtonText; }
+        }
+
+        private void OnButtonsChanged()
+        {
+            this.OnPropertyChanged("CancelButtonVisible");
+            this.OnPropertyChanged("NoButtonText");
         }
     }
 }
