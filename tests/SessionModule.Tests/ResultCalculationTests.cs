@@ -52,8 +52,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var data = await loaded.Task;
 
             var unknownResult = data[blanking.Id].Results.Single(r => r.SampleId == unknown.Id);
-            Assert.Equal(0.6, (double)unknownResult.Data[CalculationDataType.MeasValue].Data, 6);
-            Assert.All(data[blanking.Id].Results.Where(r => r.SampleId == blank.Id), r => Assert.Equal(0, (double)r.Data[CalculationDataType.MeasValue].Data, 6));
+            Assert.Equal(0.6, (double)unknownResult.MeasurementValue.Data, 6);
+            Assert.All(data[blanking.Id].Results.Where(r => r.SampleId == blank.Id), r => Assert.Equal(0, (double)r.MeasurementValue.Data, 6));
             var standardCurve = (IStandardCurveCalculation)data[curve.Id].Calculation;
             Assert.Equal(3.0, standardCurve.TargetRows[this.group.Id].Single(r => r.Sample == unknown).FittedConcentration, 6);
             Assert.Equal(1.0, standardCurve.CurveFits[this.group.Id].RSquared, 6);

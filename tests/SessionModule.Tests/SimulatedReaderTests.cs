@@ -91,8 +91,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
             // 2 samples x 2 replicates x 2 wavelengths x 2 iterations, each joined to its well by the module.
             Func<string, int, int, double> mean = (sample, wavelength, iteration) => received
-                .Where(r => r.Iteration == iteration && (int)r.Data[CalculationDataType.Excitation].Data == wavelength && r.WellCoordinate.Y == (sample == "S1" ? 0 : 1))
-                .Average(r => (double)r.Data[CalculationDataType.MeasValue].Data);
+                .Where(r => r.Iteration == iteration && (int)r.Wavelength.Data == wavelength && r.WellCoordinate.Y == (sample == "S1" ? 0 : 1))
+                .Average(r => (double)r.MeasurementValue.Data);
             Assert.True(mean("S2", 450, 1) > mean("S1", 450, 1) && mean("S1", 450, 1) > mean("S1", 620, 1));
             Assert.True(mean("S2", 450, 2) > mean("S2", 450, 1));
             var replicates = this.session.MeasurementValues.Where(v => v.WellY == 0 && v.ExcitationWavelength == 450 && v.Iteration == 0).Select(v => v.MeasurementValue).ToList();

@@ -92,8 +92,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
                 Iteration = measurementData.Iteration + 1
             };
 
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = measurementData.MeasurementValue });
-            result.Data.Add(CalculationDataType.Time, new BaseData(CalculationDataType.Time) { Data = measurementData.RelativeMeasurementTime });
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = measurementData.MeasurementValue });
+            result.Data.Add(CalculationDataType.MeasurementTime, new BaseData(CalculationDataType.MeasurementTime) { Data = measurementData.RelativeMeasurementTime });
             if (isMultipoint)
             {
                 ParseWellPoint(measurementData.WellPointX, measurementData.WellPointY, plate,
@@ -353,7 +353,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
                 plateLayout, resultRules, isMultipoint, layoutManager, StepType.Unknown, measurementStep);
 
             result.Data[CalculationDataType.Average] = new BaseData(CalculationDataType.Average) { Data = resRow.AVG };
-            result.Data[CalculationDataType.StandardDeviation] = new BaseData(CalculationDataType.StandardDeviation) { Data = resRow.SD };
+            result.Data[CalculationDataType.SD] = new BaseData(CalculationDataType.SD) { Data = resRow.SD };
             result.Data[CalculationDataType.CV] = new BaseData(CalculationDataType.CV) { Data = resRow.CV };
             // Only one of Slope or Intercept is filled, chosen by the type of the row's value. Any
             // other value type adds neither.
@@ -396,19 +396,19 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
             }
 
             result.Data.Add(CalculationDataType.Average, new BaseData(CalculationDataType.Average) { Data = avgRow.AVG });
-            result.Data.Add(CalculationDataType.StandardDeviation, new BaseData(CalculationDataType.StandardDeviation) { Data = avgRow.SD });
+            result.Data.Add(CalculationDataType.SD, new BaseData(CalculationDataType.SD) { Data = avgRow.SD });
             result.Data.Add(CalculationDataType.CV, new BaseData(CalculationDataType.CV) { Data = avgRow.CV });
             result.Data.Add(CalculationDataType.Plate, new BaseData(CalculationDataType.Plate) { Data = plate.Name });
             // avgRow.Value is read without a null check, so the row must carry a value.
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = avgRow.Value.Value });
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = avgRow.Value.Value });
 
             if (thresholdTime < 0)
             {
-                result.Data[CalculationDataType.Time] = new BaseData(CalculationDataType.Time) { Data = double.NaN };
+                result.Data[CalculationDataType.MeasurementTime] = new BaseData(CalculationDataType.MeasurementTime) { Data = double.NaN };
             }
             else
             {
-                result.Data[CalculationDataType.Time] = new BaseData(CalculationDataType.Time) { Data = thresholdTime };
+                result.Data[CalculationDataType.MeasurementTime] = new BaseData(CalculationDataType.MeasurementTime) { Data = thresholdTime };
             }
 
             foreach (var data in GetWaveLengthData(measType, avgRow.EmissionWavelength,
@@ -419,8 +419,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
 
             if (sample != null)
             {
-                result.Data[CalculationDataType.WellSample] = new BaseData(CalculationDataType.WellSample) { Data = sample.Name };
-                result.Data[CalculationDataType.SampleType] = new BaseData(CalculationDataType.SampleType) { Data = sample.SampleType.GetLocalizedSampleType() };
+                result.Data[CalculationDataType.Sample] = new BaseData(CalculationDataType.Sample) { Data = sample.Name };
+                result.Data[CalculationDataType.Type] = new BaseData(CalculationDataType.Type) { Data = sample.SampleType.GetLocalizedSampleType() };
 
                 // The coordinate of a sample-level average is the sample's top-left well. The
                 // layout manager is preferred when one is given.
@@ -429,7 +429,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
 
             if (avgRow.SampleGroups != null)
             {
-                result.Data[CalculationDataType.Samplegroup] = new BaseData(CalculationDataType.Samplegroup)
+                result.Data[CalculationDataType.Group] = new BaseData(CalculationDataType.Group)
                 {
                     Data = string.Join(", ", avgRow.SampleGroups.Select(x => x.Name))
                 };
@@ -474,9 +474,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
                 SampleId = row.Sample.Id
             };
 
-            result.Data.Add(CalculationDataType.Samplegroup, new BaseData(CalculationDataType.Samplegroup) { Data = row.SampleGroup});
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = row.ParentValue});
-            result.Data.Add(CalculationDataType.Time, new BaseData(CalculationDataType.Time) { Data = row.MeasurementTime});
+            result.Data.Add(CalculationDataType.Group, new BaseData(CalculationDataType.Group) { Data = row.SampleGroup});
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = row.ParentValue});
+            result.Data.Add(CalculationDataType.MeasurementTime, new BaseData(CalculationDataType.MeasurementTime) { Data = row.MeasurementTime});
             result.Data.Add(CalculationDataType.Concentration, new BaseData(CalculationDataType.Concentration) { Data = row.EDLevel });
             return result;
         }
@@ -499,21 +499,21 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
             };
 
             result.Data.Add(CalculationDataType.Plate, new BaseData(CalculationDataType.Plate) { Data = plate == null ? string.Empty : plate.Name });
-            result.Data.Add(CalculationDataType.SampleType, new BaseData(CalculationDataType.SampleType) { Data = row.Sample.SampleType.GetLocalizedSampleType() });
-            result.Data.Add(CalculationDataType.WellSample, new BaseData(CalculationDataType.WellSample) { Data = row.Sample.Name });
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = row.ParentValue });
-            result.Data.Add(CalculationDataType.Time, new BaseData(CalculationDataType.Time) { Data = row.MeasurementTime });
+            result.Data.Add(CalculationDataType.Type, new BaseData(CalculationDataType.Type) { Data = row.Sample.SampleType.GetLocalizedSampleType() });
+            result.Data.Add(CalculationDataType.Sample, new BaseData(CalculationDataType.Sample) { Data = row.Sample.Name });
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = row.ParentValue });
+            result.Data.Add(CalculationDataType.MeasurementTime, new BaseData(CalculationDataType.MeasurementTime) { Data = row.MeasurementTime });
             result.Data.Add(CalculationDataType.FittedConcentration, new BaseData(CalculationDataType.FittedConcentration) { Data = row.FittedConcentration });
             
             // The fitted concentration is stored under both FittedConcentration and Concentration.
             result.Data.Add(CalculationDataType.Concentration, new BaseData(CalculationDataType.Concentration) { Data = row.FittedConcentration });
-            result.Data[CalculationDataType.Excitation] = new BaseData(CalculationDataType.Excitation) { Data = row.ExcitationWavelength };
-            result.Data[CalculationDataType.Emission] = new BaseData(CalculationDataType.Emission) { Data = row.EmissionWavelength };
+            result.Data[CalculationDataType.Wavelength] = new BaseData(CalculationDataType.Wavelength) { Data = row.ExcitationWavelength };
+            result.Data[CalculationDataType.WavelengthEm] = new BaseData(CalculationDataType.WavelengthEm) { Data = row.EmissionWavelength };
 
             // The sample group shown is the one whose id matches FitGroup. If none matches, the
             // entry is an empty string.
             SampleGroup sampleGroup = row.SampleGroups.FirstOrDefault(x => x.Id == row.FitGroup);
-            result.Data[CalculationDataType.Samplegroup] = new BaseData(CalculationDataType.Samplegroup) { Data = (sampleGroup != null ? sampleGroup.Name : string.Empty )};
+            result.Data[CalculationDataType.Group] = new BaseData(CalculationDataType.Group) { Data = (sampleGroup != null ? sampleGroup.Name : string.Empty )};
 
             // A well id of Guid.Empty counts as "no well", and the code falls back to the sample's
             // top-left well.
@@ -572,11 +572,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
             string rule = resRow.Rule.Replace(" SET]", " *]");
             string tag = resRow.Tag.Replace(" SET", " *");
 
-            result.Data.Add(CalculationDataType.WellSample, new BaseData(CalculationDataType.WellSample) { Data = tag, Foreground = foreground });
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = measValue, Foreground = foreground });
+            result.Data.Add(CalculationDataType.Sample, new BaseData(CalculationDataType.Sample) { Data = tag, Foreground = foreground });
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = measValue, Foreground = foreground });
             result.Data.Add(CalculationDataType.Message, new BaseData(CalculationDataType.Message) { Data = resRow.Text, Foreground = foreground, Icon = ruleIcon });
             result.Data.Add(CalculationDataType.Rule, new BaseData(CalculationDataType.Rule) { Data = rule, Foreground = foreground, Icon = ruleIcon });
-            result.Data.Add(CalculationDataType.Samplegroup, new BaseData(CalculationDataType.Samplegroup) { Data = resRow.RuleIndex });
+            result.Data.Add(CalculationDataType.Group, new BaseData(CalculationDataType.Group) { Data = resRow.RuleIndex });
             return result;
         }
 
@@ -634,8 +634,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
 
             result.WavelengthPair = new WavelengthPair(emissionWaveLength, exitationWaveLength);
 
-            result.Data.Add(CalculationDataType.Time, new BaseData(CalculationDataType.Time) { Data = thresholdTime });
-            result.Data.Add(CalculationDataType.MeasValue, new BaseData(CalculationDataType.MeasValue) { Data = value });
+            result.Data.Add(CalculationDataType.MeasurementTime, new BaseData(CalculationDataType.MeasurementTime) { Data = thresholdTime });
+            result.Data.Add(CalculationDataType.MeasurementValue, new BaseData(CalculationDataType.MeasurementValue) { Data = value });
 
             foreach (var data in GetWaveLengthData(measType, emissionWaveLength,
                                     exitationWaveLength, hasLuminoFilters, stepType))
@@ -673,12 +673,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
 
             if (sample != null)
             {
-                result.Data[CalculationDataType.WellSample] = new BaseData(CalculationDataType.WellSample) { Data = sample.Name };
-                result.Data[CalculationDataType.SampleType] = new BaseData(CalculationDataType.SampleType) { Data = sample.SampleType.GetLocalizedSampleType() };
+                result.Data[CalculationDataType.Sample] = new BaseData(CalculationDataType.Sample) { Data = sample.Name };
+                result.Data[CalculationDataType.Type] = new BaseData(CalculationDataType.Type) { Data = sample.SampleType.GetLocalizedSampleType() };
             }
             if (resRow.SampleGroups != null && resRow.SampleGroups.Count > 0)
             {
-                result.Data[CalculationDataType.Samplegroup] = new BaseData(CalculationDataType.Samplegroup)
+                result.Data[CalculationDataType.Group] = new BaseData(CalculationDataType.Group)
                 {
                     Data = string.Join(", ", resRow.SampleGroups.Select(x => x.Name))
                 };
@@ -778,12 +778,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
             // parameters are never read.
             if (exitationwaveLength != 0)
             {
-                data.Add(new BaseData(CalculationDataType.Excitation) { Data = exitationwaveLength });
+                data.Add(new BaseData(CalculationDataType.Wavelength) { Data = exitationwaveLength });
             }
 
             if (emissionWaveLength != 0)
             {
-                data.Add(new BaseData(CalculationDataType.Emission) { Data = emissionWaveLength });
+                data.Add(new BaseData(CalculationDataType.WavelengthEm) { Data = emissionWaveLength });
             }
 
             return data;
