@@ -55,7 +55,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Equal(0.6, (double)unknownResult.MeasurementValue.Data, 6);
             Assert.All(data[blanking.Id].Results.Where(r => r.SampleId == blank.Id), r => Assert.Equal(0, (double)r.MeasurementValue.Data, 6));
             var standardCurve = (IStandardCurveCalculation)data[curve.Id].Calculation;
-            Assert.Equal(3.0, standardCurve.TargetRows[this.group.Id].Single(r => r.Sample == unknown).FittedConcentration, 6);
+            Assert.Equal(3.0, standardCurve.TargetRows[this.group.Id].Single(r => r.Sample == unknown && r.RowType == CurveFitRowType.Target).FittedConcentration, 6);
             Assert.Equal(1.0, standardCurve.CurveFits[this.group.Id].RSquared, 6);
             Assert.Equal(new[] { 1.0, 2.0, 4.0 }, standardCurve.StandardRows[this.group.Id].OfType<CurveFitAverageRow>().Select(r => Math.Round(r.FittedConcentration, 6)));
         }
@@ -113,7 +113,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Equal(0.625, a7(StepType.ResultReferenceWell), 6);
             Assert.Equal(2.0, ((PLCResultRow)unknownRows(StepType.ResultPathLengthCorrection).Single()).CorrectedAbs, 6);
             var standardCurve = (IStandardCurveCalculation)nodes[StepType.ResultStandardCurve];
-            Assert.Equal(new[] { 2.0, 3.0 }, standardCurve.TargetRows[this.group.Id].Where(r => r.Sample == unknown).Select(r => Math.Round(r.FittedConcentration, 3)));
+            Assert.Equal(new[] { 2.0, 3.0 }, standardCurve.TargetRows[this.group.Id].Where(r => r.Sample == unknown && r.RowType == CurveFitRowType.Target).Select(r => Math.Round(r.FittedConcentration, 3)));
             Assert.Equal(2.0, ((IDoseResponseCalculation)nodes[StepType.ResultDoseResponse]).TargetRows[this.group.Id].Single().Value.Value, 3);
             Assert.Equal(0.1, a7(StepType.ResultKinetics), 6);
             var peak = unknownRows(StepType.ResultSpectral).Single();
@@ -239,7 +239,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var nodes = root.Children.ToDictionary(n => n.Step, n => n.Calculation);
             Assert.Equal(0.4, nodes[statistics].Item.ResultData.OfType<AverageRowSDCVResultRow>().Single(r => r.Sample.Name == "S2").AVG, 6);
             var fit = (IStandardCurveCalculation)nodes[curve];
-            Assert.Equal(1.5, fit.TargetRows[this.group.Id].Single().FittedConcentration, 6);
+            Assert.Equal(1.5, fit.TargetRows[this.group.Id].Single(r => r.RowType == CurveFitRowType.Target).FittedConcentration, 6);
             Assert.True(fit.StandardRows[this.group.Id].Single(r => r.ResultId == outlier).Disabled);
         }
 

@@ -20,21 +20,28 @@ namespace Brimerel.MIP.UI.Client
                 var targets = new List<CurveFitResultRow>();
                 foreach (var row in group.Rows.Where(r => r.Sample.SampleType != SampleType.Standard))
                 {
-                    var value = ResultRows.ValueOf(row);
                     var target = ResultRows.Copy<CurveFitResultRow>(row, double.NaN);
                     target.RowType = CurveFitRowType.Target;
-                    target.FitGroup = group.Group.Id;
-                    target.Concentration = (double)row.Sample.Concentration;
-                    target.ParentValue = value;
-                    target.IsExtrapolated = value < curve.MinY || value > curve.MaxY;
-                    target.FittedConcentration = target.IsExtrapolated && step.Extrapolate != true ? double.NaN : curve.Concentration(value);
-                    target.Value.Value = target.FittedConcentration;
-                    target.Value.Unit = row.Sample.Unit;
-                    targets.Add(target);
+                    targets.Add(Read(target, group.Group, ResultRows.ValueOf(row), curve, step));
                 }
 
-                calculation.TargetRows[group.Group.Id] = targets;
-                calculation.Item.ResultData.AddRange(calculation.StandardRows[group.Group.Id].Where(r => r.RowType == CurveFitRowType.Reps));
+                // An average row per sample for the views that read averages; the step's result data keeps the replicates.
+                var averages = new List<CurveFitResultRow>();
+                foreach (var sample in group.Rows.Where(r => r.Sample.SampleType != SampleType.Standard).GroupBy(r => r.Sample.Id))
+                {
+                    var values = sample.Where(ResultRows.IsUsable).Select(ResultRows.ValueOf).ToList();
+                    var average = ResultRows.Copy<CurveFitAverageRow>(sample.First(), double.NaN);
+                    average.ResultId = null;
+                    average.Well = null;
+                    average.Replicate = null;
+                    average.Disabled = values.Count == 0;
+                    average.RowType = CurveFitRowType.Average;
+                    average.AVG = ResultRows.Mean(values);
+                    averages.Add(Read(average, group.Group, average.AVG, curve, step));
+                }
+
+                calculation.TargetRows[group.Group.Id] = targets.Concat(averages).ToList();
+                calculation.Item.ResultData.AddRange(calculation.StandardRows[group.Group.Id].Where(r => r.RowType == CurveFitRowType.Raw));
                 calculation.Item.ResultData.AddRange(targets);
             }
         }
@@ -206,12 +213,25 @@ namespace Brimerel.MIP.UI.Client
                 foreach (var replicate in sample)
                 {
                     var repRow = ResultRows.Copy<CurveFitResultRow>(replicate, double.NaN);
-                    repRow.RowType = CurveFitRowType.Reps;
+                    repRow.RowType = CurveFitRowType.Raw;
                     rows.Add(Fill(repRow, group, replicate.Sample, ResultRows.ValueOf(replicate), curve));
                 }
             }
 
             return rows;
+        }
+
+        /// <summary>Reads the concentration of a sample's value from the curve; outside the standards' values only when the step extrapolates.</summary>
+        private static CurveFitResultRow Read(CurveFitResultRow row, SampleGroup group, double value, FittedCurve curve, StandardCurveStep step)
+        {
+            row.FitGroup = group.Id;
+            row.Concentration = (double)row.Sample.Concentration;
+            row.ParentValue = value;
+            row.IsExtrapolated = value < curve.MinY || value > curve.MaxY;
+            row.FittedConcentration = row.IsExtrapolated && step.Extrapolate != true ? double.NaN : curve.Concentration(value);
+            row.Value.Value = row.FittedConcentration;
+            row.Value.Unit = row.Sample.Unit;
+            return row;
         }
 
         private static CurveFitResultRow Fill(CurveFitResultRow row, SampleGroup group, Sample sample, double value, FittedCurve curve)

@@ -125,7 +125,7 @@ namespace Brimerel.MIP.UI.Client
                 item.StepColumns.Add(Tuple.Create("Value", "Value"));
                 item.StepColumns.Add(Tuple.Create("Concentration", "Concentration"));
                 List<CurveFitResultRow> targets;
-                foreach (var row in calculation.TargetRows.TryGetValue(group.Id, out targets) ? targets : new List<CurveFitResultRow>())
+                foreach (var row in (calculation.TargetRows.TryGetValue(group.Id, out targets) ? targets : new List<CurveFitResultRow>()).Where(r => r.RowType != CurveFitRowType.Average))
                 {
                     item.Rows.Add(new Dictionary<string, SummaryCell>
                     {

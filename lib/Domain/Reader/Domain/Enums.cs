@@ -565,14 +565,14 @@ namespace Brimerel.MIP.Reader.Domain
     /// <summary>Rows of a curve fit result.</summary>
     public enum CurveFitRowType
     {
-        /// <summary>A raw row.</summary>
+        /// <summary>A replicate of a standard.</summary>
         Raw,
-        /// <summary>The replicates of a standard.</summary>
+        /// <summary>A replicate of a sample read from the curve.</summary>
         Reps,
-        /// <summary>The average of a standard.</summary>
+        /// <summary>The average of a sample's replicates.</summary>
         Average,
-        /// <summary>A target row.</summary>
-        Target,
+        /// <summary>Same as <see cref="Reps"/>.</summary>
+        Target = Reps,
     }
 
     /// <summary>Result fields a formula variable can read.</summary>
