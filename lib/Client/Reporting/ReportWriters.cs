@@ -142,7 +142,7 @@ namespace Brimerel.MIP.UI.Client.Reporting
                 {
                     var cell = sheet.Cell(r + 3, c + 1);
                     double number;
-                    if (double.TryParse(row[c], NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                    if (double.TryParse(row[c], NumberStyles.Float, CultureInfo.InvariantCulture, out number) && !double.IsNaN(number) && !double.IsInfinity(number))
                     {
                         cell.Value = number;
                         var point = row[c].IndexOf('.');

@@ -80,7 +80,7 @@ namespace Brimerel.MIP.UI.Client.Reporting
                         for (var c = 0; c < cells.Length; c++)
                         {
                             double number;
-                            if (double.TryParse(cells[c], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
+                            if (double.TryParse(cells[c], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number) && !double.IsNaN(number) && !double.IsInfinity(number))
                             {
                                 results.Cell(row, c + 1).Value = number;
                             }
