@@ -158,8 +158,8 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels
 
         private ColumnSettings CreateGridColumn(string field, string header, bool isFixed, int index)
         {
-            // Every column is created as Double, whatever its cells hold.
-            return new ColumnSettings(CalculationDataType.Double, index) {
+            // Every column is created as Administration, the type that keeps its field name.
+            return new ColumnSettings(CalculationDataType.Administration, index) {
                 FieldName = field,
                 Header = header,
                 Fixed = isFixed ? DevExpress.Xpf.Grid.FixedStyle.Left : DevExpress.Xpf.Grid.FixedStyle.None
