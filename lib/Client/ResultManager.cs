@@ -25,7 +25,7 @@ namespace Brimerel.MIP.UI.Client
             { StepType.ResultStandardCurve, () => new StandardCurveStep { FitType = CurveFitTypes.Linear } },
             { StepType.ResultDoseResponse, () => new DoseResponseStep { FitType = CurveFitTypes.FourPLogistic } },
             { StepType.ResultKinetics, () => new KineticReductionStep { CalculationType = CalculationType.KineticRange } },
-            { StepType.ResultSpectral, () => new SpectralReductionStep() },
+            { StepType.ResultSpectral, () => new SpectralReductionStep { CalculationType = CalculationType.MaximumSingleWaveLength } },
             { StepType.ResultMultipoint, () => new MultipointReductionStep() },
             { StepType.ResultQualityControl, () => new QualityControlStep() },
             { StepType.ResultQualitative, () => new ClassificationStep { CutOffLimits = new List<CutoffLimit>(), SampleGroups = new List<SampleGroup>() } },
