@@ -55,7 +55,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.Helpers
                 case StepType.BlankSubtraction: return SessionModule.ResultStepNameBlankSubtraction;
                 case StepType.DilutionCorrection: return SessionModule.ResultStepNameDilutionCorrection;
                 case StepType.MultipointReduction: return SessionModule.ResultStepNameMultipointReduction;
-                case StepType.KineticSubtraction: return SessionModule.ResultStepNameKineticSubtraction;
+                case StepType.KineticReduction: return SessionModule.ResultStepNameKineticSubtraction;
                 case StepType.Normalization: return SessionModule.ResultStepNameNormalization;
                 case StepType.Classification: return SessionModule.ResultStepNameClassification;
                 case StepType.SingleReference: return SessionModule.ResultStepNameStandardCurve;
