@@ -10,7 +10,7 @@ using Brimerel.MIP.UI.SessionModule.ViewModels.Interfaces;
 namespace Brimerel.MIP.UI.SessionModule.ViewModels
 {
     /// <summary>   A entity view model. </summary>
-    public abstract class EntityViewModel<TEntity> : BaseTreeViewModel, IEntityViewModel<TEntity>
+    public abstract class EntityViewModel<TEntity> : BaseTreeViewModel, IEntityViewModel<TEntity>, INotifyDataErrorInfo
         where TEntity : Entity
     {
         #region Private members
