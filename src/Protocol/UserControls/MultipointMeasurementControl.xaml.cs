@@ -15,14 +15,14 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.UserControls
     public partial class MultipointMeasurementControl
     {
         /// <summary>
-        /// For a bool property the metadata default is given as null.
+        /// Whether the multipoint measurement is bottom-only; false by default.
         /// </summary>
         public static readonly DependencyProperty IsMultipointBottomOnlyProperty =
             DependencyProperty.Register(
                 "IsMultipointBottomOnly",
                 typeof(bool),
                 typeof(MultipointMeasurementControl),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(false));
 
         #region Constructors and Finalizer
 
@@ -39,8 +39,6 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.UserControls
         {
             get
             {
-                // The cast assumes a bool has been set; it fails while the value is still the null
-                // default.
                 return (bool)GetValue(IsMultipointBottomOnlyProperty);
             }
 

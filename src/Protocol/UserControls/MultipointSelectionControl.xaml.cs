@@ -19,7 +19,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.UserControls
          DependencyProperty.Register("TouchOverPoint", typeof(object), typeof(MultipointSelectionControl), new FrameworkPropertyMetadata(null));
 
         public static readonly DependencyProperty IsMultipointBottomMeasOnlyProperty =
-         DependencyProperty.Register("IsMultipointBottomMeasOnly", typeof(bool), typeof(MultipointSelectionControl), new FrameworkPropertyMetadata(null));
+         DependencyProperty.Register("IsMultipointBottomMeasOnly", typeof(bool), typeof(MultipointSelectionControl), new FrameworkPropertyMetadata(false));
 
         public MultipointSelectionControl()
         {
