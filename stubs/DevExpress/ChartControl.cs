@@ -23,6 +23,7 @@ namespace DevExpress.Xpf.Charts
         private static readonly Brush[] Palette = { Brushes.SteelBlue, Brushes.OrangeRed, Brushes.SeaGreen, Brushes.Goldenrod, Brushes.MediumPurple, Brushes.Sienna };
         private readonly List<Tuple<Point, SeriesPoint, Series>> hits = new List<Tuple<Point, SeriesPoint, Series>>();
         private XYDiagram2D diagram;
+        private Legend legend;
         private Rect plot;
         private Point? crosshair;
         private string crosshairText;
@@ -57,6 +58,23 @@ namespace DevExpress.Xpf.Charts
             }
         }
 
+        /// <summary>The legend; while it is set and not visible, no legend is drawn.</summary>
+        public Legend Legend
+        {
+            get
+            {
+                return this.legend;
+            }
+
+            set
+            {
+                this.RemoveLogicalChild(this.legend);
+                this.legend = value;
+                this.AddLogicalChild(value);
+                this.InvalidateVisual();
+            }
+        }
+
         /// <summary>The titles drawn above the diagram.</summary>
         public TitleCollection Titles { get; }
 
@@ -66,10 +84,10 @@ namespace DevExpress.Xpf.Charts
         /// <summary>Whether the crosshair follows the mouse; null means yes.</summary>
         public bool? CrosshairEnabled { get; set; }
 
-        /// <summary>The diagram.</summary>
+        /// <summary>The diagram and the legend.</summary>
         protected override IEnumerator LogicalChildren
         {
-            get { return (this.diagram == null ? new object[0] : new object[] { this.diagram }).GetEnumerator(); }
+            get { return new object[] { this.diagram, this.legend }.Where(c => c != null).GetEnumerator(); }
         }
 
         /// <summary>
@@ -265,6 +283,11 @@ namespace DevExpress.Xpf.Charts
 
         private void DrawLegend(DrawingContext drawingContext, IList<Series> series)
         {
+            if (this.legend != null && this.legend.Visibility != Visibility.Visible)
+            {
+                return;
+            }
+
             var y = this.plot.Top + 4;
             for (var i = 0; i < series.Count; i++)
             {

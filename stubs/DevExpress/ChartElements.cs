@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress.Xpf.Charts elements that the module uses: the XY diagram, axes, series, points, titles,
-// markers, crosshair and hit-test types and their enums. ChartControl draws them.
+// legend, markers, crosshair and hit-test types and their enums. ChartControl draws them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,6 +140,15 @@ namespace DevExpress.Xpf.Charts
     {
     }
 
+    /// <summary>The chart's legend: the series names and colours, drawn while the legend is visible.</summary>
+    public class Legend : ChartElement
+    {
+        static Legend()
+        {
+            VisibilityProperty.OverrideMetadata(typeof(Legend), new FrameworkPropertyMetadata(Visibility.Visible, Redraw));
+        }
+    }
+
     /// <summary>Chart titles.</summary>
     public class TitleCollection : ObservableCollection<Title>
     {
@@ -231,7 +240,7 @@ namespace DevExpress.Xpf.Charts
         /// <summary>The series drawn.</summary>
         public ObservableCollection<Series> Series { get; }
 
-        /// <summary>The items of which <see cref="SeriesItemTemplate"/> makes one series each, in place of <see cref="Series"/>.</summary>
+        /// <summary>The items of which <see cref="SeriesItemTemplate"/> makes one series each, in place of <see cref="Series"/>, again whenever they change.</summary>
         public IEnumerable SeriesItemsSource
         {
             get { return (IEnumerable)this.GetValue(SeriesItemsSourceProperty); }
@@ -262,7 +271,24 @@ namespace DevExpress.Xpf.Charts
 
         private static void OnSeriesItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((XYDiagram2D)d).MakeSeries();
+            var diagram = (XYDiagram2D)d;
+            NotifyCollectionChangedEventHandler handler = diagram.OnSeriesItemsChanged;
+            if (e.OldValue is INotifyCollectionChanged)
+            {
+                ((INotifyCollectionChanged)e.OldValue).CollectionChanged -= handler;
+            }
+
+            if (e.NewValue is INotifyCollectionChanged)
+            {
+                ((INotifyCollectionChanged)e.NewValue).CollectionChanged += handler;
+            }
+
+            diagram.MakeSeries();
+        }
+
+        private void OnSeriesItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            this.MakeSeries();
         }
 
         private void MakeSeries()
@@ -452,6 +478,9 @@ namespace DevExpress.Xpf.Charts
         /// <summary>The items plotted.</summary>
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(Series), new PropertyMetadata(null, OnDataSourceChanged));
 
+        /// <summary>The name in the legend and labels.</summary>
+        public static readonly DependencyProperty DisplayNameProperty = DependencyProperty.Register("DisplayName", typeof(string), typeof(Series), new PropertyMetadata(null, Redraw));
+
         /// <summary>Creates a series shown in the legend.</summary>
         protected Series()
         {
@@ -492,7 +521,11 @@ namespace DevExpress.Xpf.Charts
         public bool ColorEach { get; set; }
 
         /// <summary>The name in the legend and labels.</summary>
-        public string DisplayName { get; set; }
+        public string DisplayName
+        {
+            get { return (string)this.GetValue(DisplayNameProperty); }
+            set { this.SetValue(DisplayNameProperty, value); }
+        }
 
         /// <summary>Whether the series is listed in the legend.</summary>
         public bool ShowInLegend { get; set; }
