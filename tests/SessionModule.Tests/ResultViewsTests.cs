@@ -2,6 +2,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.IO;
     using System.Linq;
     using System.Threading.Tasks;
@@ -10,14 +11,20 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.Platform.Domain;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.Reader.ResultDataStructures;
+    using Brimerel.MIP.UI.App.WpfUI.Common;
     using Brimerel.MIP.UI.Client;
     using Brimerel.MIP.UI.SessionModule.General;
     using Brimerel.MIP.UI.SessionModule.Result;
+    using Brimerel.MIP.UI.SessionModule.Result.Models;
+    using Brimerel.MIP.UI.SessionModule.Result.Utilities;
+    using Brimerel.MIP.UI.SessionModule.Result.ViewModels;
     using Brimerel.MIP.UI.SessionModule.Summary;
+    using Brimerel.MIP.UI.SessionModule.ViewModels.Results;
     using ClosedXML.Excel;
     using Microsoft.Practices.Prism.Events;
     using Xunit;
     using ISessionFacade = Brimerel.MIP.Reader.Domain.ISessionFacade;
+    using Model = Brimerel.MIP.UI.SessionModule.Result.Models.Result;
 
     /// <summary>
     /// What the result views and the Excel export read of a run on the simulated reader with blanks, standards and unknowns in
@@ -79,6 +86,28 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
                 Assert.Equal(replicates.Where(r => r.Sample.Id == unknown.Id).Average(r => r.ParentValue), average.AVG, 9);
                 Assert.False(double.IsNaN(average.FittedConcentration));
             }
+        }
+
+        [Fact]
+        public async Task TheCurveStepsGridColumnsNameTheResultMembersThatCarryItsRowsValues()
+        {
+            await this.Run();
+            var curve = (IStandardCurveCalculation)(await this.Load())[this.curveId].Calculation;
+            var step = this.session.Protocol.ResultSteps.Single(s => s.Id == this.curveId);
+
+            // The curve group's grid as GridViewModelBase.Reload builds it: the step's columns over the Result of an unknown's replicate row.
+            var row = curve.TargetRows[this.group.Id].First(r => r.RowType == CurveFitRowType.Reps && r.Sample.Id == this.unknowns[0].Id);
+            var result = row.CreateResult(this.session.PlateLayout, this.session.PlateLayout.GetAllSamples(true), step, null, null, false, false);
+            var grid = new ResultsGridViewModel(null, Guid.NewGuid(), step, new ObservableRangeCollection<Model> { result }, null, null, " mg/l", null);
+
+            // Each shown column binds the member of the row that its field name names, as the grid's cells read it; the concentration is read as a Concentration column reads it.
+            var members = TypeDescriptor.GetProperties(typeof(Model));
+            Assert.All(grid.Settings.Columns.Where(c => c.IsVisible), c => Assert.NotNull(members[c.FieldName]));
+            Func<ColumnSettings, object> cell = c => members[c.FieldName].GetValue(result) is BaseData data ? data.Data : members[c.FieldName].GetValue(result);
+            Func<CalculationDataType, object> column = type => cell(grid.Settings.Columns.Single(c => c.DataType == type));
+            Assert.Equal(
+                new object[] { "U1", 450, row.ParentValue, 1, row.FittedConcentration },
+                new[] { column(CalculationDataType.Sample), column(CalculationDataType.Wavelength), column(CalculationDataType.MeasurementValue), column(CalculationDataType.Iteration), cell(new ColumnSettings(CalculationDataType.Concentration, 0)) });
         }
 
         [Fact]

@@ -179,6 +179,15 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Models
             get { return GetData(CalculationDataType.CalcConcentration); }
         }
 
+        /// <summary>
+        /// The concentration a path length correction, dose response or standard curve row
+        /// carries, which the grids' Concentration column shows.
+        /// </summary>
+        public BaseData Concentration
+        {
+            get { return GetData(CalculationDataType.Concentration); }
+        }
+
         public BaseData KineticRate
         {
             get { return GetData(CalculationDataType.KineticRate); }

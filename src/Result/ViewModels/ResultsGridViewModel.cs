@@ -706,7 +706,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                 case StepType.PpcCalculation:
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Plate, index++));
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Well, index++));
-                    settings.Columns.Add(new ColumnSettings(CalculationDataType.Dilution, index++));
+                    settings.Columns.Add(new ColumnSettings(CalculationDataType.DilutionFactor, index++));
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Average, index++));
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { Header = SessionModule.Resources.SessionModule.ColSignalHeader });
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Concentration, index) { Header = SessionModule.Resources.SessionModule.Concentration + ConcentrationColumnPostfix });
@@ -733,7 +733,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Well, index++));
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Replicas, index++) { IsVisible = false });
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Sample, index++));
-                    settings.Columns.Add(new ColumnSettings(CalculationDataType.Dilution, index++));
+                    settings.Columns.Add(new ColumnSettings(CalculationDataType.DilutionFactor, index++));
                     settings.Columns.Add(new ColumnSettings(CalculationDataType.Average, index++));
 
                     var wlColumnSettings = new ColumnSettings(CalculationDataType.Wavelength, index++);
@@ -784,14 +784,14 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                                         FieldName = SessionModule.Resources.SessionModule.ColMeasValueHeader,
                                         Header = SessionModule.Resources.SessionModule.ColCalculatedHeader
                                     });
-                                    settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++) { IsVisible = false });
+                                    settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++) { IsVisible = false });
                                     break;
                         case StepType.InhibitionCalc:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { FieldName = SessionModule.Resources.SessionModule.ColMeasValueHeader, Header = SessionModule.Resources.SessionModule.ColCalculatedPercentHeader });
                             break;
                         case StepType.QuantitativeCalibration:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.Rsd, index++));
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Cv, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CV, index++));
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.Concentration, index++) { Header = SessionModule.Resources.SessionModule.ColConsentrationHeader });
                             break;
                         case StepType.CalibrationFitCurve:
@@ -812,10 +812,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                             {
                                 settings.Columns.Remove(remove);
                             }
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
                             break;
                         case StepType.ClassificationCalibrationCurve:
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iti, index++) { Header = SessionModule.Resources.SessionModule.ColClassificationCategoryHeader });
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Category, index++) { Header = SessionModule.Resources.SessionModule.ColClassificationCategoryHeader });
                             break;
                         case StepType.TransmissionRatio:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.R2, index++));
@@ -823,29 +823,29 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.Slope, index++));
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { Header = measValHeader });
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementBackgroundValue, index++));
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++));
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Transmission, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Transmittance, index++));
                             break;
                         case StepType.DataReductionCopy:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { Header = measValHeader });
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
                             break;
                         case StepType.LinearMixedRegression:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.ValidationError, index++));
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { Header = SessionModule.Resources.SessionModule.ColConsentrationHeader });
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
                             break;
                         default:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.MeasurementValue, index++) { FieldName = SessionModule.Resources.SessionModule.ColMeasValueHeader, Header = measValHeader });
-                            settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, index++));
+                            settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
                             break;
                     }
 
                     // Makes sure every step in this branch has an iteration column, added hidden
                     // when the step-specific columns did not include one.
-                    if (settings.Columns.All(x => x.DataType != CalculationDataType.CalculationIteration))
+                    if (settings.Columns.All(x => x.DataType != CalculationDataType.Iteration))
                     {
-                        settings.Columns.Add(new ColumnSettings(CalculationDataType.CalculationIteration, ++index) { IsVisible = false });
+                        settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, ++index) { IsVisible = false });
                     }
 
                     Settings = settings;
