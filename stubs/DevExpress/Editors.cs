@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Xpf.Editors (BaseEdit, TextEditBase, TextEdit, ComboBoxEdit, CheckEdit, ListBoxEdit) on the WPF TextBox, ComboBox, CheckBox and ListBox.
+// Stand-in for DevExpress.Xpf.Editors (BaseEdit, TextEditBase, TextEdit, ComboBoxEdit with CheckedComboBoxStyleSettings, CheckEdit, ListBoxEdit) on the WPF TextBox, ComboBox, CheckBox and ListBox.
 using System;
 using System.Collections;
 using System.Collections.Specialized;
@@ -67,9 +67,113 @@ namespace DevExpress.Xpf.Editors
     }
 
     /// <summary>
-    /// A drop-down list editor.
+    /// A drop-down list editor; with <see cref="CheckedComboBoxStyleSettings"/> its items are check boxes and its
+    /// EditValue is the list of the checked items, shown joined in the box.
     /// </summary>
     public class ComboBoxEdit : ComboBox
+    {
+        /// <summary>
+        /// The checked items, as a list of objects; two-way by default.
+        /// </summary>
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(
+            "EditValue",
+            typeof(object),
+            typeof(ComboBoxEdit),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((ComboBoxEdit)d).ShowEditValue()));
+
+        /// <summary>How the items are shown.</summary>
+        private BaseEditStyleSettings styleSettings;
+
+        /// <summary>
+        /// The checked items, as a list of objects.
+        /// </summary>
+        public object EditValue
+        {
+            get { return this.GetValue(EditValueProperty); }
+            set { this.SetValue(EditValueProperty, value); }
+        }
+
+        /// <summary>
+        /// How the editor shows its items; <see cref="CheckedComboBoxStyleSettings"/> for a list of check boxes.
+        /// </summary>
+        public BaseEditStyleSettings StyleSettings
+        {
+            get
+            {
+                return this.styleSettings;
+            }
+
+            set
+            {
+                this.styleSettings = value;
+                this.ShowEditValue();
+            }
+        }
+
+        /// <summary>
+        /// Shows an item as a check box when the items are checked; a click sets EditValue to the checked items.
+        /// </summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            var container = element as ComboBoxItem;
+            if (container == null || !(this.StyleSettings is CheckedComboBoxStyleSettings))
+            {
+                return;
+            }
+
+            var box = new CheckBox { Content = this.TextOf(item), IsChecked = this.CheckedItems().Contains(item), HorizontalAlignment = HorizontalAlignment.Stretch };
+            box.Click += (s, e) => this.EditValue = this.Items.Cast<object>().Where(i => Equals(i, item) ? box.IsChecked == true : this.CheckedItems().Contains(i)).ToList();
+            container.ContentTemplateSelector = null;
+            container.Content = box;
+        }
+
+        private object[] CheckedItems()
+        {
+            var items = this.EditValue as IEnumerable;
+            return items != null ? items.Cast<object>().ToArray() : new object[0];
+        }
+
+        private string TextOf(object item)
+        {
+            var property = string.IsNullOrEmpty(this.DisplayMemberPath) || item == null ? null : item.GetType().GetProperty(this.DisplayMemberPath);
+            return Convert.ToString(property != null ? property.GetValue(item, null) : item);
+        }
+
+        private void ShowEditValue()
+        {
+            if (!(this.StyleSettings is CheckedComboBoxStyleSettings))
+            {
+                return;
+            }
+
+            var checkedItems = this.CheckedItems();
+            foreach (var item in this.Items)
+            {
+                var container = this.ItemContainerGenerator.ContainerFromItem(item) as ComboBoxItem;
+                if (container != null && container.Content is CheckBox)
+                {
+                    ((CheckBox)container.Content).IsChecked = checkedItems.Contains(item);
+                }
+            }
+
+            this.IsEditable = true;
+            this.IsReadOnly = true;
+            this.Text = string.Join("; ", checkedItems.Select(this.TextOf));
+        }
+    }
+
+    /// <summary>
+    /// How an editor shows its value.
+    /// </summary>
+    public abstract class BaseEditStyleSettings
+    {
+    }
+
+    /// <summary>
+    /// A combo box editor's items are check boxes, its EditValue the checked items.
+    /// </summary>
+    public class CheckedComboBoxStyleSettings : BaseEditStyleSettings
     {
     }
 
