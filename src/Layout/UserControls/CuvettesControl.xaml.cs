@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using DevExpress.Xpf.Editors;
 using Brimerel.MIP.Platform.Common;
 using Brimerel.MIP.Platform.Domain;
@@ -126,10 +127,17 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.UserControls {
 
         private void CuvetteList_PreviewMouseUp(object sender, MouseButtonEventArgs e) {
             var viewModel = CuvetteList.DataContext as CuvettesViewModel;
-            // This completes a drag that ends outside any cuvette. When the release is over an
-            // item, the list handles it itself.
-            if (viewModel == null || CuvetteList.MouseOverItem != null || LastMouseOverItem == null) {
+            // A release over a cuvette, or after a drag that ends outside any, selects the last
+            // cuvette the pointer was over (the one under it, when there is one).
+            if (viewModel == null || LastMouseOverItem == null) {
                 return;
+            }
+
+            // A click on a cuvette's own button (Remove) is the button's, not a selection.
+            for (var source = e.OriginalSource as DependencyObject; source is Visual; source = VisualTreeHelper.GetParent(source)) {
+                if (source is Button) {
+                    return;
+                }
             }
 
             var item = CuvetteList.ItemContainerGenerator.ItemFromContainer(LastMouseOverItem);
