@@ -6,13 +6,15 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.UI.SessionModule.Protocol;
     using Brimerel.MIP.UI.SessionModule.Protocol.Interfaces;
+    using Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls;
     using Brimerel.MIP.UI.SessionModule.ViewModels.Protocols;
     using Microsoft.Practices.Prism.Events;
     using Moq;
     using Xunit;
 
     /// <summary>
-    /// The protocol editor as a user drives it: the ribbon after deleting the selected step, and a kinetic loop set by total time.
+    /// The protocol editor as a user drives it: the ribbon after deleting the selected step, a kinetic loop set by total
+    /// time, and a second filter added in multiple mode.
     /// </summary>
     public class ProtocolEditorTests
     {
@@ -57,6 +59,26 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
             Assert.Equal(11, loop.LoopCount);
             Assert.Equal(11, ((KineticLoopStep)this.session.Protocol.ProtocolSteps.Single()).LoopCount);
+        }
+
+        [Fact]
+        public void ASecondLuminescenceFilterCanBeAddedOnceItIsChosen()
+        {
+            foreach (var wavelength in new[] { 460, 535 })
+            {
+                this.session.Instrument.Filters.Add(new InstrumentFilter { Position = wavelength / 100, Wavelength = wavelength, Module = InstrumentModuleType.Reader, Container = FilterContainerType.Emission });
+            }
+
+            this.Click("LuminescenceMeasurement");
+            var step = (LuminometricMeasurementViewModel)this.tree.RootNode.Children.Single();
+            var filters = (LuminometricMultiFilterSelectionViewModel<LuminometricMeasurementStep>)step.Filters;
+            filters.IsMultipleEntitiesMode = true;
+            filters.FilterItemToBeAdded = filters.AvailableFilterItems[0];
+            filters.AddEntityCommand.Execute(null);
+
+            filters.FilterItemToBeAdded = filters.AvailableFilterItems[1];
+
+            Assert.True(filters.AddEntityCommand.CanExecute(null));
         }
 
         private void Click(string button)

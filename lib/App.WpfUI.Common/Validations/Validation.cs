@@ -33,7 +33,8 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Validations
     }
 
     /// <summary>
-    /// Runs the validation handlers registered for a view model's properties and keeps their errors.
+    /// Runs the validation handlers registered for a view model's properties, each time the property changes or when
+    /// asked, and keeps their errors.
     /// </summary>
     /// <typeparam name="T">The error type.</typeparam>
     public class ValidationHandlerEngine<T>
@@ -41,11 +42,13 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Validations
         private readonly object owner;
         private readonly Dictionary<string, PropertyValidator<T>.ValidationHandler> handlers = new Dictionary<string, PropertyValidator<T>.ValidationHandler>();
         private readonly Dictionary<string, List<T>> errors = new Dictionary<string, List<T>>();
+        private readonly HashSet<string> running = new HashSet<string>();
 
-        /// <summary>Creates the engine for a view model.</summary>
+        /// <summary>Creates the engine for a view model: a change of a property runs that property's handler.</summary>
         public ValidationHandlerEngine(ViewModelBase owner)
         {
             this.owner = owner;
+            owner.PropertyChanged += (sender, e) => this.RunValidationHandler(e.PropertyName);
         }
 
         /// <summary>Raised after a property's handler has run.</summary>
@@ -61,12 +64,20 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.Validations
         public void RunValidationHandler(string propertyName)
         {
             PropertyValidator<T>.ValidationHandler handler;
-            if (propertyName == null || !this.handlers.TryGetValue(propertyName, out handler))
+            if (propertyName == null || !this.handlers.TryGetValue(propertyName, out handler) || !this.running.Add(propertyName))
             {
                 return;
             }
 
-            this.errors[propertyName] = handler() ?? new List<T>();
+            try
+            {
+                this.errors[propertyName] = handler() ?? new List<T>();
+            }
+            finally
+            {
+                this.running.Remove(propertyName);
+            }
+
             var validated = this.ViewModelPropertyValidated;
             if (validated != null)
             {
