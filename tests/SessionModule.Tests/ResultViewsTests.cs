@@ -100,9 +100,10 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var result = row.CreateResult(this.session.PlateLayout, this.session.PlateLayout.GetAllSamples(true), step, null, null, false, false);
             var grid = new ResultsGridViewModel(null, Guid.NewGuid(), step, new ObservableRangeCollection<Model> { result }, null, null, " mg/l", null);
 
-            // Each shown column binds the member of the row that its field name names, as the grid's cells read it; the concentration is read as a Concentration column reads it.
+            // Each shown column has a header and binds the member of the row that its field name names, as the grid's cells read it; the concentration is read as a Concentration column reads it.
             var members = TypeDescriptor.GetProperties(typeof(Model));
             Assert.All(grid.Settings.Columns.Where(c => c.IsVisible), c => Assert.NotNull(members[c.FieldName]));
+            Assert.All(grid.Settings.Columns.Where(c => c.IsVisible), c => Assert.NotEmpty(c.Header));
             Func<ColumnSettings, object> cell = c => members[c.FieldName].GetValue(result) is BaseData data ? data.Data : members[c.FieldName].GetValue(result);
             Func<CalculationDataType, object> column = type => cell(grid.Settings.Columns.Single(c => c.DataType == type));
             Assert.Equal(

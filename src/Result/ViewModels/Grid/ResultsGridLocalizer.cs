@@ -19,7 +19,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
             {
                 // A barcode identifies the plate, so this column carries the plate header rather
                 // than a barcode-specific one.
+                // Each second name below is the name the result rows and the grid's columns carry.
                 case CalculationDataType.Barcode:
+                case CalculationDataType.Plate:
                     {
                         return Resources.SessionModule.ColPlateHeader;
                     }
@@ -40,10 +42,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
                         return Resources.SessionModule.ColSampleHeader;
                     }
                 case CalculationDataType.Exitation:
+                case CalculationDataType.Wavelength:
                     {
                         return Resources.SessionModule.ColWaveLengthExitationHeader;
                     }
                 case CalculationDataType.Emission:
+                case CalculationDataType.WavelengthEm:
                     {
                         return Resources.SessionModule.ColWaveLengthEmissionHeader;
                     }
@@ -52,10 +56,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
                         return Resources.SessionModule.ColAvgHeader;
                     }
                 case CalculationDataType.StandardDeviation:
+                case CalculationDataType.SD:
                     {
                         return Resources.SessionModule.ColSDHeader;
                     }
                 case CalculationDataType.CoefficientOfVariation:
+                case CalculationDataType.CV:
                     {
                         return Resources.SessionModule.ColCVHeader;
                     }
@@ -64,6 +70,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
                         return Resources.SessionModule.ColMeasTimeHeader;
                     }
                 case CalculationDataType.Value:
+                case CalculationDataType.MeasurementValue:
                     {
                         return Resources.SessionModule.ColMeasValueHeader;
                     }
@@ -106,6 +113,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
                         return Resources.SessionModule.ColConsentrationHeader;
                     }
                 case CalculationDataType.Reading:
+                case CalculationDataType.Iteration:
                     {
                         return Resources.SessionModule.ColReadingHeader;
                     }
