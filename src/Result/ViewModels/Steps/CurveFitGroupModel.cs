@@ -379,6 +379,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 }
             }
 
+            // New wrappers over the refilled lists, so the diagram's series read them again.
+            Standards = new ReadOnlyCollection<CurveFitResultRow>(_standards);
+            StandardAverages = new ReadOnlyCollection<CurveFitAverageRow>(_standardAverages);
             OnCollectionChanged(Standards);
             OnCollectionChanged(StandardAverages);
             OnCollectionChanged(StandardSamples);

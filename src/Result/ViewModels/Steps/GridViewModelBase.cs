@@ -165,8 +165,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             ShowPlateColumn = OwnerModel != null && OwnerModel.ResultLayout.Plates.Count() > 1;
             OnPropertyChanged(() => ShowPlateColumn);
 
-            // The lists are refilled in place because ResultRows and ValidResultRows are read-only
-            // wrappers over them, created once in the constructor.
+            // The lists are refilled in place; ValidResultRows, which the diagram shows, gets a new
+            // wrapper over its list so bound views read it again.
             _results.Clear();
             if (targetRows != null)
                 _results.AddRange(GetFilteredResults(targetRows));
@@ -175,6 +175,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
 
             _validResults.Clear();
             _validResults.AddRange(GetValidResults(_results));
+            ValidResultRows = new ReadOnlyCollection<TR>(_validResults);
             OnCollectionChanged(ValidResultRows);
             OnPropertyChanged(() => ValidResultRows);
             OnPropertyChanged(() => HasAnyValidResults);

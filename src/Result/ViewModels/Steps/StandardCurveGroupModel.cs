@@ -21,8 +21,6 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         {
             _resultAverages = new List<CurveFitResultRow>();
             _validUnknowns = new List<CurveFitResultRow>();
-            // The read-only wrapper tracks _resultAverages, so later Clear and AddRange calls show
-            // through it without replacing the collection.
             ResultAverages = new ReadOnlyCollection<CurveFitResultRow>(_resultAverages);
             SaveCurveCommand = new RelayCommand(SaveCurve);
         }
@@ -76,8 +74,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 _validUnknowns.AddRange(rows.Where(r => (r.Sample.SampleType == SampleType.Unknown || r.Sample.SampleType == SampleType.RepeatedSample) && !double.IsNaN(r.FittedConcentration) &&
                                                         !double.IsInfinity(r.FittedConcentration) && !double.IsNaN(r.ParentValue) && !double.IsInfinity(r.ParentValue)));
             }
-            // The wrapper instance never changes, so the collection-change notice is raised as
-            // well as the property change to make bound views re-read it.
+            // A new wrapper over the refilled list, so views bound to the property read it again.
+            ResultAverages = new ReadOnlyCollection<CurveFitResultRow>(_resultAverages);
             OnCollectionChanged(ResultAverages);
             OnPropertyChanged(() => ResultAverages);
 
