@@ -96,6 +96,12 @@ namespace Brimerel.MIP.Platform.Domain
 
         /// <summary>Gets the value shown.</summary>
         public object DisplayData { get; private set; }
+
+        /// <summary>Gives the value shown, as the summary grids' cells read it.</summary>
+        public override string ToString()
+        {
+            return Convert.ToString(this.DisplayData);
+        }
     }
 
     /// <summary>
