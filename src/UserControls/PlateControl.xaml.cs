@@ -58,6 +58,10 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
 
             // A click on a well goes to the plate's selector, as CuvettesControl does for cuvettes.
             PlateGrid.PreviewMouseLeftButtonUp += PlateGrid_PreviewMouseLeftButtonUp;
+
+            // A click on a row or column header selects, or pipettes into, the wells under it.
+            ColumnSelector.PreviewMouseLeftButtonUp += HeaderSelector_PreviewMouseLeftButtonUp;
+            RowSelector.PreviewMouseLeftButtonUp += HeaderSelector_PreviewMouseLeftButtonUp;
         }
 
         #endregion
@@ -131,6 +135,21 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
             bool isControlPressed = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
             viewModel.SetMouseButtonCommand.Execute(new MouseArguments(MouseButton.Left, MouseAction.LeftClick, MouseButtonState.Released, isControlPressed));
             viewModel.SetEndItemCommand.Execute(item);
+        }
+
+        /// <summary>
+        /// Hands a click on a row or column header to the plate's selector with the Ctrl state, as a click on a well.
+        /// </summary>
+        private void HeaderSelector_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var selector = (MultiSelectableListView)sender;
+            var viewModel = selector.DataContext as GridSelectorViewModel;
+            var container = System.Windows.Controls.ItemsControl.ContainerFromElement(selector, e.OriginalSource as DependencyObject);
+            var header = container != null ? selector.ItemContainerGenerator.ItemFromContainer(container) as IHeaderViewModel : null;
+            if (viewModel != null && header != null)
+            {
+                viewModel.SelectHeader(header, (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
+            }
         }
 
         /// <summary>

@@ -243,12 +243,31 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             this.IsCtrlPressed = isCtrlPressed;
         }
 
-        /// <summary>Called when a header selection ends: selects the headers' items.</summary>
+        /// <summary>Called when a header selection ends, once the headers' items are selected.</summary>
         public virtual void OnHeaderSelectionEnding(IList<IHeaderViewModel> headers, HeaderType headerType)
         {
-            var items = headers.SelectMany(this.GetHeaderItems).Where(this.CanSelect);
-            this.SetSelection(this.IsCtrlPressed ? this.SelectedItems.Union(items).ToList() : items.ToList());
+        }
+
+        /// <summary>
+        /// Selects the items of a clicked header (with Ctrl, adds them) in blocks of the selection size along the header,
+        /// each block only where <see cref="CanSelectBlock"/> allows it, between the header selection hooks.
+        /// </summary>
+        public void SelectHeader(IHeaderViewModel header, bool isCtrlPressed)
+        {
+            this.OnHeaderSelectionStarting(header, isCtrlPressed);
+            var width = Math.Max(1, this.HorizontalSelectionSize);
+            var height = Math.Max(1, this.VerticalSelectionSize);
+            var isRow = header.Type == HeaderType.Row;
+            var blocks = new List<Rectangle>();
+            for (var i = 0; i < (isRow ? this.Columns : this.Rows); i += isRow ? width : height)
+            {
+                blocks.Add(isRow ? new Rectangle(i, header.Index, width, height) : new Rectangle(header.Index, i, width, height));
+            }
+
+            this.SelectBlocks(blocks.Where(this.CanSelectBlock).ToList(), isCtrlPressed);
             this._isSelectingFromHeader = false;
+            var selector = isRow ? this.RowHeaderSelector : this.ColumnHeaderSelector;
+            this.OnHeaderSelectionEnding(selector.SelectedHeaders, header.Type);
         }
 
         /// <summary>Selects exactly the given items.</summary>
@@ -535,6 +554,12 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
                 return;
             }
 
+            this.SelectBlocks(new[] { block }, ctrl);
+            this.OnSelectionEnding(endItem);
+        }
+
+        private void SelectBlocks(IList<Rectangle> blocks, bool ctrl)
+        {
             try
             {
                 this.StartSelecting();
@@ -545,12 +570,15 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
                     this.selectedItems.Clear();
                 }
 
-                foreach (var item in this.GetItems(block).Where(this.CanSelect))
+                foreach (var block in blocks)
                 {
-                    item.SelectionBlock = block;
-                    if (!this.selectedItems.Contains(item))
+                    foreach (var item in this.GetItems(block).Where(this.CanSelect))
                     {
-                        this.selectedItems.Add(item);
+                        item.SelectionBlock = block;
+                        if (!this.selectedItems.Contains(item))
+                        {
+                            this.selectedItems.Add(item);
+                        }
                     }
                 }
 
@@ -565,8 +593,6 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             {
                 this.EndSelecting();
             }
-
-            this.OnSelectionEnding(endItem);
         }
 
         #endregion
