@@ -14,6 +14,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.Views
         public EditSamplesView()
         {
             InitializeComponent();
+            SampleTypeCol.CellTemplate = (DataTemplate)Resources["SampleTypeCell"];
         }
     }
 }
