@@ -11,10 +11,11 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Microsoft.Practices.Prism.Events;
     using Moq;
     using Xunit;
+    using Strings = Brimerel.MIP.UI.SessionModule.Resources.SessionModule;
 
     /// <summary>
     /// The protocol editor as a user drives it: the ribbon after deleting the selected step, a kinetic loop set by total
-    /// time, and a second filter added in multiple mode.
+    /// time, a new fluorescence spectrum's name, and a second filter added in multiple mode.
     /// </summary>
     public class ProtocolEditorTests
     {
@@ -59,6 +60,14 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
             Assert.Equal(11, loop.LoopCount);
             Assert.Equal(11, ((KineticLoopStep)this.session.Protocol.ProtocolSteps.Single()).LoopCount);
+        }
+
+        [Fact]
+        public void ANewFluorescenceSpectrumStepIsNamedAsASpectrum()
+        {
+            this.Click("FluorescenceSpectrum");
+
+            Assert.Equal(Strings.ProtocolStepNameFluorometricSpectrum + " 1", this.session.Protocol.ProtocolSteps.Single().Name);
         }
 
         [Fact]
