@@ -272,17 +272,7 @@ namespace DevExpress.Xpf.Charts
         private static void OnSeriesItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var diagram = (XYDiagram2D)d;
-            NotifyCollectionChangedEventHandler handler = diagram.OnSeriesItemsChanged;
-            if (e.OldValue is INotifyCollectionChanged)
-            {
-                ((INotifyCollectionChanged)e.OldValue).CollectionChanged -= handler;
-            }
-
-            if (e.NewValue is INotifyCollectionChanged)
-            {
-                ((INotifyCollectionChanged)e.NewValue).CollectionChanged += handler;
-            }
-
+            CollectionHook.Move(e, diagram.OnSeriesItemsChanged);
             diagram.MakeSeries();
         }
 
@@ -630,18 +620,7 @@ namespace DevExpress.Xpf.Charts
 
         private static void OnDataSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var series = (Series)d;
-            NotifyCollectionChangedEventHandler handler = series.OnItemsChanged;
-            if (e.OldValue is INotifyCollectionChanged)
-            {
-                ((INotifyCollectionChanged)e.OldValue).CollectionChanged -= handler;
-            }
-
-            if (e.NewValue is INotifyCollectionChanged)
-            {
-                ((INotifyCollectionChanged)e.NewValue).CollectionChanged += handler;
-            }
-
+            CollectionHook.Move(e, ((Series)d).OnItemsChanged);
             Redraw(d, e);
         }
 
@@ -761,4 +740,22 @@ namespace DevExpress.Xpf.Charts
     }
 
     #endregion
+
+    /// <summary>Moves a collection-change handler from a property's old collection to its new one.</summary>
+    internal static class CollectionHook
+    {
+        /// <summary>Unhooks the handler from the old value and hooks it to the new one, where they report changes.</summary>
+        internal static void Move(DependencyPropertyChangedEventArgs e, NotifyCollectionChangedEventHandler handler)
+        {
+            if (e.OldValue is INotifyCollectionChanged)
+            {
+                ((INotifyCollectionChanged)e.OldValue).CollectionChanged -= handler;
+            }
+
+            if (e.NewValue is INotifyCollectionChanged)
+            {
+                ((INotifyCollectionChanged)e.NewValue).CollectionChanged += handler;
+            }
+        }
+    }
 }
