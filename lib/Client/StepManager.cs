@@ -7,8 +7,9 @@ using Brimerel.MIP.Reader.Domain;
 namespace Brimerel.MIP.UI.Client
 {
     /// <summary>
-    /// Edits the protocol steps of a protocol: measurements and control steps go under the protocol or a
-    /// loop (a well loop also takes a kinetic loop); a new step is the domain step of its kind with its defaults.
+    /// Edits the protocol steps of a protocol: measurements and control steps go under the protocol, a loop or
+    /// an area (a well loop also takes a kinetic loop, an area both loops); a new step is the domain step of its
+    /// kind with its defaults.
     /// </summary>
     public class StepManager : StepTreeManager<ProtocolStep>, IStepManager
     {
@@ -66,8 +67,9 @@ namespace Brimerel.MIP.UI.Client
 
         /// <summary>
         /// Returns whether a step of the type can be a child of the parent: any protocol kind at the top (an empty
-        /// parent id or the protocol root's); measurements, shake, pause and dispense under a loop, and a kinetic loop
-        /// under a well loop; nothing under other steps, nor under an id that is no step of the protocol.
+        /// parent id or the protocol root's); measurements, shake, pause and dispense under a loop or an area, a kinetic
+        /// loop under a well loop or an area, and a well loop under an area; nothing under other steps, nor under an id
+        /// that is no step of the protocol.
         /// </summary>
         public override bool CanHaveAsChild(StepType type, Guid parentId)
         {
@@ -89,6 +91,8 @@ namespace Brimerel.MIP.UI.Client
                     return isLoopContent;
                 case StepType.WellLoop:
                     return isLoopContent || type == StepType.KineticLoop;
+                case StepType.AreaSelection:
+                    return isLoopContent || type == StepType.KineticLoop || type == StepType.WellLoop;
                 default:
                     return false;
             }
