@@ -24,11 +24,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
               new FrameworkPropertyMetadata(CalculatedDataNumberFormatType.ESignificantFigure));
 
         /// <summary>
-        /// The default is null, while the wrapper property casts the value to bool.
+        /// Whether the replicate buttons of the context menu show; false by default.
         /// </summary>
         private static readonly DependencyProperty IsContextMenuEnabledProperty =
             DependencyProperty.Register("IsContextMenuEnabled", typeof (bool), typeof (StandardsGridControl),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(false));
 
         /// <summary>Initializes a new instance of the <see cref="StandardsGridControl"/> class.</summary>
         public StandardsGridControl()
