@@ -92,7 +92,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
                 { StepType.ResultSpectral, this.AddResultStep(new SpectralReductionStep { Type = StepType.ResultSpectral, CalculationType = CalculationType.MaximumSingleWaveLength }, spectrum) },
                 { StepType.ResultMultipoint, this.AddResultStep(new MultipointReductionStep { Type = StepType.ResultMultipoint, CalculationType = CalculationType.PassThrough }, multipoint) },
                 { StepType.ResultQualityControl, this.AddResultStep(new QualityControlStep { Type = StepType.ResultQualityControl, QCItems = { new QCItem { QCSubject = QCSubject.Sample, XFactor = "[U SET]", Comparison = QCComparison.Between, LowerLimit = "0.5", UpperLimit = "1.1", TextPassed = "ok", TextFailed = "out" } } }, endpoint) },
-                { StepType.ResultQualitative, this.AddResultStep(new ClassificationStep { Type = StepType.ResultQualitative, CutOffLimits = new List<CutoffLimit> { new CutoffLimit { CategoryName = "Pos", Formula = "[S2]" } } }, endpoint) },
+                { StepType.ResultQualitative, this.AddResultStep(new ClassificationStep { Type = StepType.ResultQualitative, CutOffLimits = new List<CutoffLimit> { new CutoffLimit { CategoryName = "Neg" }, new CutoffLimit { CategoryName = "Pos", Formula = "[S2]", OrderNum = 1 } } }, endpoint) },
                 { StepType.ResultUserDefinedEquation, this.AddResultStep(new CustomFormulaStep { Type = StepType.ResultUserDefinedEquation, Formula = "[x] * 10 + log(100)", Variables = { variable } }, endpoint) },
                 { StepType.ResultMerge, this.AddResultStep(new MergeDataStep { Type = StepType.ResultMerge, Steps = new List<Step> { blanking, dilution } }, endpoint) },
                 { StepType.ResultGraph, this.AddResultStep(new GraphStep { Type = StepType.ResultGraph, Wells = { new Well { WellLocationX = 6 } } }, kinetic) }
@@ -124,7 +124,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var classification = (IClassificationCalculation)nodes[StepType.ResultQualitative];
             Assert.Equal(1.0, classification.CutoffLimitValues.Single().Value, 6);
             var categories = nodes[StepType.ResultQualitative].Item.ResultData.Cast<ClassificationResultRow>().ToDictionary(r => r.Well.WellLocationX, r => r.Category);
-            Assert.Equal(new[] { string.Empty, string.Empty, "Pos", "Pos", "Pos" }, new[] { 0, 2, 3, 6, 7 }.Select(x => categories[x]));
+            Assert.Equal(new[] { "Neg", "Neg", "Pos", "Pos", "Pos" }, new[] { 0, 2, 3, 6, 7 }.Select(x => categories[x]));
             Assert.Equal(12.0, a7(StepType.ResultUserDefinedEquation), 6);
             Assert.Equal(16, nodes[StepType.ResultMerge].Item.ResultData.Count);
             var graph = (GraphCalculationData)((IGraphCalculation)nodes[StepType.ResultGraph]).Data;
@@ -164,7 +164,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
                 new SpectralReductionStep { Type = StepType.ResultSpectral },
                 new MultipointReductionStep { Type = StepType.ResultMultipoint },
                 new QualityControlStep { Type = StepType.ResultQualityControl },
-                new ClassificationStep { Type = StepType.ResultQualitative, CutOffLimits = new List<CutoffLimit> { new CutoffLimit { CategoryName = "Pos", Formula = "[Nobody] * 2" } } },
+                new ClassificationStep { Type = StepType.ResultQualitative, CutOffLimits = new List<CutoffLimit> { new CutoffLimit { CategoryName = "Neg" }, new CutoffLimit { CategoryName = "Pos", Formula = "[Nobody] * 2", OrderNum = 1 } } },
                 new CustomFormulaStep { Type = StepType.ResultUserDefinedEquation, Formula = "2 * (" },
                 new MergeDataStep { Type = StepType.ResultMerge },
                 new GraphStep { Type = StepType.ResultGraph }

@@ -219,7 +219,10 @@ namespace Brimerel.MIP.UI.Client
             return ResultRows.Mean(sampleRows.Where(ResultRows.IsUsable).Select(ResultRows.ValueOf));
         }
 
-        /// <summary>Evaluates the cutoff limit formulas and gives each value the category of the highest limit it reaches.</summary>
+        /// <summary>
+        /// Evaluates the cutoff limit formulas of all limits but the bottom one, and gives each value the order number,
+        /// category and color of the highest limit it reaches; a value that reaches none falls in the bottom category.
+        /// </summary>
         private void Classification(ClassificationCalculation calculation, ClassificationStep step, List<ResultRow> rows)
         {
             if (!HasSettings(calculation, step))
@@ -234,7 +237,8 @@ namespace Brimerel.MIP.UI.Client
             }
 
             rows = ResultRows.AtWavelength(rows, step.ExcitationWavelength, step.EmissionWavelength).ToList();
-            foreach (var limit in step.CutOffLimits.OrderBy(l => l.OrderNum))
+            var bottom = step.CutOffLimits.OrderBy(l => l.OrderNum).First();
+            foreach (var limit in step.CutOffLimits.OrderBy(l => l.OrderNum).Skip(1))
             {
                 try
                 {
@@ -255,10 +259,10 @@ namespace Brimerel.MIP.UI.Client
             foreach (var row in ResultRows.InGroups(rows, step.SampleGroups))
             {
                 var value = ResultRows.ValueOf(row);
-                var reached = ordered.LastOrDefault(l => value >= l.Value);
-                var result = ResultRows.Copy<ClassificationResultRow>(row, value);
-                result.Category = reached.Key != null ? reached.Key.CategoryName : string.Empty;
-                result.Color = reached.Key != null ? reached.Key.Color : 0;
+                var reached = double.IsNaN(value) ? null : ordered.LastOrDefault(l => value >= l.Value).Key ?? bottom;
+                var result = ResultRows.Copy<ClassificationResultRow>(row, reached != null ? reached.OrderNum : double.NaN);
+                result.Category = reached != null ? reached.CategoryName : string.Empty;
+                result.Color = reached != null ? reached.Color : 0;
                 calculation.Item.ResultData.Add(result);
             }
         }

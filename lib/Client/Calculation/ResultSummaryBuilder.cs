@@ -97,7 +97,8 @@ namespace Brimerel.MIP.UI.Client
                     rows[key] = cells;
                 }
 
-                cells[field] = new SummaryCell(row.Disabled ? (object)string.Empty : ResultRows.ValueOf(row));
+                var classified = row as ClassificationResultRow;
+                cells[field] = new SummaryCell(row.Disabled ? (object)string.Empty : classified != null ? (object)classified.Category : ResultRows.ValueOf(row));
             }
         }
 

@@ -814,6 +814,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
                             }
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.Iteration, index++));
                             break;
+                        case StepType.Classification:
                         case StepType.ClassificationCalibrationCurve:
                             settings.Columns.Add(new ColumnSettings(CalculationDataType.Category, index++) { Header = SessionModule.Resources.SessionModule.ColClassificationCategoryHeader });
                             break;
