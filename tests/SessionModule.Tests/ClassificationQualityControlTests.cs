@@ -10,8 +10,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
     using Xunit;
 
     /// <summary>
-    /// Classification through the result calculation engine, as the module's result tree recalculates a session: the rows
-    /// the classification plate reads.
+    /// Classification and quality control through the result calculation engine, as the module's result tree
+    /// recalculates a session: the rows the classification plate reads and the verdicts of a rule added from its template.
     /// </summary>
     public class ClassificationQualityControlTests
     {
@@ -51,6 +51,35 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             // ClassificationResultWellViewModel.SetClassification picks the limit whose OrderNum is the row's value.
             Assert.Equal(new[] { 0.0, 1.0, 2.0 }, rows.Select(r => r.Value.Value));
             Assert.Equal(new[] { "Negative", "Grey", "Positive" }, rows.Select(r => r.Category));
+        }
+
+        [Fact]
+        public void ACVPercentRuleAddedFromItsTemplatePassesOrFails()
+        {
+            var endpoint = this.AddEndpoint(new Dictionary<string, double[]> { { "S", new[] { 1.0, 1.02 } }, { "T", new[] { 1.0, 2.0 } } });
+            var qualityControl = this.AddResultStep(new QualityControlStep
+            {
+                Type = StepType.ResultQualityControl,
+                QCItems = { AddRule(QCSubject.CVPercent, "[S SET]", "10"), AddRule(QCSubject.CVPercent, "[T SET]", "10") }
+            }, endpoint);
+
+            var rows = this.Calculate(qualityControl).Cast<QualityControlResultRow>().OrderBy(r => r.RuleIndex).ToList();
+
+            Assert.Equal(new[] { true, false }, rows.Select(r => r.Passed));
+            Assert.Equal(new[] { "Passed", "Failed" }, rows.Select(r => r.Text));
+        }
+
+        /// <summary>
+        /// A rule as Add rule makes it (QualityControlStepViewModel.CreateItem: values empty), CV% less than a limit,
+        /// whose links are filled as QCRuleControl shows them from the rule's template: 1 the X factor, 3 the limit.
+        /// </summary>
+        private static QCItem AddRule(QCSubject subject, string xFactor, string limit)
+        {
+            var item = new QCItem { Id = Guid.NewGuid(), QCSubject = subject, Comparison = QCComparison.LessThan, XFactor = string.Empty, LowerLimit = string.Empty, UpperLimit = string.Empty, TextPassed = "Passed", TextFailed = "Failed" };
+            var links = item.GetQCRuleTemplate().Split('|');
+            item.XFactor = links.Contains("1") ? xFactor : item.XFactor;
+            item.LowerLimit = links.Contains("3") ? limit : item.LowerLimit;
+            return item;
         }
 
         private List<ResultRow> Calculate(Step step)

@@ -78,6 +78,7 @@ namespace Brimerel.MIP.Reader.Domain
             {
                 case QCSubject.XFactor:
                 case QCSubject.CutOffxFactor:
+                case QCSubject.CVPercent:
                     parts.Add("1");
                     break;
                 case QCSubject.MonotoneOrder:
@@ -87,11 +88,11 @@ namespace Brimerel.MIP.Reader.Domain
                     parts.Add("7");
                     break;
                 case QCSubject.PlusMinus:
-                    parts.AddRange(new[] { "8", "±", "6" });
+                    parts.AddRange(new[] { "1", "8", "±", "6" });
                     return string.Join("|", parts);
                 case QCSubject.MaxDeviation:
                 case QCSubject.AbsoluteDeviation:
-                    parts.AddRange(new[] { "≤", "6" });
+                    parts.AddRange(new[] { "1", "≤", "6" });
                     return string.Join("|", parts);
                 case QCSubject.Range:
                     parts.AddRange(new[] { "R²", "≥", "9" });
