@@ -147,8 +147,8 @@ namespace Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection
             this.OnPropertyChanged("Index");
         }
 
-        /// <summary>Moves the item to another row and column.</summary>
-        protected void UpdatePosition(int row, int column)
+        /// <summary>Moves the item to another column and row.</summary>
+        protected void UpdatePosition(int column, int row)
         {
             this.Row = row;
             this.Column = column;
