@@ -646,6 +646,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             }
 
             _manager.SetSession(session);
+            UpdateLockState(session);
             ((IOwnedCommand)AddPlateCommand).RaiseCanExecuteChanged();
             ((IOwnedCommand)RemovePlateCommand).RaiseCanExecuteChanged();
             PlateTemplates.UpdateEditability();
