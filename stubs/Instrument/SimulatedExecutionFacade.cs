@@ -21,6 +21,16 @@ namespace Brimerel.MIP.InstrumentSimulator
     /// </summary>
     public class SimulatedExecutionFacade : IExecutionFacade
     {
+        #region Constants
+
+        /// <summary>
+        /// Time (ms) the reader takes to stop an aborted run. It is longer than the 100 ms in which the module batches the
+        /// values it receives during a run, so that their last batch arrives before the aborted run is saved and reported.
+        /// </summary>
+        private const int StopMilliseconds = 200;
+
+        #endregion
+
         #region Fields
 
         private readonly SimulatedInstrumentFacade instrumentFacade;
@@ -407,6 +417,8 @@ namespace Brimerel.MIP.InstrumentSimulator
             }
             catch (OperationCanceledException)
             {
+                // The reader stops its measurement before the aborted run is saved and reported.
+                await Task.Delay(StopMilliseconds);
             }
             catch (Exception exception)
             {
