@@ -209,6 +209,19 @@ namespace Brimerel.MIP.Platform.Domain
             this.ExtraSettings = other.ExtraSettings;
         }
 
+        /// <summary>Returns whether the other object is an instrument with the same serial number: one reader, whichever copy of it.</summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as Instrument;
+            return other != null && this.SerialNumber == other.SerialNumber;
+        }
+
+        /// <summary>Returns the hash code of the serial number.</summary>
+        public override int GetHashCode()
+        {
+            return this.SerialNumber != null ? this.SerialNumber.GetHashCode() : 0;
+        }
+
         private bool IsInstalled(InstrumentModuleKind kind)
         {
             return this.Modules.Any(m => m.Kind == kind && m.IsInstalled);
