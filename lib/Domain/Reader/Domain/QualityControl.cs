@@ -74,13 +74,14 @@ namespace Brimerel.MIP.Reader.Domain
         public string GetQCRuleTemplate()
         {
             var parts = new List<string> { "0" };
+            if (this.QCSubject != QCSubject.MonotoneOrder)
+            {
+                // Every subject but the order of items is checked on the values that its X factor names.
+                parts.Add("1");
+            }
+
             switch (this.QCSubject)
             {
-                case QCSubject.XFactor:
-                case QCSubject.CutOffxFactor:
-                case QCSubject.CVPercent:
-                    parts.Add("1");
-                    break;
                 case QCSubject.MonotoneOrder:
                     parts.Add("7");
                     return string.Join("|", parts);
@@ -88,11 +89,11 @@ namespace Brimerel.MIP.Reader.Domain
                     parts.Add("7");
                     break;
                 case QCSubject.PlusMinus:
-                    parts.AddRange(new[] { "1", "8", "±", "6" });
+                    parts.AddRange(new[] { "8", "±", "6" });
                     return string.Join("|", parts);
                 case QCSubject.MaxDeviation:
                 case QCSubject.AbsoluteDeviation:
-                    parts.AddRange(new[] { "1", "≤", "6" });
+                    parts.AddRange(new[] { "≤", "6" });
                     return string.Join("|", parts);
                 case QCSubject.Range:
                     parts.AddRange(new[] { "R²", "≥", "9" });
