@@ -200,7 +200,7 @@ namespace Brimerel.MIP.UI.Client
             var protocolStep = step as ProtocolStep;
             var item = new ResultItem
             {
-                ResultDataType = ResultDataType.RawMeasurements,
+                ResultDataType = ResultDataType.Result,
                 TechnologyType = technology,
                 IsKinetic = (protocolStep != null && protocolStep.IsInsideKineticLoop()) || rows.Select(r => r.Iteration).Distinct().Count() > 1,
                 IsMultipoint = measurementStep != null && (measurementStep.IsMultipoint || measurementStep.IsFluoroSpotEquivalentMeasurement == true),
