@@ -1582,6 +1582,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result
                     
             }
 
+            // Merge steps take their sources again once every node holds its data.
+            foreach (var merge in flatViewModelList.OfType<MergeDataStepViewModel>())
+            {
+                merge.DataSource.Update();
+            }
+
             // Export runs after every node has its data, and again after every later load while
             // the flag stays set.
             if (this.ExportWhenReady)

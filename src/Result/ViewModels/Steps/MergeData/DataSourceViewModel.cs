@@ -330,6 +330,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.MergeData
             // that were just disabled drop out, but their IsToBeMerged flag stays set.
             var checkedStepsFinal =  new List<Step>();
 
+            // Saved sources whose nodes hold no data yet (while the results load, before later
+            // nodes hold theirs) stay in the list.
+            var waiting = this.GetSiblingsOnTop().Flatten().Cast<IResultEntityViewModel>().Where(x => x.ResultItem == null).ToList();
+            checkedStepsFinal.AddRange(this.IncludedSteps.Where(step => waiting.Any(x => x.Id == step.Id)));
+
             foreach(var item in this.Steps)
             {
                 if(item.IsToBeMerged && item.IsMergeEnabled)
