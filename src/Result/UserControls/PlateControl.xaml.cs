@@ -2,8 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using Brimerel.MIP.UI.SessionModule.ViewModels;
 using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection;
+using Brimerel.MIP.UI.App.WpfUI.Common.ViewModels.Selection.Arguments;
 using Brimerel.MIP.UI.App.WpfUI.Common.Controls;
 
 namespace Brimerel.MIP.UI.SessionModule.Result.UserControls
@@ -69,6 +71,33 @@ namespace Brimerel.MIP.UI.SessionModule.Result.UserControls
             this.PlateGrid.TouchOverItemChanged += this.PlateGrid_TouchOverItemChanged;
             this.ColumnSelector.TouchOverItemChanged += this.ColumnSelector_TouchOverItemChanged;
             this.RowSelector.TouchOverItemChanged += this.RowSelector_TouchOverItemChanged;
+
+            // A click on a well goes to the plate's selector, as the layout's plate does.
+            this.PlateGrid.PreviewMouseLeftButtonUp += this.PlateGrid_PreviewMouseLeftButtonUp;
+        }
+
+        /// <summary>
+        /// Hands a click on a well to the plate's selector: the button state first (SetEndItem
+        /// reads Ctrl from it), then the well as the end item.
+        /// </summary>
+        private void PlateGrid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var viewModel = this.PlateGrid.DataContext as GridSelectorViewModel;
+            var container = ItemsControl.ContainerFromElement(this.PlateGrid, e.OriginalSource as DependencyObject);
+            if (viewModel == null || container == null)
+            {
+                return;
+            }
+
+            object item = this.PlateGrid.ItemContainerGenerator.ItemFromContainer(container);
+            if (item == DependencyProperty.UnsetValue)
+            {
+                return;
+            }
+
+            bool isControlPressed = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            viewModel.SetMouseButtonCommand.Execute(new MouseArguments(MouseButton.Left, MouseAction.LeftClick, MouseButtonState.Released, isControlPressed));
+            viewModel.SetEndItemCommand.Execute(item);
         }
 
         #region TouchOver changed events
