@@ -47,6 +47,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
                 ModelOrDummy.ShakeSpeed = value;
 
                 OnPropertyChanged(() => ShakeSpeedPreset);
+                OnModelChanged();
             }
         }
 
