@@ -15,7 +15,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
     /// <summary>
     /// The protocol editor as a user drives it: the ribbon after deleting the selected step, a kinetic loop set by total
-    /// time, a new fluorescence spectrum's name, and a second filter added in multiple mode.
+    /// time, a new fluorescence spectrum's name, a second filter added in multiple mode, and a step added under an area.
     /// </summary>
     public class ProtocolEditorTests
     {
@@ -88,6 +88,20 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             filters.FilterItemToBeAdded = filters.AvailableFilterItems[1];
 
             Assert.True(filters.AddEntityCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void AMeasurementAddedWithAnAreaSelectedBecomesTheAreasChild()
+        {
+            this.Click("AreaSelection");
+            var area = this.tree.RootNode.Children.Single();
+            area.IsSelected = true;
+
+            this.Click("AbsorbanceMeasurement");
+
+            var measurement = this.session.Protocol.ProtocolSteps.OfType<MeasurementStep>().Single();
+            Assert.Same(this.session.Protocol.ProtocolSteps.OfType<AreaDefinitionStep>().Single(), measurement.Parent);
+            Assert.Equal(measurement.Id, area.Children.Single().Id);
         }
 
         private void Click(string button)

@@ -14,7 +14,8 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
     /// <summary>
     /// The result calculation engine: the result views filled through the module's data provider,
-    /// each result kind on known values, incomplete settings and disabled replicates.
+    /// each result kind on known values, the rows the classification plate reads, the verdicts of a quality-control rule
+    /// added from its template, incomplete settings and disabled replicates.
     /// </summary>
     public class ResultCalculationTests
     {
@@ -148,6 +149,51 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void AClassificationRowCarriesTheOrderNumberOfTheLimitItReaches()
+        {
+            // The limits as ClassificationStepViewModel makes them: the bottom one (order 0) has no formula in the view.
+            this.AddSample("Low", SampleType.Unknown, 0, 0.5);
+            this.AddSample("High", SampleType.Unknown, 0, 1.0);
+            this.AddSample("U", SampleType.Unknown, 0, 0.3, 0.7, 1.2);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(0.5, 1.0, 0.3, 0.7, 1.2));
+            var classification = this.AddResultStep(new ClassificationStep
+            {
+                Type = StepType.ResultQualitative,
+                SampleGroups = new List<SampleGroup> { this.group },
+                CutOffLimits = new List<CutoffLimit>
+                {
+                    new CutoffLimit { Id = Guid.NewGuid(), CategoryName = "Positive", Formula = "[High]", OrderNum = 2 },
+                    new CutoffLimit { Id = Guid.NewGuid(), CategoryName = "Grey", Formula = "[Low]", OrderNum = 1 },
+                    new CutoffLimit { Id = Guid.NewGuid(), CategoryName = "Negative", OrderNum = 0 }
+                }
+            }, endpoint);
+
+            var rows = this.Calculate(classification).Cast<ClassificationResultRow>().Where(r => r.Sample.Name == "U").OrderBy(r => r.Well.WellLocationX).ToList();
+
+            // ClassificationResultWellViewModel.SetClassification picks the limit whose OrderNum is the row's value.
+            Assert.Equal(new[] { 0.0, 1.0, 2.0 }, rows.Select(r => r.Value.Value));
+            Assert.Equal(new[] { "Negative", "Grey", "Positive" }, rows.Select(r => r.Category));
+        }
+
+        [Fact]
+        public void ACVPercentRuleAddedFromItsTemplatePassesOrFails()
+        {
+            this.AddSample("S", SampleType.Unknown, 0, 1.0, 1.02);
+            this.AddSample("T", SampleType.Unknown, 0, 1.0, 2.0);
+            var endpoint = this.AddMeasurement(new PhotometricFilterMeasurementStep { Type = StepType.AbsorbanceEndpointMeasurement }, Endpoint(1.0, 1.02, 1.0, 2.0));
+            var qualityControl = this.AddResultStep(new QualityControlStep
+            {
+                Type = StepType.ResultQualityControl,
+                QCItems = { AddRule(QCSubject.CVPercent, "[S SET]", "10"), AddRule(QCSubject.CVPercent, "[T SET]", "10") }
+            }, endpoint);
+
+            var rows = this.Calculate(qualityControl).Cast<QualityControlResultRow>().OrderBy(r => r.RuleIndex).ToList();
+
+            Assert.Equal(new[] { true, false }, rows.Select(r => r.Passed));
+            Assert.Equal(new[] { "Passed", "Failed" }, rows.Select(r => r.Text));
+        }
+
+        [Fact]
         public void IncompleteSettingsGiveErrorsInsteadOfRows()
         {
             this.AddSample("U", SampleType.Unknown, 0, 1.0);
@@ -241,6 +287,27 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             var fit = (IStandardCurveCalculation)nodes[curve];
             Assert.Equal(1.5, fit.TargetRows[this.group.Id].Single(r => r.RowType == CurveFitRowType.Target).FittedConcentration, 6);
             Assert.True(fit.StandardRows[this.group.Id].Single(r => r.ResultId == outlier).Disabled);
+        }
+
+        /// <summary>
+        /// A rule as Add rule makes it (QualityControlStepViewModel.CreateItem: values empty), CV% less than a limit,
+        /// whose links are filled as QCRuleControl shows them from the rule's template: 1 the X factor, 3 the limit.
+        /// </summary>
+        private static QCItem AddRule(QCSubject subject, string xFactor, string limit)
+        {
+            var item = new QCItem { Id = Guid.NewGuid(), QCSubject = subject, Comparison = QCComparison.LessThan, XFactor = string.Empty, LowerLimit = string.Empty, UpperLimit = string.Empty, TextPassed = "Passed", TextFailed = "Failed" };
+            var links = item.GetQCRuleTemplate().Split('|');
+            item.XFactor = links.Contains("1") ? xFactor : item.XFactor;
+            item.LowerLimit = links.Contains("3") ? limit : item.LowerLimit;
+            return item;
+        }
+
+        private List<ResultRow> Calculate(Step step)
+        {
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+            var calculation = tree.Roots.Single().Children.Single(n => n.Step == step).Calculation;
+            Assert.Empty(calculation.Errors);
+            return calculation.Item.ResultData;
         }
 
         private static IEnumerable<MeasurementData> Endpoint(params double[] values)
