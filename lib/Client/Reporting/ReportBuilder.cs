@@ -366,12 +366,8 @@ namespace Brimerel.MIP.UI.Client.Reporting
         private string Format(ResultRow row, string format)
         {
             var classified = row as ClassificationResultRow;
-            if (classified != null)
-            {
-                return row.Disabled ? "(" + classified.Category + ")" : classified.Category;
-            }
-
-            return row.Disabled ? "(" + row.Value.Value.ToString(format, CultureInfo.InvariantCulture) + ")" : row.Value.Value.ToString(format, CultureInfo.InvariantCulture);
+            var text = classified != null ? classified.Category : row.Value.Value.ToString(format, CultureInfo.InvariantCulture);
+            return row.Disabled ? "(" + text + ")" : text;
         }
 
         private string NumberFormat(ResultTreeNode node)
