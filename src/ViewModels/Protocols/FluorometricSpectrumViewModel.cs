@@ -303,6 +303,9 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
         /// </summary>
         private void UpdateOptics()
         {
+            // Without rules, selectability cannot be known, so the optics are left as they are.
+            if (ProtocolRules == null)
+                return;
             // Without selectable optics, Top is forced through the setter. This marks the model
             // changed.
             if (!IsOpticsTypeSelectable)

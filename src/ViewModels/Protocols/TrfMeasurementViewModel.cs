@@ -88,8 +88,8 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
         /// </value>
         public bool IsOpticsTypeSelectable
         {
-            // Without protocol rules the optics type counts as not selectable, so the optics are
-            // forced to Photon.
+            // Without protocol rules the optics type counts as not selectable; UpdateOptics then
+            // leaves the optics as they are.
             get { return ProtocolRules != null && ProtocolRules.IsOpticsSelectable(); }
         }
 
@@ -162,6 +162,9 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
 
         private void UpdateOptics()
         {
+            // Without rules, selectability cannot be known, so the optics are left as they are.
+            if (ProtocolRules == null)
+                return;
             //Only modify ReadingType, when the rules do not allow to select this property (e.g. Alpha)
             if (!IsOpticsTypeSelectable)
             {

@@ -188,8 +188,8 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
         /// </summary>
         public bool IsOpticsTypeSelectable
         {
-            // This is false while no rules are set, so Optics is forced to Top until the rules
-            // arrive. The step Id is passed here, unlike in the fluorometric view model.
+            // This is false while no rules are set; UpdateOptics then leaves Optics as it is.
+            // The step Id is passed here, unlike in the fluorometric view model.
             get { return ProtocolRules != null && ProtocolRules.IsOpticsSelectable(ModelOrDummy.Id); }
         }
 
@@ -457,6 +457,9 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
         /// </summary>
         private void UpdateOptics()
         {
+            // Without rules, selectability cannot be known, so the optics are left as they are.
+            if (ProtocolRules == null)
+                return;
             // When the side cannot be selected, Top is forced. This goes through the setter, so it
             // marks the model changed even when the value is already Top.
             if (!IsOpticsTypeSelectable)
