@@ -173,6 +173,13 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             // ClassificationResultWellViewModel.SetClassification picks the limit whose OrderNum is the row's value.
             Assert.Equal(new[] { 0.0, 1.0, 2.0 }, rows.Select(r => r.Value.Value));
             Assert.Equal(new[] { "Negative", "Grey", "Positive" }, rows.Select(r => r.Category));
+
+            // CutoffLimitViewModel shows an error on the limit whose position in CutOffLimits is the error's CollectionIndex.
+            ((ClassificationStep)classification).CutOffLimits[1].Formula = string.Empty;
+            var tree = (ResultTree)this.engine.Calculate(this.session, Guid.Empty, true, false);
+            var error = tree.Roots.Single().Children.Single(n => n.Step == classification).Calculation.Errors.Single();
+            Assert.Equal("CutOffLimits", error.Property);
+            Assert.Equal(1, error.CollectionIndex);
         }
 
         [Fact]

@@ -45,8 +45,8 @@ namespace Brimerel.MIP.UI.Client
             this.AddError(property, message, Guid.Empty);
         }
 
-        /// <summary>Adds an error of the step for one sample group.</summary>
-        public void AddError(string property, string message, Guid sampleGroup)
+        /// <summary>Adds an error of the step for one sample group, or for the item at a position of the setting's list.</summary>
+        public void AddError(string property, string message, Guid sampleGroup, int collectionIndex = 0)
         {
             this.Errors.Add(new ValidationError
             {
@@ -56,7 +56,8 @@ namespace Brimerel.MIP.UI.Client
                 Message = message,
                 StepId = this.Step != null ? this.Step.Id : Guid.Empty,
                 StepCausingError = this.Step != null ? this.Step.Id : Guid.Empty,
-                SampleGroup = sampleGroup
+                SampleGroup = sampleGroup,
+                CollectionIndex = collectionIndex
             });
         }
     }

@@ -36,7 +36,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 catch (FormulaException e)
                 {
-                    calculation.AddError("QCItems", string.Format("Rule {0}: {1}", index + 1, e.Message));
+                    calculation.AddError("QCItems", string.Format("Rule {0}: {1}", index + 1, e.Message), Guid.Empty, index);
                 }
             }
         }
@@ -246,7 +246,7 @@ namespace Brimerel.MIP.UI.Client
                 }
                 catch (FormulaException e)
                 {
-                    calculation.AddError("CutOffLimits", string.Format("{0}: {1}", limit.CategoryName, e.Message));
+                    calculation.AddError("CutOffLimits", string.Format("{0}: {1}", limit.CategoryName, e.Message), Guid.Empty, step.CutOffLimits.IndexOf(limit));
                 }
             }
 
