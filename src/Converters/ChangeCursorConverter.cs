@@ -112,8 +112,8 @@ namespace Brimerel.MIP.UI.SessionModule.Converters
         defaultCursor = Cursors.Arrow;
       }
 
-      // The value must be a bool; null or any other type throws here.
-      var isCheck = (bool)value;
+      // A value that is not a bool, such as null or an unset value, counts as not running.
+      var isCheck = value is bool b && b;
       if (isCheck && parameter != null)
       {
         // A Cursor passed directly as the parameter is returned as is.
