@@ -29,10 +29,10 @@ namespace Brimerel.MIP.UI.SessionModule.Converters
 
           if (isDisabled)
           {
-            // The single-value converter is passed true, not a Result, and returns null for
-            // anything that is not a Result; the cast then gives null.
+            // The single-value converter expects a Result, not a bool, so a disabled one is passed
+            // to get the disabled strikethrough.
             var strikethroughConverter = new BooleanToStrikethroughTextDecorationConverter();
-            tb.TextDecorations.Add((TextDecorationCollection)strikethroughConverter.Convert(true, typeof(FrameworkElement), null, CultureInfo.InvariantCulture));
+            tb.TextDecorations = (TextDecorationCollection)strikethroughConverter.Convert(new Result.Models.Result { IsDisabled = true }, typeof(FrameworkElement), null, CultureInfo.InvariantCulture);
           }
 
           result.Add(tb);
