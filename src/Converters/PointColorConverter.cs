@@ -98,9 +98,9 @@ namespace Brimerel.MIP.UI.SessionModule.Converters
       //get distance between max and the value
       var dist = max - isInGraph;
       // Scales the distance from max into 0..255 blue, with red taking the rest. Example: min 0,
-      // max 10, value 5 gives 127 blue and 128 red. A value outside the range, or min equal to
-      // max, gives a result the byte cast cannot represent.
-      var blockWidth = (byte)((255 / diff) * dist);
+      // max 10, value 5 gives 127 blue and 128 red. A value outside the range gives a result the
+      // byte cast cannot represent; min equal to max gives full red.
+      var blockWidth = diff == 0 ? (byte)0 : (byte)((255 / diff) * dist);
       //get R and B values
       var r = (byte)(255 - blockWidth);
       var b = blockWidth;
