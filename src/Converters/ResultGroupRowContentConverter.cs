@@ -158,7 +158,7 @@ namespace Brimerel.MIP.UI.SessionModule.Converters
           return GetQCRuleContent(result);
         }
 
-        return baseData.Data.ToString();
+        return baseData.Data?.ToString() ?? string.Empty;
       }
 
       return string.Empty;
@@ -171,7 +171,7 @@ namespace Brimerel.MIP.UI.SessionModule.Converters
         result.Data.TryGetValue(CalculationDataType.SDQCRule, out BaseData ruleData);
         // Example: a RuleResult of "Fail" with rule data "1-3s" gives "Fail: 1-3s"; without rule
         // data only "Fail: " remains.
-        return $"{qcResult.RuleResult}: " + (ruleData != null ? ruleData.Data.ToString() : string.Empty);
+        return $"{qcResult.RuleResult}: " + (ruleData?.Data?.ToString() ?? string.Empty);
       }
 
       return string.Empty;
