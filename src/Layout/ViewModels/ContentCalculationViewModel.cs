@@ -409,6 +409,10 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
       {
         return null;
       }
+      catch (DivideByZeroException)
+      {
+        return null;
+      }
 
       // Concentrations are never negative. A subtraction that goes below zero also ends the
       // series.
@@ -445,7 +449,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
       try
       {
         var numberFormatInfo = Thread.CurrentThread.CurrentCulture.NumberFormat;
-        var newValue = decimal.Parse(valueString, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent, numberFormatInfo);
+        var newValue = decimal.Parse(valueString, NumberStyles.Float, numberFormatInfo);
         // A zero result from text that holds digits other than 0 means the number was too small
         // for decimal and came back as zero, for example "1E-40". Such a value is treated as
         // unusable rather than as a real zero.
