@@ -144,6 +144,10 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             if ((session == null) || (session.PlateLayout == null) || (session.PlateLayout.SampleGroups.Count == 0))
             {
                 _plateLayout = new TemporaryPlateLayoutViewModel(ViewId);
+                if (oldModel != null)
+                {
+                    oldModel.Dispose();
+                }
             }
             else
             {
