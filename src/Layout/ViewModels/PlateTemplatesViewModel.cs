@@ -150,6 +150,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             // The list is replaced with a copy before selecting, because SetPlateTemplate only
             // accepts templates that are in PlateTemplates.
             _plateTemplates = new ObservableCollection<PlateTemplate>(templates);
+            OnPropertyChanged(() => PlateTemplates);
 
             SetPlateTemplate(selected);
         }
