@@ -458,6 +458,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             // Only wells that hold data are passed on by id; wells without data are dropped before
             // the id-based overload runs.
             var wellIds = changedWells.Where(w => w.HasData).Select(w => w.Well.Id).ToList();
+            _wells = _layoutManager.GetWells(Plate.Id);
             base.UpdateWells(wellIds);
 
             this.ItemsHaveContent = this.DoEveryItemHaveContent();
