@@ -439,6 +439,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             }
             else
             {
+                _originalSamples = new ObservableCollection<Sample>();
                 _samples = new ObservableCollection<SampleViewModel>();
             }
             // The name dictionaries must be rebuilt for the new sample set before errors are read,
@@ -501,9 +502,9 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
                 }
                 if (SampleGroupsSelected)
                 {
-                    // Every sample gets the same group collection instance as SampleValues, not a
-                    // copy, so later changes to that collection reach all of them.
-                    s.Sample.SampleGroups = SampleValues.Sample.SampleGroups;
+                    // Every sample gets its own copy of the SampleValues group collection, so later
+                    // changes to the template's collection do not reach them.
+                    s.Sample.SampleGroups = new ObservableCollection<ISampleGroup>(SampleValues.Sample.SampleGroups);
                 }
                 AttachSampleListeners(s);
             }
@@ -636,8 +637,7 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             SampleValues.Unit = string.Empty;
             SampleValues.Dilution = decimal.One;
 
-            // The template's group list is cleared and refilled in place, not replaced, so it
-            // stays the same instance that SetToAll may have handed to samples.
+            // The template's group list is cleared and refilled in place, not replaced.
             SampleValues.Sample.SampleGroups.Clear();
             var samplegroups = new List<object>();
             if (SampleGroups.SampleGroups.Any())
