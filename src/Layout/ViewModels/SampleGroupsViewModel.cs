@@ -316,9 +316,9 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
       if (useMultiSampleGroups)
       {
         // Keeps only the source's selections that also exist here; with none in common the
-        // alphabetically first group is chosen, which throws if this instance has no groups.
+        // alphabetically first group is chosen, or none when this instance has no groups.
         var intersect = SampleGroups.Intersect(selectedSampleGroups);
-        SelectedSampleGroupObjectList = (intersect.Any()) ? intersect.ToList<object>() : new List<object> { SampleGroups.First() };
+        SelectedSampleGroupObjectList = (intersect.Any()) ? intersect.ToList<object>() : SampleGroups.Take(1).ToList<object>();
       }
       else
       {
