@@ -185,9 +185,8 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
         /// </summary>
         public Task GetTemplatesAsync()
         {
-            // This returns a null Task instead of a completed one, so awaiting it throws a
-            // NullReferenceException; callers must check for null before awaiting.
-            return null;
+            // The placeholder has no templates to fetch, so an already completed task is returned.
+            return Task.FromResult(0);
         }
 
         /// <summary>
