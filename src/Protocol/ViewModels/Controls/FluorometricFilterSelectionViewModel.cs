@@ -338,7 +338,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
                 {
                     Category = ValidationErrorCategory.Protocol,
                     Property = "Filters",
-                    Severity = Severity.Ok,
+                    Severity = Severity.Error,
                     Message = Resources.SessionModule.ProtocolStepErrorWavelengthPairAlreadyAdded,
                     StepId = EntityViewModel.Id
                 });
