@@ -185,6 +185,11 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
             }
             set
             {
+                if (_isEnabled == value)
+                {
+                    return;
+                }
+
                 _isEnabled = value;
                 if (_isEnabled)
                 {
