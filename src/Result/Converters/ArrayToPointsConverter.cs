@@ -26,9 +26,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Converters
                 return pts;
             }
 
-            // Length divided by Rank equals the column count only for a two-row array. A [2,5]
-            // array gives 10 / 2 = 5 points, with row 0 as X and row 1 as Y.
-            var halfLength = multiPointsShort.Length / multiPointsShort.Rank;
+            // One point per column when there are at least two rows. A [2,5]
+            // array gives 5 points, with row 0 as X and row 1 as Y.
+            var halfLength = multiPointsShort.GetLength(0) < 2 ? 0 : multiPointsShort.GetLength(1);
             for (int i = 0; i < halfLength; i++)
             {
                 // Any rows beyond the first two are ignored.
