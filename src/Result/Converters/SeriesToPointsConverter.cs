@@ -67,7 +67,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Converters
             }
 
             double sourceRange = maxValue - minValue;
-            // When min equals a non-zero max, this divides by zero and gives infinity or NaN.
+            // When min equals a non-zero max there is no range to scale by, so this gives 0.
+            if (0.0.Equals(sourceRange))
+            {
+                return 0.0;
+            }
+
             double ratio = size / sourceRange;
 
             if (!reverse)
