@@ -52,6 +52,23 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Models
             return base.CanConvertTo(context, destinationType);
         }
 
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            if (destinationType == typeof(Reader.Domain.WavelengthType) ||
+                destinationType == typeof(Reader.Domain.WavelengthType?) ||
+                destinationType == typeof(WavelengthType) ||
+                destinationType == typeof(WavelengthType?))
+            {
+                Type targetType = Nullable.GetUnderlyingType(destinationType) ?? destinationType;
+                if (value != null && targetType.IsInstanceOfType(value))
+                {
+                    return value;
+                }
+                return ConvertFrom(context, culture, value);
+            }
+            return base.ConvertTo(context, culture, value, destinationType);
+        }
+
         /// <summary>
         /// Null gives None. From Reader.Domain, anything but Emission becomes Excitation; the other
         /// way, Pair and None become a null Reader.Domain value.
