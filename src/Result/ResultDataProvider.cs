@@ -230,8 +230,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result
                 return;
             }
 
-            // Cleared only at the end of ParseResultTree, so a recalculation that never raises the
-            // facade event leaves loading set and later requests queue up forever.
+            // Cleared at the end of ParseResultTree or when the parse fails, so a recalculation that
+            // never raises the facade event leaves loading set and later requests queue up forever.
             _loading = true;
             _sessionFacade.RecalculateResults(_session, requesterId, forceFullRecalc, bypassActualCalculation);
         }
@@ -330,8 +330,23 @@ namespace Brimerel.MIP.UI.SessionModule.Result
             }
 
             var skipRaw = false;
-            // Not awaited: the parse runs on, and its exceptions are not observed here.
-            ParseResultTree(skipRaw, resultTree, nodesToRecalculate);
+            // Awaited so a failed parse is observed here and clears the loading flag.
+            try
+            {
+                await ParseResultTree(skipRaw, resultTree, nodesToRecalculate);
+            }
+            catch (Exception)
+            {
+                Action pending;
+                if (_pendingRecalculations.TryDequeue(out pending))
+                {
+                    pending();
+                }
+                else
+                {
+                    _loading = false;
+                }
+            }
         }
 
         /// <summary> Creates the result node results data. </summary>
