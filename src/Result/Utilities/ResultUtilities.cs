@@ -522,10 +522,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Utilities
                 result.WellCoordinate = row.Well.GetCoordinate();
                 ParseWellPoint(row.WellPointX, row.WellPointY, plate, plateLayout, resultRules, result, isMultipoint, measurementStep);
 
-                if (row.Well != null)
+                if (row.Well != null && plate != null)
                 {
-                    // This reads plate.PlateTemplate without a null check, even though plate may
-                    // be null earlier in this method.
+                    // The well address needs plate.PlateTemplate, so it is only added when the
+                    // plate is known.
                     result.Data.Add(CalculationDataType.Well, new BaseData(CalculationDataType.Well) { Data = CommonHelpers.GetWellAddress(row.Well.WellLocationY, plate.PlateTemplate.WellCountY, row.Well.WellLocationX) });
                 }
             }
