@@ -26,13 +26,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
             var result = results.FirstOrDefault();
             if (result != null)
             {
-                // Casts directly, so Average, SD and CV must all be present and boxed as double,
-                // otherwise this throws.
-                var average = (Double)result.Average.Data;
+                // An Average, SD or CV that is missing or not boxed as double is shown as NaN.
+                var average = result.Average != null && result.Average.Data is Double ? (Double)result.Average.Data : Double.NaN;
                 var averageRounded = GetRoundedValue(average);
-                var sd = (Double)result.SD.Data;
+                var sd = result.SD != null && result.SD.Data is Double ? (Double)result.SD.Data : Double.NaN;
                 var sdRounded = GetRoundedValue(sd);
-                var cv = (Double)result.CV.Data;
+                var cv = result.CV != null && result.CV.Data is Double ? (Double)result.CV.Data : Double.NaN;
                 var cvRounded = GetRoundedValue(cv);
 
                 if (!result.IsDisabled && !result.IsSaturated)
