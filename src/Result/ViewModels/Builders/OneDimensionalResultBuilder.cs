@@ -242,7 +242,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
 
             double[] values = resultList.Where(r => !r.IsDisabled)
                 .Select(GetDoubleValue)
+                .Where(v => !Double.IsNaN(v))
                 .ToArray();
+            if (values.Length == 0)
+            {
+                return;
+            }
             // Values are already rounded by GetDoubleValue; rounding again keeps the bounds in the
             // current number format.
             double minValue = values.Min();
