@@ -323,12 +323,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
             // already supplied targets. The disabled rule below depends on that.
             var graphInitializedWithEnabledItem = _targetsResults.Any();
 
-            // Every incoming result is kept in _results, even one that matches no selected item.
-            // Only the matching ones reach _targetsResults and the chart models.
-            _results.AddRange(resultsToAdd);
-
             lock (_lock)
             {
+                // Every incoming result is kept in _results, even one that matches no selected item.
+                // Only the matching ones reach _targetsResults and the chart models.
+                _results.AddRange(resultsToAdd);
                 // ParseData always receives every result collected so far, not just the new batch.
                 // Overrides must therefore be able to run again over the full list.
                 ParseData(_results);
@@ -824,19 +823,19 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
 
             var validatedResults = results.Where(r => !r.IsDisabled);
             // calc input params
-            var xValues = validatedResults.Select(this.GetXValue).ToArray();
-            // A NaN value is not filtered out here, unlike in CreateModels, so it can become part
-            // of the range.
-            var minX = xValues.Min();
-            var maxX = xValues.Max();
+            var xValues = validatedResults.Select(this.GetXValue).Where(v => !double.IsNaN(v)).ToArray();
+            // NaN values are filtered out here, as in CreateModels, so they never become part
+            // of the range. An axis with no remaining values keeps its stored range.
+            var minX = xValues.Any() ? xValues.Min() : this._minXValue;
+            var maxX = xValues.Any() ? xValues.Max() : this._maxXValue;
 
-            var yValues = validatedResults.Select(this.GetYValue).ToArray();
-            var minY = yValues.Min();
-            var maxY = yValues.Max();
+            var yValues = validatedResults.Select(this.GetYValue).Where(v => !double.IsNaN(v)).ToArray();
+            var minY = yValues.Any() ? yValues.Min() : this._minYValue;
+            var maxY = yValues.Any() ? yValues.Max() : this._maxYValue;
 
-            var zValues = validatedResults.Select(this.GetZValue).ToArray();
-            var minZ = zValues.Min();
-            var maxZ = zValues.Max();
+            var zValues = validatedResults.Select(this.GetZValue).Where(v => !double.IsNaN(v)).ToArray();
+            var minZ = zValues.Any() ? zValues.Min() : this._minZValue;
+            var maxZ = zValues.Any() ? zValues.Max() : this._maxZValue;
 
             // Each bound only moves outward. For example, a stored X range of 2..5 with a new
             // batch of 1..4 becomes 1..5.
