@@ -110,9 +110,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
             // Captured before any results are added or cleared, so the disabled rule below judges
             // this batch against the targets that existed before it.
             var targetsAvailable = _targetsResults.Any();
-            _results.AddRange(resultsList);
             lock (_lock)
             {
+                _results.AddRange(resultsList);
                 ParseData(resultsList);
 
                 if (!calculateOnlyMinMax)
@@ -126,6 +126,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Builders
                         _newestResultModels.Clear();
                         _resultModels.Clear();
                         _targetsResults.Clear();
+                        targetsAvailable = false;
                         _isDisabled = false;
                         _isSaturated = false;
                         _hasDisabledResults = false;
