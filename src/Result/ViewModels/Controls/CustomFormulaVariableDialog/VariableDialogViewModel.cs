@@ -72,7 +72,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Controls.CustomFormula
         /// </summary>
         public bool RemoveInvalidDefinedVariable(Guid datasourceStepId)
         {
-            var removedVariableItem = VariableItems.FirstOrDefault(x => x.Variable.DataSourceStep.Id == datasourceStepId);
+            var removedVariableItem = VariableItems.FirstOrDefault(x => x.Variable.DataSourceStep != null && x.Variable.DataSourceStep.Id == datasourceStepId);
             if (removedVariableItem == null) return false;
             VariableItems.Remove(removedVariableItem);
             return true;
