@@ -50,14 +50,14 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Controls
         /// <param name="text">The tex that should be unged to retrieve the selection.</param>
         public string GetSelectedText(string text)
         {
-            // Only a start past the end is checked; Substring throws if start plus length goes
-            // beyond the text.
+            // Only a start past the end is checked; the length is limited to the text that
+            // remains after the start.
             if (SelectionStart >= text.Length || SelectionLength == 0)
             {
                 return string.Empty;
             }
 
-            return text.Substring(SelectionStart, SelectionLength);
+            return text.Substring(SelectionStart, Math.Min(SelectionLength, text.Length - SelectionStart));
         }
 
         #endregion Public Methods
