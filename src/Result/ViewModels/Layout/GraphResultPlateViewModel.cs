@@ -210,9 +210,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
                 {
                     _updatingAll = true;
 
-                    // Only clears when results existed before this call; on the first batch the
-                    // builder holds just the incoming results, so a clear would discard them.
-                    if (hadResults)
+                    // Clears whenever the builder holds results, including the first batch; the
+                    // snapshot above keeps them for the re-add.
+                    if (GraphResultBuilder.HasResults)
                     {
                         ClearResults();
                     }
