@@ -79,6 +79,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
         {
             Title = string.Format("{0} - {1}", well.ItemKey, Wavelength);
             Well = new MultipointResultWellViewModel(well.Container, well.PlateTemplate, well.Well, well.Index, ViewId, _wellDiameterPointCount);
+            Well.ResultBuilder = new OneDimensionalResultBuilder(new List<IKeyedNumberFormatSelectableItem>() { Well }, Wavelength.WavelengthType, false);
         }
 
         protected override void Dispose(bool disposing)
