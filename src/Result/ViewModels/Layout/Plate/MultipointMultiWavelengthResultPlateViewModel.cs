@@ -53,9 +53,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Plate
                     ? wavelengthResults[coordinates]
                     : new List<Models.Result>();
 
-                // Results the well already shows are removed first. For a changed selection this
-                // means a result already present is also left out of the replacement set.
-                wellResults = wellResults.ToList().Except(well.Results).ToList();
+                // Results the well already shows are removed first from the set to append. For a
+                // changed selection the full set is used as the replacement.
+                var newResults = wellResults.ToList().Except(well.Results).ToList();
 
                 // A null or different wavelength replaces the well's results, even with an empty
                 // list, which empties the well. The same wavelength only appends results that are
@@ -64,9 +64,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Plate
                 {
                     well.SetResults(wellResults);
                 }
-                else if (wellResults.Any())
+                else if (newResults.Any())
                 {
-                    well.AddResults(wellResults);
+                    well.AddResults(newResults);
                 }
             }
 
