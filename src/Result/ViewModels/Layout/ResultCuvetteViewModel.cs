@@ -84,8 +84,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 		}
 
 		/// <summary>
-		/// Absorbance is always formatted as percentage and the other raw types as values; only
-		/// other types read the type from settings.
+		/// Absorbance and the other raw types are always formatted as values; only other types
+		/// read the type from settings.
 		/// </summary>
 		public Brimerel.MIP.Reader.Domain.CalculatedDataNumberFormatType NumberFormatType
 		{
@@ -96,7 +96,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 					switch (((ResultCuvettesViewModel)Container).ResultLayout.ResultEntity.DataType)
 					{
 						case MeasurementResultDataType.Absorbance:
-							return Reader.Domain.CalculatedDataNumberFormatType.Percentage;
+							return Reader.Domain.CalculatedDataNumberFormatType.Value;
 
 						case MeasurementResultDataType.AlphaScreen:
 							return Reader.Domain.CalculatedDataNumberFormatType.Value;
