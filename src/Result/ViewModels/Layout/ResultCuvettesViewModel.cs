@@ -230,9 +230,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
 
         public virtual void ClearCuvettes()
         {
-            // Unlike ClearResults, this does not check for a null builder, so it throws if no
-            // results have been added yet.
-            _resultBuilder.ClearResults();
+            // Like ClearResults, the builder may still be null if no results have been added yet.
+            if (_resultBuilder != null)
+            {
+                _resultBuilder.ClearResults();
+            }
         }
 
         internal void ApplicationSettingsChanged(ApplicationSettings appSettings)
