@@ -106,6 +106,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Well
 			this.CutoffLimit = null;
 			this.OnPropertyChanged(() => this.IsDisabled);
 			this.OnPropertyChanged(() => this.IsSaturated);
+			this.OnPropertyChanged(() => this.CategoryName);
 		}
 
 		internal void SetClassification(IEnumerable<Models.Result> results)
@@ -123,6 +124,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Well
 					// number.
 					int categoryNumber = Convert.ToInt32(doubleValue);
 					this.CutoffLimit = this._step.CutoffLimits.Single(l => l.CutoffLimit.OrderNum == categoryNumber);
+				}
+				else
+				{
+					this.CutoffLimit = null;
 				}
 			} 
 			else
