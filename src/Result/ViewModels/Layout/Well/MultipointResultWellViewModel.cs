@@ -219,18 +219,19 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Well
                 return;
             }
 
+            List<Models.Result> allEnabledResults;
             lock (_lock)
             {
                 _results.AddRange(measurementResults);
                 ResultBuilder.UpdateNumberFormatting(NumberFormat, NumberFormatType);
                 ResultBuilder.AddResults(measurementResults);
+                allEnabledResults = _results.Where(r => !r.IsDisabled).ToList();
             }
 
             var enabledResults = measurementResults.Where(r => !r.IsDisabled).ToList();
-            // The average covers only the enabled points of this batch, not the results already
-            // held by the well.
-            AvgValue = enabledResults.Any()
-                           ? GetRoundedValue(enabledResults.Average(r => Convert.ToDouble(r.MeasurementValue.Data)))
+            // The average covers all enabled points held by the well, including this batch.
+            AvgValue = allEnabledResults.Any()
+                           ? GetRoundedValue(allEnabledResults.Average(r => Convert.ToDouble(r.MeasurementValue.Data)))
                            : 0d;
 
             lock (_lock)
