@@ -949,6 +949,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels
 
         private List<Model> GetResultsBasedOnWavelengts(WavelengthInfo wlInfo, Model selectedResult)
         {
+            if (wlInfo == null)
+            {
+                return new List<Model>();
+            }
             var excitationWl = selectedResult.Wavelength?.Data;
             var emissionWl = selectedResult.WavelengthEm?.Data;
             object excitationWlColToCheck = null;
