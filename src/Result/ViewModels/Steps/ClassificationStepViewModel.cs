@@ -321,6 +321,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 // HasMultiPairWavelengths and HasMultiWavelengths never both hold, because
                 // HasWavelengthPairs decides between them.
                 return _parentItem != null 
+                    && _parentItem.WavelengthInfo != null
                     && _parentItem.WavelengthInfo.IsMultiWavelength 
                     && _parentItem.WavelengthInfo.HasWavelengthPairs;
             }
@@ -334,6 +335,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             get 
             {
                 return _parentItem != null
+                     && _parentItem.WavelengthInfo != null
                      && _parentItem.WavelengthInfo.IsMultiWavelength
                      && !_parentItem.WavelengthInfo.HasWavelengthPairs;
             }
@@ -566,9 +568,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             // Update selected wavelength pair
             if (HasMultiPairWavelengths && Model != null
                 && (Model.EmissionWavelength == null 
-                    || WavelengthPairs.All(p => p.Em != Model.EmissionWavelength.Value)
                     || Model.ExcitationWavelength == null 
-                    || WavelengthPairs.All(p => p.Ex != Model.ExcitationWavelength.Value)))
+                    || !WavelengthPairs.Any(p => p.Em == Model.EmissionWavelength.Value
+                                              && p.Ex == Model.ExcitationWavelength.Value)))
             {
                 SelectedWavelengthPair = WavelengthPairs.FirstOrDefault();
             }
