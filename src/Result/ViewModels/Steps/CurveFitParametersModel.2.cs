@@ -650,13 +650,15 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             }
             else if (wavelengthInfo.HasWavelengthPairs)
             {
-	            // These branches add a zero placeholder to the info's own lists, not to the
-	            // available collections, which stay empty.
+	            // These branches add a zero placeholder to the info's own lists and to the
+	            // available collections.
 	            wavelengthInfo.WavelengthPairs?.Add(new WavelengthPair(0, 0));
+	            _availableWaveLengthPairs.Add(new WavelengthPair(0, 0));
             }
             else
             {
 	            wavelengthInfo.Wavelengths?.Add(0);
+	            _availableWaveLengths.Add(0);
             }
 
             // Prefers the pair already stored in the step; otherwise the first available pair is
