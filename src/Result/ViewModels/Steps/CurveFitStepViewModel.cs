@@ -450,6 +450,20 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                         if (!usedGroups.Contains(sampleGroup.Id))
                             _sampleGroups.Add(CreateCurveFitGroupModel(sampleGroup, session, Model.GraphSettings.FirstOrDefault(s => s.SampleGroup.Id == sampleGroup.Id), GetErrorsForGroup(sampleGroup.Id, errors)));
                     }
+
+                    // Models whose group is no longer listed are disposed and removed.
+                    if (sampleGroups.Count > 0)
+                    {
+                        foreach (var sampleGroupModel in _sampleGroups.ToList())
+                        {
+                            var model = sampleGroupModel as StandardCurveGroupModel;
+                            if (model == null || sampleGroups.Any(g => g.Id == model.SampleGroupId)) continue;
+                            if (model.LayoutModel != null)
+                                model.LayoutModel.Dispose();
+                            model.Dispose();
+                            _sampleGroups.Remove(sampleGroupModel);
+                        }
+                    }
                 }
             }
             else
