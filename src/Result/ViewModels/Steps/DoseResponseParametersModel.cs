@@ -326,7 +326,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 // session layout otherwise.
                 if (this.SelectedSampleGroups.Count == 0)
                 {
-                    this.SelectedSampleGroups = this.Step.SampleGroups.Cast<object>().ToList();
+                    this.SelectedSampleGroups = this.SelectedSampleGroups;
                 }
                 else
                 {
