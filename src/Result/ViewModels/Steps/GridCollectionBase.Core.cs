@@ -90,7 +90,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             // call cannot cause a null invocation.
             var handler = CollectionChanged;
             if (handler != null)
-                handler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset, collection));
+                handler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         #region INotifyCollectionChanged Members
