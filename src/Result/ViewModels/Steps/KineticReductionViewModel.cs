@@ -292,9 +292,9 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         private KineticLoopStep FindKineticLoopStep()
         {
             Step parentStep = ModelOrDummy.Parent;
-            // The search climbs the parents until it reaches a kinetic loop or cycle loop; if
-            // there is none, the result is null.
-            while (parentStep != null && parentStep.Type != StepType.KineticLoop && parentStep.Type != StepType.KineticCycleLoop)
+            // The search climbs the parents until it reaches a kinetic loop, cycle loop or
+            // calculation step; if there is none, the result is null.
+            while (parentStep != null && parentStep.Type != StepType.KineticLoop && parentStep.Type != StepType.KineticCycleLoop && !(parentStep is BasicCalculationStep))
             {
                 parentStep = parentStep.Parent;
             }
