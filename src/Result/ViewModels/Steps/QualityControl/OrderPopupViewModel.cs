@@ -63,6 +63,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl
             set { Set(value); }
         }
 
+        private List<KeyValuePair<QCOrderItem, int>> originalOrderNumbers = new List<KeyValuePair<QCOrderItem, int>>();
+
         /// <summary>
         /// Samples are refreshed first, then the list is rebuilt sorted by OrderNumber so the
         /// displayed order matches the stored numbers.
@@ -73,6 +75,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl
             UpdateSamples(stepViewModel.PlateLayout);
             // The copy means edits change the shared QCOrderItem objects but not the membership of
             // item.OrderItems until OK raises the new list.
+            originalOrderNumbers = item.OrderItems.Select(x => new KeyValuePair<QCOrderItem, int>(x, x.OrderNumber)).ToList();
             OrderItems = new ObservableCollection<QCOrderItem>(item.OrderItems.OrderBy(x => x.OrderNumber));
             OnPropertyChanged(() => OrderItems);
         }
@@ -80,9 +83,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps.QualityControl
         protected override void OnClosed(bool accept)
         {
             // Cancel raises nothing, so added or removed entries are dropped; renumbering done on
-            // shared items stays.
+            // shared items is undone.
             if (accept)
                 RaiseValueChanged(OrderItems.ToList());
+            else
+                foreach (var pair in originalOrderNumbers)
+                    pair.Key.OrderNumber = pair.Value;
         }
 
         protected override List<QCOrderItem> GetRulePropertyValue(QCItem item)
