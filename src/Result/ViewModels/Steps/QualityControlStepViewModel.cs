@@ -27,10 +27,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         #region Fields
 
         /// <summary>
-        /// Static, so all instances share this counter. It holds the index given to the next added
+        /// Per instance, so each view model keeps its own counter. It holds the index given to the next added
         /// item and is reset to Items.Count whenever the items are rebuilt or renumbered.
         /// </summary>
-        private static int                                          _index;
+        private          int                                        _index;
         private readonly string                                     _excitationWavelengthProperty;
         private readonly string                                     _emissionWavelengthProperty;
         private readonly Action                                     _setSessionDirtyAction;
