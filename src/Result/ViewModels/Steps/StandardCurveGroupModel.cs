@@ -109,7 +109,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             // NaN on an excluded replicate does not void the curve.
             foreach (var standardReplicateRow in standardReplicateRows.Where(r => r.Disabled == false && r.Saturated == false))
             {
-                if (double.IsNaN(standardReplicateRow.Concentration) == false && double.IsNaN(standardReplicateRow.ParentValue) == false)
+                if (double.IsNaN(standardReplicateRow.Concentration) == false && double.IsNaN(standardReplicateRow.ParentValue) == false &&
+                    double.IsInfinity(standardReplicateRow.Concentration) == false && double.IsInfinity(standardReplicateRow.ParentValue) == false)
                 {
                     // Each saved point gets a fresh Id, so saving the same standards twice yields
                     // distinct points.
@@ -117,7 +118,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 }
                 else
                 {
-                    // One NaN concentration or response among the usable standards voids the whole
+                    // One NaN or infinite concentration or response among the usable standards voids the whole
                     // curve, so the handler receives null rather than a partial point set.
                     return null;
                 }
