@@ -274,10 +274,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
                 }
 
                 bool isStepChanged = false;
-                // Recalculation runs when the curve is cleared, or when an in-use curve is
-                // replaced by one with a different Id; picking a first curve, or the same Id
-                // again, does not request it.
-                if (value == null || (Step.SavedCurve != null && Step.SavedCurve.Id != value.Id &&
+                // Recalculation runs when the curve is cleared, or when the in-use option gets a
+                // first curve or one with a different Id; picking the same Id again does not
+                // request it.
+                if (value == null || ((Step.SavedCurve == null || Step.SavedCurve.Id != value.Id) &&
                     Step.UseSavedCurve.HasValue && Step.UseSavedCurve.Value))
                 {
                     isStepChanged = true;
