@@ -197,7 +197,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             {
                 var model = grpModel;
                 var graphSettings = model.GraphSettings == null ? null : model.GraphSettings.Settings;
-                var sampleGroup = graphSettings.SampleGroup;
+                var sampleGroup = graphSettings == null ? null : graphSettings.SampleGroup;
                 if (sampleGroup != null && model != null)
                 {
                     // The reset runs on the dispatcher and keeps the group's current errors; the
