@@ -51,13 +51,13 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 			if (ViewModel.LayoutStream != null && ViewModel.LayoutStream.CanRead)
 			{
 				if (ViewModel.LayoutStream.Length <= 0) return;
-				// Clearing the source and columns first lets the restored layout start from an
-				// empty grid; Update then rebuilds rows and columns for the current data.
+				// Clearing the source and columns first starts from an empty grid; Update rebuilds
+				// rows and columns for the current data before the saved layout is applied to them.
 				ItemsSource = null;
 				Columns.Clear();
 				ViewModel.LayoutStream.Position = 0;
-				RestoreLayoutFromStream(ViewModel.LayoutStream);
 				Update();
+				RestoreLayoutFromStream(ViewModel.LayoutStream);
 			}
 		}
 
@@ -115,6 +115,14 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 
 			// Subscribed on load and removed in OnUnloaded; a reload subscribes again.
 			ApplicationSettingsSingleton.Instance.SettingsChangedEvent += OnAppSettingsChanged;
+			Unloaded -= OnUnloaded;
+			Unloaded += OnUnloaded;
+			var dictionarySource = DictionarySource as INotifyCollectionChanged;
+			if (dictionarySource != null)
+			{
+				dictionarySource.CollectionChanged -= OnDictionarySourceChanged;
+				dictionarySource.CollectionChanged += OnDictionarySourceChanged;
+			}
 			Update();
 		}
 
@@ -141,13 +149,15 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 		{
 			Update();
 			// Assumes ViewModel is set whenever the source collection can change.
+			ViewModel.LayoutStream.Position = 0;
+			ViewModel.LayoutStream.SetLength(0);
 			SaveLayoutToStream(ViewModel.LayoutStream);
 		}
 
 		private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
 		{
-			// Unloaded is detached here, so a control that is loaded again gets no further unload
-			// cleanup.
+			// Unloaded is detached here and attached again in OnLoaded, so a control that is
+			// loaded again still gets unload cleanup.
 			Unloaded -= OnUnloaded;
 			ApplicationSettingsSingleton.Instance.SettingsChangedEvent -= OnAppSettingsChanged;
 			var oldDictionarySource = DictionarySource as INotifyCollectionChanged;
