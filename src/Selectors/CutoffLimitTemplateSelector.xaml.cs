@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Brimerel.MIP.Platform.Common;
@@ -17,8 +18,8 @@ namespace Brimerel.MIP.UI.SessionModule.Selectors
         
         public DataTemplate BottomTemplate { get; set; }
         /// <summary>
-        /// Each call adds another PropertyChanged handler that is never removed, and the handler
-        /// keeps the container alive. Items other than CutoffLimitViewModel fall through to the
+        /// Each call adds a PropertyChanged handler that removes itself when IsTop or IsBottom changes;
+        /// until then the handler keeps the container alive. Items other than CutoffLimitViewModel fall through to the
         /// base selector.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
@@ -31,16 +32,19 @@ namespace Brimerel.MIP.UI.SessionModule.Selectors
 
             // The cast assumes container is a ContentPresenter, so using this selector in any
             // other host throws when IsTop or IsBottom changes.
-            cutoffLimit.PropertyChanged += (s, e) =>
+            PropertyChangedEventHandler handler = null;
+            handler = (s, e) =>
                                               {
                                                   if (e.PropertyName == PropertyHelper.GetPropertyName(() => cutoffLimit.IsTop) ||
                                                       e.PropertyName == PropertyHelper.GetPropertyName(() => cutoffLimit.IsBottom))
                                                   {
+                                                      cutoffLimit.PropertyChanged -= handler;
                                                       // It must reset the ContentTemplateSelector firstly to trigger refresh
                                                       ((ContentPresenter)container).ContentTemplateSelector = null;
                                                       ((ContentPresenter)container).ContentTemplateSelector = this;
                                                   }
                                               };
+            cutoffLimit.PropertyChanged += handler;
             
             if (cutoffLimit.IsTop)
             {
