@@ -23,6 +23,11 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (!(value is bool) || !(bool)value)
+            {
+                return Binding.DoNothing;
+            }
+
             var paraStr = parameter as string;
             if (paraStr == null)
             {
