@@ -306,7 +306,10 @@ namespace Brimerel.MIP.UI.SessionModule.Summary
                 var temporaryExportFilePath = Path.GetTempPath() + "temporarySkanitExport " + ticks + ".xlsx";
                 // SaveAs is given a temporary path. The remembered export folder is left
                 // unchanged, and the workbook is opened after it is written.
-                this.SaveAs(reportType, temporaryExportFilePath, temporaryExportFile: true);
+                if (exportdata != null)
+                {
+                    this.SaveAs(reportType, temporaryExportFilePath, temporaryExportFile: true);
+                }
             }
             else
             {
@@ -806,9 +809,7 @@ namespace Brimerel.MIP.UI.SessionModule.Summary
                     
                     printProcess.StartInfo = psi;
                     
-                    printProcess.Start();
-
-                    if (!printProcess.HasExited)
+                    if (printProcess.Start() && !printProcess.HasExited)
                     {
                         // The print handler gets at most 10 seconds before it is closed or killed.
                         // Errors while closing, for example from a process that has already
@@ -1182,6 +1183,7 @@ namespace Brimerel.MIP.UI.SessionModule.Summary
                 // before the request and removes itself when the response arrives, so each request
                 // gets exactly one OnSummaryReceived call and handlers do not pile up across
                 // recalculations.
+                this._resultTree = e.Result.ResultTree;
                 this._sessionFacade.GetSummary(this.Session, e.Result.ResultTree);
             }
             else
