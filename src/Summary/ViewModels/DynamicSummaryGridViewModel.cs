@@ -36,7 +36,11 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels
 
         public GridSettings Settings { get; private set; }
 
-        public ObservableCollection<DynamicDictionary> DynamicResults { get; private set; }
+        public ObservableCollection<DynamicDictionary> DynamicResults
+        {
+            get { return Get<ObservableCollection<DynamicDictionary>>(nameof(DynamicResults)); }
+            private set { Set(value, nameof(DynamicResults)); }
+        }
 
         public bool IsLoading
         {
