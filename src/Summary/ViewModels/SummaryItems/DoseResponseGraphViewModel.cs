@@ -100,6 +100,7 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels.SummaryItems
             OnPropertyChanged(() => Title);
             OnPropertyChanged(() => SampleGroups);
             OnPropertyChanged(() => HasCurveFits);
+            OnPropertyChanged(() => XAxisLabel);
             OnPropertyChanged(() => Errors);
         }
 
