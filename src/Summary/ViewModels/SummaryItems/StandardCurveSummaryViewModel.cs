@@ -37,8 +37,8 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels.SummaryItems
         }
 
         /// <summary>
-        /// The handle is never set here, so the tab's sort map skips this item even though the grid
-        /// supplies sort settings.
+        /// The handle is taken from the grid on update, so the tab's sort map can keep this item's
+        /// sort settings.
         /// </summary>
         public SummaryItemHandle ItemHandle { get; private set; }
 
@@ -52,6 +52,7 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels.SummaryItems
             Title = summaryItem.Name;
 
             Grid.Update(summaryItem, sortInfo);
+            ItemHandle = Grid.ItemHandle;
             // Cleared after Grid.Update so the item title is not shown twice.
             Grid.Title = string.Empty;
             Graph.Update(summaryItem);
