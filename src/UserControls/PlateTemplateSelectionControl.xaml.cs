@@ -35,8 +35,8 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
             int row1 = e.ListSourceRowIndex1;
             int row2 = e.ListSourceRowIndex2;
             GridControl grid = e.Source;
-            object obj1 = grid.GetRow(row1);
-            object obj2 = grid.GetRow(row2);
+            object obj1 = grid.GetRowByListIndex(row1);
+            object obj2 = grid.GetRowByListIndex(row2);
             var template1 = obj1 as PlateTemplate;
             var template2 = obj2 as PlateTemplate;
             if (template1 != null && template2 != null)
@@ -97,8 +97,8 @@ namespace Brimerel.MIP.UI.SessionModule.UserControls
             int row1 = e.ListSourceRowIndex1;
             int row2 = e.ListSourceRowIndex2;
             GridControl grid = e.Source;
-            object obj1 = grid.GetRow(row1);
-            object obj2 = grid.GetRow(row2);
+            object obj1 = grid.GetRowByListIndex(row1);
+            object obj2 = grid.GetRowByListIndex(row2);
             var template1 = obj1 as PlateTemplate;
             var template2 = obj2 as PlateTemplate;
             if (template1 != null && template2 != null)

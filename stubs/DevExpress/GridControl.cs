@@ -233,7 +233,7 @@ namespace DevExpress.Xpf.Grid
         }
 
         /// <summary>The item at an index of the source list.</summary>
-        public object GetRow(int listSourceRowIndex)
+        public object GetRowByListIndex(int listSourceRowIndex)
         {
             return this.ItemsSource == null ? null : this.ItemsSource.Cast<object>().ElementAtOrDefault(listSourceRowIndex);
         }
