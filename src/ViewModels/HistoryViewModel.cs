@@ -231,7 +231,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Filter = "XML documents |*.xml"
             };
 
-            if (saveFileDialog.ShowDialog() == true)
+            if (saveFileDialog.ShowDialog() == true && sessionHistory != null)
             {
                 AuditTrailDetailsDialogViewModelBase<AuditTrailSession>.WriteAndOpenTextFile(saveFileDialog.FileName, sessionHistory.XmlHistory);
             }
