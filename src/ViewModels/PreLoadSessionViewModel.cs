@@ -123,7 +123,16 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
         /// <summary>
         /// gets or sets the run log view data
         /// </summary>
-        public ObservableCollection<RunLogModel> Log { get; set; }
+        public ObservableCollection<RunLogModel> Log {
+            get
+            {
+                return Get<ObservableCollection<RunLogModel>>("Log");
+            }
+            set
+            {
+                Set(value, "Log");
+            }
+        }
 
         /// <summary>
         /// Result count
@@ -267,8 +276,8 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
             var newLog = new ObservableCollection<RunLogModel>(runLogRows);
             DispatcherHelper.Execute(() =>
             {
-                // The setter raises no PropertyChanged, so a view already bound to the old Log
-                // keeps showing it until it reads Log again.
+                // The setter raises PropertyChanged, so a view already bound to the old Log
+                // picks up the new collection.
                 this.Log = newLog;
             });
         }
