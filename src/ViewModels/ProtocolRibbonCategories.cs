@@ -69,7 +69,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Caption = SessionModule.BarButtonItemAbsorbanceMeasurementContent,
                 Hint = SessionModule.BarButtonItemAbsorbanceMeasurementHint,
                 IsVisible = CanHave(rules, StepType.AbsorbanceEndpointMeasurement) || CanHave(rules, StepType.AbsorbanceSpectrumCuvetteMeasurement),
-                CanShow = r => CanHave(r, StepType.AbsorbanceEndpointMeasurement) || CanHave(rules, StepType.AbsorbanceSpectrumCuvetteMeasurement)
+                CanShow = r => CanHave(r, StepType.AbsorbanceEndpointMeasurement) || CanHave(r, StepType.AbsorbanceSpectrumCuvetteMeasurement)
             });
 
             // The spectrum button is visible on its own, independent of the endpoint/cuvette
@@ -93,8 +93,8 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 GroupType = ProtocolRibbonGroupType.Fluorescence,
                 IsVisible = CanHave(rules, StepType.FluorescenceCalibrationMeasurement) || CanHave(rules, StepType.FluorescenceEndpointMeasurement) || CanHave(rules, StepType.FluorescenceSpectrum),
                 CanShow = r => CanHave(r, StepType.FluorescenceEndpointMeasurement) ||
-                              CanHave(rules, StepType.FluorescenceCalibrationMeasurement) ||
-                              CanHave(rules, StepType.FluorescenceSpectrum)
+                              CanHave(r, StepType.FluorescenceCalibrationMeasurement) ||
+                              CanHave(r, StepType.FluorescenceSpectrum)
             };
 
             // The calibration and endpoint buttons use the same style, caption and hint. Only the
@@ -134,7 +134,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Name = SessionModule.RibbonPageGroupLuminescenceCaption,
                 GroupType = ProtocolRibbonGroupType.Luminescence,
                 IsVisible = CanHave(rules, StepType.LuminescenceEndpointMeasurement) || CanHave(rules, StepType.LuminescenceSpectrum),
-                CanShow = r => CanHave(r, StepType.LuminescenceEndpointMeasurement) || CanHave(rules, StepType.LuminescenceSpectrum)
+                CanShow = r => CanHave(r, StepType.LuminescenceEndpointMeasurement) || CanHave(r, StepType.LuminescenceSpectrum)
             };
 
             luminescenceGroup.Commands.Add(new CommandModel(() => newProtocolStepAction(StepType.LuminescenceEndpointMeasurement), canAdd)
@@ -143,7 +143,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Caption = SessionModule.BarButtonItemLuminescenceMeasurementContent,
                 Hint = SessionModule.BarButtonItemLuminescenceMeasurementHint,
                 IsVisible = CanHave(rules, StepType.LuminescenceEndpointMeasurement),
-                CanShow = r => CanHave(rules, StepType.LuminescenceEndpointMeasurement)
+                CanShow = r => CanHave(r, StepType.LuminescenceEndpointMeasurement)
             });
 
             luminescenceGroup.Commands.Add(new CommandModel(() => newProtocolStepAction(StepType.LuminescenceSpectrum), canAdd)
@@ -152,7 +152,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Caption = SessionModule.BarButtonItemLuminescenceSpectrumContent,
                 Hint = SessionModule.BarButtonItemLuminescenceSpectrumHint,
                 IsVisible = CanHave(rules, StepType.LuminescenceSpectrum),
-                CanShow = r => CanHave(rules, StepType.LuminescenceSpectrum)
+                CanShow = r => CanHave(r, StepType.LuminescenceSpectrum)
             });
 
             stepsPage.Groups.Add(luminescenceGroup);
@@ -184,8 +184,8 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels
                 Name = SessionModule.RibbonPageGroupTrfCaption,
                 GroupType = ProtocolRibbonGroupType.TRF,
                 IsVisible = CanHave(rules, StepType.TResolvedFluorescenceEndpointMeasurement) || CanHave(rules, StepType.TResolvedFluorescenceEndpointMeasurementWithReference) || CanHave(rules, StepType.TResolvedFluorescenceSpectrum),
-                CanShow = r => CanHave(r, StepType.TResolvedFluorescenceEndpointMeasurement) || CanHave(rules, StepType.TResolvedFluorescenceEndpointMeasurementWithReference) ||
-                              CanHave(rules, StepType.TResolvedFluorescenceSpectrum)
+                CanShow = r => CanHave(r, StepType.TResolvedFluorescenceEndpointMeasurement) || CanHave(r, StepType.TResolvedFluorescenceEndpointMeasurementWithReference) ||
+                              CanHave(r, StepType.TResolvedFluorescenceSpectrum)
             };
 
             // The plain TRF button and the TRF-with-reference button below share style, caption
