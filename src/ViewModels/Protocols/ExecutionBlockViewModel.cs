@@ -57,6 +57,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
             {
                 // Turning the interval on restores the last interval that was set. Turning it off
                 // stores null, which the model treats as "as fast as possible".
+                this._cachedBlockInterval = this.BlockInterval;
                 this.ModelOrDummy.BlockInterval = value ? this._cachedBlockInterval : (TimeSpan?)null;
                 this.OnBlockIntervalChanged();
             }
