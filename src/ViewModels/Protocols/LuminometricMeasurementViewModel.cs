@@ -78,7 +78,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Protocols
             {
                 this.ModelOrDummy.Normal = value;
                 this.OnPropertyChanged(nameof(this.IsNormalMode));
-                this.OnModelChanged();
+                this.OnModeChanged();
             }
 
             get
