@@ -132,8 +132,6 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Results
             // Series that got no new data are kept, so one update never drops other series.
             allSerieses.AddRange(otherSerieses);
 
-            // Dispose runs on every series, including the ones added back below.
-            Serieses.ForEach(s => s.Dispose());
             // The collection is rebuilt without per-item notifications so the chart redraws once,
             // on the reset below, and not on each add.
             Serieses.ClearWithoutNotify();
