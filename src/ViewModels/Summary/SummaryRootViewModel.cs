@@ -390,7 +390,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Summary
             {
                 dropInfo.Effects = DragDropEffects.None;
             }
-            else if (dropInfo.Data != ReportSections.FirstOrDefault() && target != null && CanMove(source, target, dropInfo.InsertPosition))
+            else if (dropInfo.Data != ReportSections.FirstOrDefault() && source != null && target != null && CanMove(source, target, dropInfo.InsertPosition))
             {
                 dropInfo.DropTargetAdorner = DropTargetAdorners.Insert;
                 dropInfo.Effects = DragDropEffects.Move;
@@ -410,7 +410,7 @@ namespace Brimerel.MIP.UI.SessionModule.ViewModels.Summary
         {
             var source = dropInfo.Data as ReportSectionSelectionViewModel;
             var target = dropInfo.TargetItem as ReportSectionSelectionViewModel;
-            if ((target == null) || (target == (ReportSections.FirstOrDefault())) || (source.ExportType == ExportReportType.CustomFormula) || (source == target))
+            if ((target == null) || (source == null) || (target == (ReportSections.FirstOrDefault())) || (source.ExportType == ExportReportType.CustomFormula) || (source == target))
             {
                 //do no drop if you try to move it to the root otherwise the normal sorting option
             }
