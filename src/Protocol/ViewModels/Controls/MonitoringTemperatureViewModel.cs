@@ -37,6 +37,7 @@ namespace Brimerel.MIP.UI.SessionModule.Protocol.ViewModels.Controls
                 // Turning the option on writes the cached value, or the instrument default if
                 // nothing was cached; turning it off stores null, which is what "not set" means
                 // here.
+                _cachedTemperature = ModelOrDummy.MonitoringTemperature ?? _cachedTemperature;
                 ModelOrDummy.MonitoringTemperature = value ? (int?)CachedOrDefaultCentiCelsius : null;
                 OnMonitoringTemperatureChanged();
             }
