@@ -77,6 +77,7 @@ namespace Brimerel.MIP.UI.SessionModule.Summary.ViewModels.SummaryItems
             OnPropertyChanged(() => GraphData);
             OnPropertyChanged(() => Standards);
             OnPropertyChanged(() => StandardAverages);
+            OnPropertyChanged(() => XAxisLabel);
         }
 
         private void UpdateGraphSettings(StandardCurveSummaryItem item)
