@@ -476,7 +476,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
 
         private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
         {
-            // Detaches itself, so the cleanup runs at most once per instance.
+            // Detaches itself; ChartDiagramControl_OnLoaded attaches it again on every load.
             Unloaded -= OnUnloaded;
 
             var oldCc = ItemsSource as INotifyCollectionChanged;
@@ -495,6 +495,14 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
         private void ChartDiagramControl_OnLoaded(object sender, RoutedEventArgs e)
         {
             _vm = DataContext as DoseResponseStepViewModel;
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
+            var cc = ItemsSource as INotifyCollectionChanged;
+            if (cc != null)
+            {
+                cc.CollectionChanged -= OnItemsSourceChanged;
+                cc.CollectionChanged += OnItemsSourceChanged;
+            }
 
             if (_vm == null)
                 isSummaryChart = true;
