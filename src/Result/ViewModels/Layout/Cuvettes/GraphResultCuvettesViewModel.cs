@@ -221,7 +221,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Cuvettes
                 try
                 {
                     _updatingAll = true;
-                    if (hasResults)
+                    if (GraphResultBuilder.HasResults)
                     {
                         ClearResults(false);
                     }
