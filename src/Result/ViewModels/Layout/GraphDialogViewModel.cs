@@ -471,16 +471,13 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
                     // collection at that time.
                     OnPropertyChanged(() => GraphListColumns);
                     OnPropertyChanged(() => GraphListRows);
-                    lock (_lock)
-                    {
-                        // Inserting by title keeps the graphs in title order however the groups
-                        // arrive. The cast requires Graphs to still be the ObservableCollection
-                        // created in the constructor, because a different sequence assigned
-                        // through the public setter would fail here. The insert runs on the
-                        // dispatcher under the same lock as ClearData, so adding and clearing
-                        // never interleave.
-                        DispatcherHelper.ExecuteNow(() => ((ObservableCollection<ResultDialogGraphViewModel>)Graphs).AddSorted(graph, g => g.Title));
-                    }
+                    // Inserting by title keeps the graphs in title order however the groups
+                    // arrive. The cast requires Graphs to still be the ObservableCollection
+                    // created in the constructor, because a different sequence assigned
+                    // through the public setter would fail here. The insert runs on the
+                    // dispatcher, as ClearData's clear does, so adding and clearing never
+                    // interleave; holding the lock here would wait on a dispatcher that waits on it.
+                    DispatcherHelper.ExecuteNow(() => ((ObservableCollection<ResultDialogGraphViewModel>)Graphs).AddSorted(graph, g => g.Title));
 
                     OnPropertyChanged(() => GraphListColumns);
                     OnPropertyChanged(() => GraphListRows);
@@ -601,7 +598,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
                 if (Graphs.Any())
                 {
                     // Graphs are disposed before they are removed, while their references are
-                    // still held. The whole step holds the same lock as the insert in AddData.
+                    // still held.
                     Graphs.ForEach(g => g.Dispose());
                 }
 
