@@ -442,6 +442,11 @@ namespace Brimerel.MIP.UI.SessionModule.Views
                     var visibleColumns = new string[GridView.VisibleColumns.Count];
                     foreach (var data in res.Data)
                     {
+                        if (data.Value?.Data == null)
+                        {
+                            continue;
+                        }
+
                         foreach (var column in GridView.VisibleColumns)
                         {
                             if (column.FieldName == data.Key.ToString() && column.VisibleIndex >= 0)

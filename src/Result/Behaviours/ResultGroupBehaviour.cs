@@ -70,7 +70,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Behaviours
             if (e.Value is BaseData baseData)
             {
                 // Shows the wrapped Data instead of the BaseData object's own ToString.
-                e.DisplayText = baseData.Data.ToString();
+                e.DisplayText = baseData.Data?.ToString() ?? string.Empty;
             }
         }
     }
