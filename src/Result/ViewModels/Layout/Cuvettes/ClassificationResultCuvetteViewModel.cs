@@ -68,6 +68,8 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Cuvettes
 
             // Clearing the limit resets the colour and name to their empty state.
             CutoffLimit = null;
+            OnPropertyChanged(() => Color);
+            OnPropertyChanged(() => CategoryName);
         }
 
         internal void SetClassification(
