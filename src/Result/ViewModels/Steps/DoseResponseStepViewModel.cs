@@ -586,7 +586,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
             {
                 DoseResponseGroupModel grpModel = group;
                 CurveFitGraphSetting graphSettings = grpModel.GraphSettings == null ? null : grpModel.GraphSettings.Settings;
-                SampleGroup sampleGroup = graphSettings.SampleGroup;
+                SampleGroup sampleGroup = graphSettings == null ? null : graphSettings.SampleGroup;
 
                 if (sampleGroup != null && grpModel != null)
                 {
