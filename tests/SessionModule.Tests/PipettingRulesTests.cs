@@ -27,6 +27,9 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Null(calculation.CalculateNextValue(3m));
             Assert.Throws<ArgumentException>(() => calculation.Operator = "%");
             Assert.Equal("-", calculation.Operator);
+            calculation.Operator = "/";
+            calculation.Step = 0;
+            Assert.Null(calculation.CalculateNextValue(3m));
         }
 
         [Fact]
@@ -36,6 +39,7 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
 
             Assert.Equal(new decimal?[] { 2m, null, null, null }, Enumerable.Range(1, 4).Select(n => calculation.GetNextValue(n)));
             Assert.Contains(string.Format(Strings.ConcentrationValueInvalidSyntax, "abc"), calculation.GetErrors("Values").Cast<string>());
+            Assert.Equal(3m, new ContentCalculationViewModel { ValueType = ValueType.Values, Values = " 3 " }.GetNextValue(1));
         }
 
         [Fact]

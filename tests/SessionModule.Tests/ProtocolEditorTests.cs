@@ -91,6 +91,26 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
         }
 
         [Fact]
+        public void NormalModeSetsTheLuminescenceFiltersAsideUntilItIsSwitchedOff()
+        {
+            this.session.Instrument.Filters.Add(new InstrumentFilter { Position = 4, Wavelength = 460, Module = InstrumentModuleType.Reader, Container = FilterContainerType.Emission });
+            this.Click("LuminescenceMeasurement");
+            var step = (LuminometricMeasurementViewModel)this.tree.RootNode.Children.Single();
+            var filters = (LuminometricMultiFilterSelectionViewModel<LuminometricMeasurementStep>)step.Filters;
+            filters.FilterItemToBeAdded = filters.AvailableFilterItems[0];
+            filters.AddEntityCommand.Execute(null);
+            var model = (LuminometricMeasurementStep)this.session.Protocol.ProtocolSteps.Single();
+
+            step.IsNormalMode = true;
+
+            Assert.False(filters.IsEnabled);
+            Assert.Empty(model.Wavelengths);
+            step.IsNormalMode = false;
+            Assert.True(filters.IsEnabled);
+            Assert.Equal(460, model.Filters.Single().Wavelength);
+        }
+
+        [Fact]
         public void AMeasurementAddedWithAnAreaSelectedBecomesTheAreasChild()
         {
             this.Click("AreaSelection");

@@ -38,6 +38,13 @@ namespace Brimerel.MIP.UI.SessionModule.Tests
             Assert.Same(curve, step.SavedCurve);
             Assert.False(parameters.AreParamsEnabled);
             Assert.Equal(3, recalculations);
+
+            // With the option on before any curve was saved, the first curve picked once curves arrive is fitted against.
+            var later = new StandardCurveParametersModel(new StandardCurveStep { Type = StepType.ResultStandardCurve, ExcitationWavelength = 450 }, new WavelengthInfo { Wavelengths = new List<int> { 450 }, SingleWavelengthType = WavelengthType.Excitation }, d => recalculations++);
+            later.UseSavedCurveFit = true;
+            later.ResetSavedCurves(new[] { curve });
+            later.SelectedCurve = curve;
+            Assert.Equal(4, recalculations);
         }
     }
 }
