@@ -161,12 +161,10 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout
                     {
                         multipointGrid = new MultipointWellWavelengthViewModel(well, wavelengthResultGroup.Key, ViewId, well.ResultWellGrid.Rows);
 
-                        var localGrid = multipointGrid;
-
                         // The collection is bound to the view, so it is changed on the
                         // dispatcher; AddSorted keeps grids ordered by title.
                         DispatcherHelper.ExecuteNow(() =>
-                            ((ObservableCollection<MultipointWellWavelengthViewModel>)MultiPointGrids).AddSorted(localGrid, g => g.Title));
+                            ((ObservableCollection<MultipointWellWavelengthViewModel>)MultiPointGrids).AddSorted(multipointGrid, g => g.Title));
 
                         // Row and column counts derive from the grid count, so bindings must be
                         // told after a grid is added.

@@ -321,12 +321,11 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Steps
         {
             if (this._session != null)
             {
-                // With an empty selection, this runs the setter with the step's own groups. An
-                // empty list results when the step has none, and a non-empty set filtered by the
-                // session layout otherwise.
+                // With an empty selection, this runs the setter with an empty list, so the step
+                // holds an empty group list rather than none.
                 if (this.SelectedSampleGroups.Count == 0)
                 {
-                    this.SelectedSampleGroups = this.SelectedSampleGroups;
+                    this.SelectedSampleGroups = new List<object>();
                 }
                 else
                 {
