@@ -188,6 +188,9 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
             // Cuvettes.Count and reindexes the remaining cuvettes.
             UpdateItemArrayAndCuvettes();
 
+            // Removing the last cuvette moves no other, so the removed one tells its old neighbours.
+            cuvette.UpdateNearest();
+
             UpdatePipetContent();
 
             // Disposed only after it has left every collection and the arrays have been rebuilt.
@@ -233,6 +236,10 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
                 // Reindexes all cuvettes after the insert, since later cuvettes move one column to
                 // the right.
                 UpdateItemArrayAndCuvettes();
+
+                // The new cuvette keeps the index it was created with, so it tells its neighbours
+                // itself.
+                cuvette.UpdateNearest();
 
                 UpdatePipetContent();
 
@@ -507,8 +514,8 @@ namespace Brimerel.MIP.UI.SessionModule.Layout.ViewModels
 
                 _itemArray[index, 0] = cuvette;
 
-                // Only cuvettes whose column moved recompute their neighbours, after every index
-                // is final.
+                // Only cuvettes whose column moved recompute their neighbours here, after every
+                // index is final; AddCuvette and RemoveCuvette have the added or removed one do so.
                 if(index != oldIndex)
                 {
                     cuvettesWhichNeedToUpdateNeighbours.Add(cuvette);
