@@ -76,13 +76,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Helpers
             // with leading or trailing spaces.
             try
             {
-                // 1.5685E-05 (Float|AllowThousands) - invariant culture - .NET interprets '1 685           E - 05' to double ;  e ?= false -> no exception is thrown
+                // 1.5685E-05 (Float) - invariant culture - .NET interprets '1 685           E - 05' to double ;  e ?= false -> no exception is thrown
                 if (!double.TryParse(result, 
                     NumberStyles.AllowLeadingWhite | 
                     NumberStyles.AllowTrailingWhite | 
                     NumberStyles.AllowLeadingSign | 
                     NumberStyles.AllowDecimalPoint | 
-                    NumberStyles.AllowThousands | 
                     NumberStyles.AllowExponent, 
                     CultureInfo.InvariantCulture, out value))
                 {

@@ -102,7 +102,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Grid
                     }
                 case CalculationDataType.Absorbance:
                     {
-                        return Resources.SessionModule.ColBlankSubtractedHeader;
+                        return Resources.SessionModule.ColAbsHeader;
                     }
                 case CalculationDataType.CorrectedAbsorbance:
                     {
