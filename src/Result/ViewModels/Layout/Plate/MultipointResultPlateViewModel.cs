@@ -69,7 +69,7 @@ namespace Brimerel.MIP.UI.SessionModule.Result.ViewModels.Layout.Plate
         /// <param name="useHeaders">Indicates whether headers should be shown or not.</param>
         /// <param name="wellDiameterPointCount">Amount of Cells-Points in the Well</param>
         public MultipointResultPlateViewModel(ResultLayoutViewModel resultLayout, Plate model, Well[,] wells, PlateTemplate plateTemplate, WavelengthType wavelengthType, Guid viewId, IEventAggregator eventAggregator, bool useHeaders = true, int wellDiameterPointCount = 7)
-            : base(resultLayout, WellResultType.Other, model, wells, plateTemplate.Type == PlateTemplateType.Microplate, wavelengthType, viewId, eventAggregator, useHeaders, false)
+            : base(resultLayout, WellResultType.Other, model, wells, plateTemplate.Type == PlateTemplateType.Microplate, wavelengthType == WavelengthType.None ? WavelengthType.Pair : wavelengthType, viewId, eventAggregator, useHeaders, false)
         {
             if (plateTemplate == null)
             {
