@@ -111,12 +111,12 @@ namespace Brimerel.MIP.UI.SessionModule.Result.Views.Steps
         /// </summary>
         public ChartDiagramControl()
         {
-            // Empties the default collections before the XAML content is applied, so the control
-            // starts with no titles or series.
-            Titles.Clear();
-            Series.Clear();
-
             InitializeComponent();
+
+            // The registered defaults are one collection shared by every control, so each control
+            // gets empty collections of its own before the XAML content is applied.
+            Titles = new TitleCollection();
+            Series = new ObservableCollection<DiagramSeries>();
 
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
